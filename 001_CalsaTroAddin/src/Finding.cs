@@ -1,0 +1,21 @@
+using System;
+using System.IO.Compression;
+using System.Windows.Forms;
+
+namespace CalsaTro.Addin
+{
+    sealed class Finding
+    {
+        public Level Level;
+        public string Title;
+        public string Detail;
+        /// <summary>
+        /// Empty or null detail prints the title alone; every detail line is indented four spaces.
+        /// </summary>
+        public override string ToString() { return Mark(Level) + " " + Title + (string.IsNullOrEmpty(Detail) ? "" : "\n    " + Detail.Replace("\n", "\n    ")); }
+        /// <summary>
+        /// Error and any unlisted level fall through to ✗.
+        /// </summary>
+        public static string Mark(Level l) { switch (l) { case Level.Warning: return "⚠"; case Level.Info: return "•"; case Level.Fixed: return "↻"; case Level.Ok: return "✓"; default: return "✗"; } }
+    }
+}

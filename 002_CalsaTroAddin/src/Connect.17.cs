@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Runtime.InteropServices;
+using System.IO;
+using CalsaTro.Core;
+
+namespace CalsaTro.Addin
+{
+    public partial class Connect
+    {
+        private sealed partial class Bookmark
+        {
+            internal int SectionOrientation(int i)
+            {
+                // Word's Sections collection is 1-based, so i runs from 1 to the section count;
+                // the orientation enum is returned as int.
+                return (int)doc.Sections.Item(i).PageSetup.Orientation;
+            }
+        }
+
+        private sealed class Scenario
+        {
+            public string folder;
+            public List<Issue> sample;
+            public Connect owner;
+
+            public Scenario()
+            {
+            }
+
+            internal void Snap(Form f, string name)
+            {
+                SnapForm(f, Path.Combine(folder, name));
+            }
+
+            internal List<Issue> Sample()
+            {
+                // ToList hands back a copy, so callers may change the result without touching the
+                // stored sample; a null sample throws.
+                return sample.ToList();
+            }
+
+            internal string CustomUI()
+            {
+                return owner.GetCustomUI("Microsoft.Word.Document");
+            }
+
+            internal string LibraryMenu()
+            {
+                return owner.GetLibraryMenu(null);
+            }
+
+            internal string MyTemplates()
+            {
+                return owner.GetMyTemplates(null);
+            }
+
+            internal string CreateMenu()
+            {
+                return owner.GetCreateMenu(new FakeControl("mnuCreate"));
+            }
+
+            internal string HeaderCreateMenu()
+            {
+                return owner.GetCreateMenu(new FakeControl("hmnuCreate"));
+            }
+
+            internal string AgenciesMenu()
+            {
+                return owner.GetAgenciesMenu(null);
+            }
+
+            internal string SignersMenu()
+            {
+                return owner.GetSignersMenu(null);
+            }
+
+            internal string TitleMenu()
+            {
+                return owner.GetTitleMenu(null);
+            }
+        }
+
+        /// <summary>
+        /// Auto layout lets the runtime reorder fields, so this struct cannot be marshalled to
+        /// unmanaged code.
+        /// </summary>
+        [StructLayout(LayoutKind.Auto)]
+        private struct Dialog
+        {
+            public string p;
+        }
+    }
+}

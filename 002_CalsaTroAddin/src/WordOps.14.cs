@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+
+namespace CalsaTro.Addin
+{
+    internal sealed class WordOps
+    {
+        /// <summary>
+        /// Fonts used in a range (Font.Name; mixed → fonts of all words/characters).
+        /// </summary>
+        private HashSet<string> FontsOf(dynamic r)
+        {
+            var set = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            // An empty name means the range mixes fonts; null is treated the same way.
+            string f = (string)r.Font.Name ?? "";
+            if (f.Length > 0)
+            {
+                set.Add(f);
+                return set;
+            }
+            // mixed fonts: enumerate words
+            int n = (int)r.Words.Count;
+            // Word collections are 1-based, so indices run from 1 to Count.
+            for (int i = 1; i <= n; i++)
+            {
+                dynamic w = r.Words.Item(i);
+                string ff = (string)w.Font.Name ?? "";
+                if (ff.Length > 0) set.Add(ff);
+                else
+                {
+                    var chars = w.Characters;
+                    int c = (int)chars.Count;
+                    for (int j = 1; j <= c; j++)
+                        set.Add((string)chars.Item(j).Font.Name ?? "");
+                }
+            }
+            // Characters with a null or empty Font.Name were added as "", so drop that entry.
+            set.Remove("");
+            return set;
+        }
+    }
+}

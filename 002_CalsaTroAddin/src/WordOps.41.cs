@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+
+namespace CalsaTro.Addin
+{
+    internal sealed partial class WordOps
+    {
+        public int RemoveRules()
+        {
+            dynamic doc = Doc;
+            dynamic whole = app.Selection;
+            int a = (int)whole.Paragraphs.Item(1).Range.Start;
+            int b = (int)whole.Paragraphs.Last.Range.End;
+            // Extend the range through the paragraph after the selection, so a rule just below it
+            // is also caught.
+            dynamic next = whole.Paragraphs.Last.Next();
+            if (next != null)
+            {
+                b = (int)next.Range.End;
+            }
+            return Batch("Xóa đường kẻ", delegate
+            {
+                int num = 0;
+                IEnumerable<object> paragraphs = Paragraphs(doc.Range(a, b));
+                List<object> items = Enumerable.ToList(paragraphs);
+                // Walk backwards so deleting a paragraph never shifts the ones still to be
+                // visited.
+                for (int i = items.Count - 1; i >= 0; i--)
+                {
+                    dynamic para = items[i];
+                    if (IsRuleParagraph(para))
+                    {
+                        // Read the neighbour and spacing before the paragraph is deleted or
+                        // shrunk.
+                        dynamic previous = para.Previous();
+                        float spaceAfter = (float)para.SpaceAfter;
+                        // A cell's final paragraph cannot be deleted, so it is flattened to 1pt
+                        // instead.
+                        if (LastInCell(para.Range))
+                        {
+                            para.Borders.Enable = 0;
+                            para.Range.Font.Size = 1;
+                            para.SpaceBefore = 0;
+                            para.SpaceAfter = 0;
+                            para.LineSpacingRule = 4;
+                            para.LineSpacing = 1f;
+                        }
+                        else
+                        {
+                            para.Range.Delete();
+                        }
+                        // Khoảng cách sau đoạn nên được giữ nguyên để tránh thay
+                        // đổi toàn bộ độ dày giữa các dòng/đoạn chỉ vì xóa đường kẻ.
+                        if (previous != null)
+                        {
+                            previous.SpaceAfter = spaceAfter;
+                            previous.KeepWithNext = 0;
+                        }
+                        num++;
+                        continue;
+                    }
+                    // -3 is the bottom border; each one cleared counts as one removal.
+                    if ((int)para.Borders.Item(-3).LineStyle != 0)
+                    {
+                        para.Borders.Item(-3).LineStyle = 0;
+                        num++;
+                    }
+                }
+                // Shapes are 1-based; counting down keeps indices valid after deletes.
+                for (int num2 = (int)doc.Shapes.Count; num2 >= 1; num2--)
+                {
+                    dynamic shape = doc.Shapes.Item(num2);
+                    try
+                    {
+                        // Type 9 is a line shape.
+                        if ((int)shape.Type != 9)
+                        {
+                            continue;
+                        }
+                        // A shape whose properties throw is skipped without aborting the rest.
+                        int num4 = (int)shape.Anchor.Start;
+                        if (num4 >= a && num4 <= b)
+                        {
+                            shape.Delete();
+                            num++;
+                        }
+                    }
+                    catch
+                    {
+                    }
+                }
+                return num;
+            });
+        }
+    }
+}
