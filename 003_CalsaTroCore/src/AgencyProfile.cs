@@ -43,7 +43,7 @@ namespace CalsaTro.Core
         [DataMember, DisplayName("Họ và tên")] public string FullName { get; set; } = "";
         System.Collections.Generic.List<string> recipients;
         /// <summary>Nơi nhận riêng của người ký; empty means the two default lines.</summary>
-        [DataMember, DisplayName("Nơi nhận")] public System.Collections.Generic.List<string> Recipients { get => recipients ?? (recipients = new List<string>()); set => recipients = value; }
+        [DataMember, DisplayName("Nơi nhận")] public System.Collections.Generic.List<string> Recipients { get => recipients ?? (recipients = new System.Collections.Generic.List<string>()); set => recipients = value; }
 
         public SignerProfile Copy() => (SignerProfile)MemberwiseClone();
         public override string ToString() => string.IsNullOrWhiteSpace(Alias) ? FullName : Alias;
