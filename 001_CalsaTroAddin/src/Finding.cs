@@ -4,6 +4,8 @@ using System.Windows.Forms;
 
 namespace CalsaTro.Addin
 {
+    enum Level { Ok, Info, Warning, Error, Fixed }
+
     sealed class Finding
     {
         public Level Level;
