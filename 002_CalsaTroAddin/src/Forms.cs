@@ -49,6 +49,25 @@ namespace CalsaTro.Addin
     /// <summary>The report dialog and the status strip shared by the result cards.</summary>
     sealed class ReportForm : KsDialog
     {
+        public ReportForm(string caption, string text, string heading, string subtitle)
+            : base(caption, heading, subtitle, 680, 10)
+        {
+            // A report with no "✗" line passed every check.
+            int bad = text.Split('\n').Count(l => l.TrimStart().StartsWith("✗"));
+            Body.Controls.Add(StatusStrip(Body.Width, bad == 0, bad == 0 ? "Không phát hiện vấn đề nào." : bad + " điểm cần xem lại."));
+            var card = new Card() { Left = 0, Top = 56, Width = Body.Width, Height = 300 };
+            card.Controls.Add(new TextBox
+            {
+                Left = 12, Top = 10, Width = card.Width - 24, Height = card.Height - 20, Multiline = true, ReadOnly = true,
+                BorderStyle = BorderStyle.None, BackColor = Color.White, ForeColor = Theme.Text, Font = Theme.Body,
+                ScrollBars = ScrollBars.Vertical, Text = text.Replace("\r\n", "\n").Replace("\n", "\r\n")
+            });
+            Body.Controls.Add(card);
+            SetBodyHeight(680, card.Bottom);
+            var ok = AddButton("Đóng", ButtonKind.Primary, delegate { DialogResult = DialogResult.OK; });
+            AcceptButton = ok; CancelButton = ok;
+        }
+
         internal static Control StatusStrip(int width, bool ok, string text)
         {
             return new Card(null, ok ? Theme.SuccessLight : Theme.WarningLight)
@@ -147,6 +166,47 @@ namespace CalsaTro.Addin
         readonly ComboBox type, agency, signer;
         readonly InputBox summary, recipient;
         readonly CheckBox cHeader, cTitle, cSign;
+
+        public InsertForm(Settings s, RulePack pack, InsertMode mode, string title)
+            : base(title, title + " " + (mode == InsertMode.Signature ? "chữ ký" : mode == InsertMode.Title ? "tên loại và trích yếu" : "thể thức văn bản"),
+                   "Thông tin lấy từ cơ quan và người ký đã lưu; có thể chọn lại trước khi chèn.", 620, 10)
+        {
+            int W = Body.Width, half = (W - 14) / 2;
+            var doc = new Card("Văn bản") { Left = 0, Top = 0, Width = W };
+            int y = doc.Top0;
+            doc.Controls.Add(Lbl("Loại văn bản", 14, y, W - 28, null, Theme.TextSecondary, 20));
+            type = Combo(14, y + 21, W - 28, pack.DocTypes.Cast<object>().ToArray());
+            if (type.Items.Count > 0) type.SelectedIndex = 0;
+            doc.Controls.Add(type);
+            y += 59;
+            summary = Ui.Field(doc, "Trích yếu nội dung", "", 14, ref y, W - 28);
+            recipient = Ui.Field(doc, "Kính gửi (công văn)", "", 14, ref y, W - 28);
+            doc.Height = y;
+            Body.Controls.Add(doc);
+
+            var who = new Card("Cơ quan và người ký") { Left = 0, Top = doc.Bottom + 12, Width = W };
+            y = who.Top0;
+            who.Controls.Add(Lbl("Cơ quan ban hành", 14, y, half - 14, null, Theme.TextSecondary, 20));
+            who.Controls.Add(Lbl("Người ký", half + 14, y, half - 28, null, Theme.TextSecondary, 20));
+            agency = Combo(14, y + 21, half - 14, s.Agencies.Cast<object>().ToArray());
+            signer = Combo(half + 14, y + 21, half - 28, s.Signers.Cast<object>().ToArray());
+            if (agency.Items.Count > 0) agency.SelectedItem = s.Agency;
+            if (signer.Items.Count > 0) signer.SelectedItem = s.Signer;
+            who.Controls.AddRange(new Control[] { agency, signer });
+            who.Height = y + 66;
+            Body.Controls.Add(who);
+
+            y = who.Bottom + 12;
+            cHeader = Check("Phần đầu văn bản", 0, y, 190, mode == InsertMode.All);
+            cTitle = Check("Tên loại, trích yếu", 200, y, 190, mode != InsertMode.Signature);
+            cSign = Check("Chữ ký, nơi nhận", 400, y, W - 400, mode != InsertMode.Title);
+            Body.Controls.AddRange(new Control[] { cHeader, cTitle, cSign });
+            SetBodyHeight(620, y + 26);
+
+            var cancel = AddButton("Hủy", ButtonKind.Secondary, delegate { DialogResult = DialogResult.Cancel; });
+            var ok = AddButton("Chèn", ButtonKind.Primary, delegate { DialogResult = DialogResult.OK; });
+            AcceptButton = ok; CancelButton = cancel;
+        }
 
         public DocType DocType { get { return (DocType)type.SelectedItem; } }
         /// <summary>

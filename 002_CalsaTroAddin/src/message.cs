@@ -12,6 +12,8 @@ namespace CalsaTro.Addin
         private readonly string glyph;
         private readonly Color back, fore;
 
+        public Badge(string glyph, Color back) : this(glyph, back, Color.White, 24) { }
+
         public Badge(string glyph, Color back, Color fore, int size = 44)
         {
             this.glyph = glyph;
