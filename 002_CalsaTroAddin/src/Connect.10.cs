@@ -97,7 +97,8 @@ namespace CalsaTro.Addin
             // Counts every hop_*.png in the folder, including any files already there before this
             // call.
             log.AppendLine("Chụp hộp thoại: " + Directory.GetFiles(folder, "hop_*.png").Length + " ảnh; mẫu chính tả: " + sample.Count + " lỗi");
-            log.AppendLine(string.Join("; ", new[] { Xml("Ribbon", GetRibbonXml), Xml("Thư viện", () => LibraryRibbonXml(false)), Xml("Của tôi", () => MyTemplatesRibbonXml(false)), Xml("Tạo văn bản", () => CreateDocRibbonXml(false)), Xml("Tạo văn bản (Home)", () => CreateDocRibbonXml(true)), Xml("Cơ quan", () => OrgCustomXml(false)), Xml("Người ký", () => SignerCustomXml(false)), Xml("Tên loại", () => TypeCustomXml(false)) }));
+            var sc = new Scenario { owner = this };
+            log.AppendLine(string.Join("; ", new[] { Xml("Ribbon", sc.CustomUI), Xml("Thư viện", sc.LibraryMenu), Xml("Của tôi", sc.MyTemplates), Xml("Tạo văn bản", sc.CreateMenu), Xml("Tạo văn bản (Home)", sc.HeaderCreateMenu), Xml("Cơ quan", sc.AgenciesMenu), Xml("Người ký", sc.SignersMenu), Xml("Tên loại", sc.TitleMenu) }));
 
             // Not wrapped like the checks above, so malformed markup here throws to the caller.
             var docRibbon = XDocument.Parse(GetCustomUI("Microsoft.Word.Document"));

@@ -27,19 +27,19 @@ namespace CalsaTro.Addin
             int n = (int)((dynamic)doc).ComputeStatistics(2);
             var o = new PageNumberOptions();
 
-            log.AppendLine("Số trang từ đầu: " + ops.Batch("t", () => RenderPages(doc)) + " → " + ActivePageFieldCount(doc));
+            log.AppendLine("Số trang từ đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc());
 
             o = new PageNumberOptions { Mode = PageNumberMode.FromPage, StartPage = 3, StartNumber = 1, Position = NumberPosition.BottomRight };
-            log.AppendLine("Bỏ qua 2 trang đầu: " + ops.Batch("t", () => RenderPages(doc)) + " → " + ActivePageFieldCount(doc)
+            log.AppendLine("Bỏ qua 2 trang đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc()
                 + string.Format("; số trang {0} → {1}", n, (int)((dynamic)doc).ComputeStatistics(2)));
 
             o = new PageNumberOptions { Mode = PageNumberMode.TwoSections, FrontEndPage = 2, FrontStyle = PageNumberStyle.RomanLower, BackStyle = PageNumberStyle.Arabic, BackStart = 1, Position = NumberPosition.BottomCenter };
-            string box = ops.Batch("t", () => RenderPages(doc)) + " → " + ActivePageFieldCount(doc);
+            string box = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc();
             log.AppendLine("Hai phần (i, ii | 1, 2...): " + box + string.Format("; số trang {0}", (int)((dynamic)doc).ComputeStatistics(2)));
             doc.SaveAs2(Path.Combine(folder, "so_trang_hai_phan.docx"));
             // Format 17 exports as PDF.
             doc.ExportAsFixedFormat(Path.Combine(folder, "so_trang_hai_phan.pdf"), 17);
-            log.AppendLine("Bỏ đánh số: " + ops.RemovePageNumbers() + " → " + ActivePageFieldCount(doc));
+            log.AppendLine("Bỏ đánh số: " + ops.RemovePageNumbers() + " → " + new ao { doc = doc }.uc());
             // Close(0) discards changes; the saved copies above were already written.
             doc.Close(0);
 
@@ -50,7 +50,7 @@ namespace CalsaTro.Addin
             int n2 = (int)((dynamic)doc).ComputeStatistics(2);
             ops = new WordOps(app, s);
             o = new PageNumberOptions { Mode = PageNumberMode.FromPage, StartPage = 3, StartNumber = 1 };
-            string basePage = ops.Batch("t", () => RenderPages(doc));
+            string basePage = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o));
             // Information(3) gives the physical page where this section's first character sits.
             // The report expects it to be the start page, 3.
             var last = ((dynamic)doc).Sections[(int)((dynamic)doc).Sections.Count];

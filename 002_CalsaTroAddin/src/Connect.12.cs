@@ -65,7 +65,7 @@ namespace CalsaTro.Addin
             paras.Add(body);
             paras.Add("TÀI LIỆU THAM KHẢO");
             paras.Add("1. Luật Tổ chức Viện kiểm sát nhân dân năm 2014.");
-            FillDoc(doc, paras);
+            WriteBodyDocument(doc, paras, body);
 
             var dets = TocDetector.Detect(ops.CollectTocParagraphs());
             log.AppendLine("Đề mục nhận diện: " + string.Join(" | ", dets.Select(e => e.Level + ":" + e.Text)));
@@ -103,7 +103,7 @@ namespace CalsaTro.Addin
                 + ((string)doc.TablesOfContents[1].Range.Text).Contains("Tổng kết công tác"));
 
             // 4) Xóa tất cả mục lục
-            int removed = ops.RemoveAllTocs();
+            bool removed = ops.RemoveAllTocs();
             log.AppendLine($"Xóa mục lục: {removed}; còn {(int)doc.TablesOfContents.Count} mục lục; đoạn đầu: '{((string)doc.Paragraphs[1].Range.Text).Trim()}'");
             // Close(0) discards changes, so the saved copies keep the state from before the
             // rebuild and removal.
@@ -134,7 +134,7 @@ namespace CalsaTro.Addin
             qp.Add("Điều 4. Phân công nhiệm vụ");
             qp.Add(body);
             qp.Add("Điều 5. Quy chế này có hiệu lực kể từ ngày ký.");
-            FillDoc(doc2, qp);
+            WriteBodyDocument(doc2, qp, body);
             var ops2 = new WordOps(app, s);
             var dets2 = TocDetector.Detect(ops2.CollectTocParagraphs());
             log.AppendLine("Quy chế, đề mục: " + string.Join(" | ", dets2.Select(e => e.Level + ":" + e.Text)));

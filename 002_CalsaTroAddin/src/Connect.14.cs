@@ -6,6 +6,8 @@ namespace CalsaTro.Addin
     {
         private sealed partial class ao
         {
+            public dynamic doc;
+
             internal string uc()
             {
                 // Word's "active end page number" information item.

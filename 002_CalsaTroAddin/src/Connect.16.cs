@@ -11,6 +11,8 @@ namespace CalsaTro.Addin
         private sealed partial class ap
         {
             private const int WdFieldTOCEntry = 9;
+            public object d;
+            public object q;
 
             internal bool IsYearSummaryTitle(int i)
             {

@@ -11,6 +11,8 @@ namespace CalsaTro.Addin
     {
         private sealed partial class Bookmark
         {
+            public dynamic doc;
+
             internal int SectionOrientation(int i)
             {
                 // Word's Sections collection is 1-based, so i runs from 1 to the section count;

@@ -46,19 +46,20 @@ namespace CalsaTro.Addin {
         {
             var pack = RulePack.Detect((string)ops.Doc.Content.Text);
             var paras = Busy(owner, "Nhận diện thể thức văn bản",
-                () => { try { return ops.ReadParagraphs(); } catch { return new List<DocParagraph>(); } });
+                () => { try { return ops.CollectParagraphs(true); } catch { return new List<DocParagraph>(); } });
             var roles = RoleDetector.Detect(paras);
+            var lookup = new ParagraphRoleLookup { ops = ops, paras = paras, roles = roles };
             // Cỡ chữ và lề theo bộ quy tắc vừa nhận diện.
             var s = settings.Clone();
             s.RulePackId = pack.Id;
             var pp = s.Pack;
             var rows = new List<KeyValuePair<string, string>>();
-            rows.Add(new KeyValuePair<string, string>("Cơ quan ban hành:", roles.ContainsKey("co_quan_ban_hanh") ? roles["co_quan_ban_hanh"] : null));
-            rows.Add(new KeyValuePair<string, string>("Số ký hiệu:", roles.ContainsKey("so_ky_hieu") ? roles["so_ky_hieu"] : null));
+            rows.Add(new KeyValuePair<string, string>("Cơ quan ban hành:", lookup.FindTextByRole("co_quan_ban_hanh")));
+            rows.Add(new KeyValuePair<string, string>("Số ký hiệu:", lookup.FindTextByRole("so_ky_hieu")));
             // With no explicit document type but a dispatch summary present, the type is shown as
             // "Công văn".
-            rows.Add(new KeyValuePair<string, string>("Tên loại văn bản:", roles.ContainsKey("ten_loai") ? roles["ten_loai"]
-                : (roles.ContainsKey("trich_yeu_cong_van") ? "Công văn" : null)));
+            rows.Add(new KeyValuePair<string, string>("Tên loại văn bản:", lookup.FindTextByRole("ten_loai")
+                ?? (lookup.FindTextByRole("trich_yeu_cong_van") != null ? "Công văn" : null)));
             rows.Add(new KeyValuePair<string, string>("Cỡ chữ và giãn dòng:", string.Format("Phông {0} {1:0.#} pt, giãn dòng {2:0.##}, cách đoạn {3:0.#} pt",
                 pp.FontName, pp.BodyFontPt, pp.LineSpacing, pp.SpaceBeforePt)));
             rows.Add(new KeyValuePair<string, string>("Căn lề khổ A4:", string.Format("Trên {0:0.#}, dưới {1:0.#}, trái {2:0.#}, phải {3:0.#} mm",

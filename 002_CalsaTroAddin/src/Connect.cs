@@ -71,10 +71,10 @@ namespace CalsaTro.Addin
         }
 
         // Application as late-bound object.
-        private object app;
+        private dynamic app;
         private object appObject;
 
-        private object ribbon;         // IRibbonUI (CustomUI ribbon), handed to us OnLoad
+        private dynamic ribbon;        // IRibbonUI (CustomUI ribbon), handed to us OnLoad
         private SettingsStore store;
         private SpellChecker checker;
         private bool started;

@@ -9,7 +9,7 @@ namespace CalsaTro.Addin
     {
         public const string ProgId = "CalsaTro.Connect";
 
-        static string LogPath
+        internal static string LogPath
         {
             get
             {

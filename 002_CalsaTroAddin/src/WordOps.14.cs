@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace CalsaTro.Addin
 {
-    internal sealed class WordOps
+    internal sealed partial class WordOps
     {
         /// <summary>
         /// Fonts used in a range (Font.Name; mixed → fonts of all words/characters).

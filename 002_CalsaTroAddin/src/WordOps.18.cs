@@ -64,7 +64,7 @@ namespace CalsaTro.Addin
         public int ConvertTcvn3()
         {
             dynamic doc = Doc;
-            return Batch<int>("TCVN3, VNI → Unicode", () => Converter.Open(doc).ConvertAllToUnicode());
+            return Batch<int>("TCVN3, VNI → Unicode", () => new BatchConvertScope { owner = this, doc = doc }.Run());
         }
     }
 }

@@ -6,8 +6,6 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private readonly RulePack pack;
-
         // Header, title, addressees, body and signature, each placed after the previous block.
         private void Layout(dynamic doc, DocType type, DocInfo info, DocDraft d)
         {

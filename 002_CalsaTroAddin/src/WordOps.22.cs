@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CalsaTro.Core;
-using CalsaTro.Models;
 
 namespace CalsaTro.Addin
 {

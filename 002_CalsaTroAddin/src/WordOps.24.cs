@@ -4,8 +4,6 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private readonly dynamic app;
-
         private object EmptyParagraphAtSelection(dynamic doc)
         {
             // Paragraph tại vị trí con trỏ

@@ -5,8 +5,6 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private readonly RulePack pack;
-
         private object EmptyParagraphAtStart(dynamic doc)
         {
             dynamic paras = doc.Paragraphs;

@@ -15,8 +15,8 @@ namespace CalsaTro.Addin
         private bool ApplyRole(object p, string role)
         {
             dynamic r = ((dynamic)p).Range;
-            bool inTable = this.InTable(r);
-            string text = this.CleanText(r);
+            bool inTable = InTable(r);
+            string text = CleanText(r);
             // Whitespace-only paragraphs are left untouched.
             if (text.Trim().Length == 0) return false;
             int cs = 1;

@@ -8,13 +8,6 @@ namespace CalsaTro.Addin
     /// <summary>Thao tác trên tài liệu Word.</summary>
     internal sealed partial class WordOps
     {
-        readonly RulePack pack;
-        public dynamic Doc { get; }
-        public static readonly string[][] CopyKinds = new[] {
-            new[] {"BẢN SAO", "BS"},
-            new[] {"BẢN SAO Y BẢN CHÍNH", "SY"},
-            new[] {"BẢN TRÍCH SAO", "TS"}
-        };
         public void InsertCopyBlock(int kind, AgencyProfile ag, SignerProfile signer)
         {
             dynamic d = Doc;
@@ -32,7 +25,7 @@ namespace CalsaTro.Addin
                 at = AppendEmptyParagraph(d, InsertLines(d, at, new List<Line> { th }, w));
                 string agencyName = Upper(ag.AgencyName);
                 // A blank or missing prefix falls back to "...", so copy kind 0 prints "Số:
-                // /BS-...".
+                // /SY-...".
                 string prefix = string.IsNullOrWhiteSpace(ag.CodePrefix) ? "..." : ag.CodePrefix.Trim();
                 var left = new List<Line> { Line.T(agencyName, pack.AgencyPt, true, false, 1, 0), Line.Rule(agencyName, pack.AgencyPt, true, 0.4), Line.T("Số:      /" + abbr + "-" + prefix, pack.NumberPt, false, false, 1, 6) };
                 var right = new List<Line> { Line.T(title, pack.TitlePt, true, false, 1, 0), Line.T(DateLine(ag), pack.DatePt, false, true, 1, 6) };

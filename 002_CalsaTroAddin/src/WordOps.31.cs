@@ -2,7 +2,7 @@ using System;
 
 namespace CalsaTro.Addin
 {
-    internal sealed class WordOps
+    internal sealed partial class WordOps
     {
         private object EmptyParagraphAfter(dynamic d, dynamic table)
         {

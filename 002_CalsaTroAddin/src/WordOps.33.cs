@@ -7,11 +7,6 @@ namespace CalsaTro.Addin
     /// </summary>
     internal sealed partial class WordOps
     {
-        private readonly dynamic app;
-        private readonly RulePack pack;
-
-        public object Doc { get; }
-
         /// <summary>
         /// Chèn trang NGANG: section break (next page) → khối mới, rồi break thứ hai
         /// ĐẦU khối đó, đổi orientation về Ngang (ở đúng trang trống ấy, nên không

@@ -24,7 +24,7 @@ internal sealed partial class WordOps
                     continue;
                 // Only applying a mark skips these lines and counts them; removal still strips
                 // bullets from them.
-                if (mark.Length > 0 && TextTools.IsHeading(text, (int)r.Font.Bold) == -1)
+                if (mark.Length > 0 && TextTools.IsHeading(text, (int)r.Font.Bold == -1))
                 {
                     skipped++;
                     continue;

@@ -7,8 +7,6 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private readonly RulePack pack;
-
         private object BodyLines(dynamic doc, dynamic at, List<BodyLine> body)
         {
             float cw = ContentWidth(doc);

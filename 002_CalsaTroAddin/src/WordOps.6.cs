@@ -13,7 +13,7 @@ namespace CalsaTro.Addin {
 
         public RulePack Pack { get { return pack; } }
 
-        public object Doc {
+        public dynamic Doc {
             get {
                 if ((int)app.Documents.Count == 0)
                     throw new UserMessage("Chưa có văn bản nào đang mở.");

@@ -10,11 +10,10 @@ namespace CalsaTro.Addin
     /// </summary>
     internal sealed partial class WordOps
     {
-        private readonly RulePack pack;
-
         /// <summary>Paragraph-format helper: applies font, case, alignment and indent settings.</summary>
-        private void pj(double size, bool bold, bool italic, [Optional] int? align, [Optional, DefaultParameterValue(false)] bool upper, [Optional, DefaultParameterValue(false)] bool keepIndent, ref hk a)
+        private void pj(double size, bool bold, bool italic, [Optional] int? align, [Optional, DefaultParameterValue(false)] bool upper, [Optional, DefaultParameterValue(false)] bool keepIndent, ref object p)
         {
+            var a = new hk { p = p, r = ((dynamic)p).Range };
             a.r.Font.Name = pack.FontName;
             a.r.Font.Size = (float)size;
             a.r.Font.Bold = bold ? 1 : 0;

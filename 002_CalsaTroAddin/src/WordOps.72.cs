@@ -8,10 +8,13 @@ namespace CalsaTro.Addin
     {
         private sealed partial class BatchConvertScope
         {
+            internal WordOps owner;
+            internal dynamic doc;
+
             internal int Run()
             {
                 var fonts = ((HashSet<string>)owner.CollectFonts(doc.Content))
-                                  .Where(f => !Tcvn3.IsUpperFont(f))
+                                  .Where(f => Tcvn3.IsTcvn3Font(f) || Vni.IsVniFont(f))
                                   .ToList();
                 foreach (var font in fonts)
                 {
@@ -46,7 +49,7 @@ namespace CalsaTro.Addin
                     while (guard < 100000 && (bool)fullFind.Execute())
                     {
                         if (upper)
-                            range.Font.Case = 1;
+                            range.Case = 1;
                         range.Font.Name = owner.pack.FontName;
                         // Collapsing to the end makes the next Execute search past this match; the
                         // guard caps the loop at 100000 matches.

@@ -11,7 +11,7 @@ namespace CalsaTro.Addin
             {
                 dynamic r = p.Range;
                 // A whitespace-only paragraph can still qualify; any visible text rules it out.
-                if (this.CleanText(r).Trim().Length > 0) return false;
+                if (CleanText(r).Trim().Length > 0) return false;
 
                 // 외곽 테두리(위/아래) 선 스타일
                 bool top = (int)p.Borders.Item(-1).LineStyle != 0;    // wdBorderTop
