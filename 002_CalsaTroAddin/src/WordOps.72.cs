@@ -21,7 +21,7 @@ namespace CalsaTro.Addin
                     var upper = Tcvn3.IsUpperFont(font);
                     var pairs = Vni.IsVniFont(font)
                         ? Vni.Replacements.ToList()
-                        : Tcvn3.Pairs.Select(p => new KeyValuePair<string, string>(p.Key.ToString(), p.Value.ToString()))
+                        : Tcvn3.Pairs.Select(p => new KeyValuePair<string, string>(p.Key.ToString(), Tcvn3.ConvertChar(p.Key, upper).ToString()))
                                      .ToList();
                     foreach (var p in pairs)
                     {
