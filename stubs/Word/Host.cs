@@ -21,7 +21,6 @@ namespace WordStandIn
     {
         public string Id { get; set; }
         public string Tag { get; set; }
-        public object Context { get; set; }
     }
 
     /// <summary>The ribbon handed to customUI's onLoad (Office's IRibbonUI).</summary>
@@ -407,14 +406,19 @@ namespace WordStandIn
                 }
                 Text = doc.Name + " - Word";
                 text = new string(((string)doc.Content.Text).Select(ViewChar).ToArray());
+                // Paragraph marks keep the view's own font: Normal's, as in Word. (Mono's RichTextBox lays
+                // lines out wrongly when a line break's font differs much from its line's.)
+                dynamic normal = doc.Styles.Item(-1).Font;
+                view.Font = new System.Drawing.Font((string)normal.Name, (float)normal.Size);
                 view.Text = text;
                 for (dynamic p = doc.Paragraphs.First; p != null; p = p.Next())
                 {
                     int a = p.Range.Start, b = p.Range.End;
                     int align = (int)p.Alignment;
+                    Runs(doc, a, b);
+                    // Set after the fonts: setting the alignment makes Mono's RichTextBox lay its lines out again.
                     view.Select(a, b - a);
                     view.SelectionAlignment = align == 1 ? HorizontalAlignment.Center : align == 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left;
-                    Runs(doc, a, b);
                 }
                 int start = app.Selection.Start, end = app.Selection.End;
                 view.Select(start, end - start);
