@@ -103,15 +103,15 @@ namespace CalsaTro.Tests
 
         private void Poll()
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-            {
-                if (f.InvokeRequired || !f.Visible || !f.Modal || seen.Contains(f)) continue;
-                seen.Add(f);
-                string type = f.GetType().Name;
-                Shown.Add(type + ": " + Texts(f));
-                if (answers.Count > 0 && answers.Peek().Key == type) answers.Dequeue().Value(f);
-                else f.Close();
-            }
+            // Only the newest dialog is answered, and outside this tick: an answer that opens
+            // another dialog runs that dialog's loop, in which this timer must tick again.
+            Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => !x.InvokeRequired && x.Visible && x.Modal);
+            if (f == null || seen.Contains(f)) return;
+            seen.Add(f);
+            string type = f.GetType().Name;
+            Shown.Add(type + ": " + Texts(f));
+            Action<Form> act = answers.Count > 0 && answers.Peek().Key == type ? answers.Dequeue().Value : x => x.Close();
+            f.BeginInvoke(new Action(() => act(f)));
         }
 
         private static void Assert(bool ok, string message) { if (!ok) throw new InvalidOperationException(message); }
