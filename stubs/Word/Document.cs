@@ -85,6 +85,7 @@ namespace WordStandIn
         internal SectData LastSect;
         internal Dictionary<string, Range> Marks = new Dictionary<string, Range>();
         internal List<TocData> Tocs = new List<TocData>();
+        internal List<Comment> Notes = new List<Comment>();
         internal Dictionary<int, StyleData> StyleMap;
         internal readonly Selection Selection;
         internal int Version;
@@ -131,9 +132,9 @@ namespace WordStandIn
         public Bookmarks Bookmarks => new Bookmarks(this);
         public Styles Styles => new Styles(this);
         public CountOnly Shapes => new CountOnly(0);
-        public CountOnly Comments => new CountOnly(0);
-        public void DeleteAllComments() { }
-        public void ConvertNumbersToText() { }
+        public Comments Comments => new Comments(this);
+        public void DeleteAllComments() { Notes.Clear(); Touch(); }
+        public void ConvertNumbersToText() => ListFormat.ToText(Main, Enumerable.Range(0, Main.ParaCount));
 
         /// <summary>2: the page count of the stand-in's page estimate.</summary>
         public int ComputeStatistics(int Statistic, object IncludeFootnotesAndEndnotes = null)

@@ -45,6 +45,7 @@ namespace WordStandIn
         {
             foreach (var k in Marks.Where(m => m.Value == r).Select(m => m.Key).ToList()) Marks.Remove(k);
             Tocs.RemoveAll(t => t.R == r);
+            Notes.RemoveAll(c => c.At == r);
         }
 
         internal IEnumerable<Field> TocFields()
@@ -262,7 +263,7 @@ namespace WordStandIn
         }
 
         // ---- the stand-in's file: styles, stories (text, formatting runs, marks, fields), sections,
-        //      tables, bookmarks, tables of contents. One line per item, values escaped. ----------------
+        //      tables, bookmarks, tables of contents, comments. One line per item, values escaped. ----------------
 
         internal string Save()
         {
@@ -274,6 +275,7 @@ namespace WordStandIn
             WriteSect(w, LastSect, ids);
             foreach (var m in Marks) w.Append("B\t" + Esc(m.Key) + "\t" + m.Value.start + "\t" + m.Value.end + "\n");
             foreach (var t in Tocs) w.Append("C\t" + t.R.start + "\t" + t.R.end + "\t" + Bag(t) + "\n");
+            foreach (var c in Notes) w.Append("N\t" + c.At.start + "\t" + c.At.end + "\t" + Esc(c.Note) + "\n");
             return w.ToString();
         }
 
@@ -326,11 +328,13 @@ namespace WordStandIn
             LastSect = ReadSect(lines, ref at, tds);
             Marks.Clear();
             Tocs.Clear();
+            Notes.Clear();
             for (; at < lines.Length && lines[at].Length > 0; at++)
             {
                 var f = lines[at].Split('\t');
                 var r = new Range(Main, int.Parse(f[f[0] == "B" ? 2 : 1]), int.Parse(f[f[0] == "B" ? 3 : 2]));
                 if (f[0] == "B") { r.Tag = Unesc(f[1]); Marks[Unesc(f[1])] = r; }
+                else if (f[0] == "N") { r.Tag = "Comment"; Notes.Add(new Comment(r, Unesc(f[3]))); }
                 else { var t = new TocData { R = r }; Unbag(t, f[3]); r.Tag = "TOC"; Tocs.Add(t); }
             }
             Touch();

@@ -52,7 +52,7 @@ namespace WordStandIn
         public Cells Cells => new Cells(St, () => Cells.In(St, start, end));
         public Fields Fields => new Fields(St, () => (start, end));
         public Find Find => find ?? (find = new Find(this));
-        public ListFormat ListFormat => new ListFormat();
+        public ListFormat ListFormat => new ListFormat(this);
         public Borders Borders => new Borders(St.Doc, () => St.ParasIn(start, end).Select(i => St.Pf(i).B).ToList(), 4);
         public CountOnly InlineShapes => new CountOnly(0);
         public CountOnly ShapeRange => new CountOnly(0);
@@ -420,16 +420,43 @@ namespace WordStandIn
         public void Add(float Position, int Alignment = 0, int Leader = 0) { foreach (var p in targets()) p.Tabs.Add(new[] { Position, Alignment, Leader }); doc.Touch(); }
     }
 
-    /// <summary>The stand-in makes no list numbering.</summary>
+    /// <summary>Simple numbering only ("1.", "2." …), held by the paragraph mark as ListType 3 (wdListSimpleNumbering).
+    /// A list is a run of numbered paragraphs: a paragraph without numbering ends it, the next run starts at 1.</summary>
     public class ListFormat
     {
-        public int ListType => 0;
-        public string ListString => "";
-        public void RemoveNumbers() { }
-        public void ConvertNumbersToText() { }
+        private readonly Range r;
+
+        internal ListFormat(Range r) { this.r = r; }
+
+        private int[] Paras => r.St.ParasIn(r.start, r.end);
+
+        public int ListType => Type(r.St, Paras[0]);
+        public string ListString => Label(r.St, Paras[0]);
+        public void ApplyNumberDefault() { foreach (int i in Paras) r.St.Pf(i).V["ListType"] = 3; r.St.Doc.Touch(); }
+        public void RemoveNumbers() { foreach (int i in Paras) r.St.Pf(i).V.Remove("ListType"); r.St.Doc.Touch(); }
+        public void ConvertNumbersToText() => ToText(r.St, Paras);
+
+        private static int Type(Story st, int i) => st.Pf(i).V.TryGetValue("ListType", out var v) ? (int)v : 0;
+
+        private static string Label(Story st, int i)
+        {
+            if (Type(st, i) == 0) return "";
+            int n = 1;
+            while (i - n >= 0 && Type(st, i - n) != 0) n++;
+            return n + ".";
+        }
+
+        /// <summary>Each numbered paragraph gets its number and a tab as text, and loses the numbering.</summary>
+        internal static void ToText(Story st, IEnumerable<int> paras)
+        {
+            var todo = paras.Where(i => Type(st, i) != 0).Select(i => new { i, label = Label(st, i) }).ToList();
+            for (int k = todo.Count - 1; k >= 0; k--) st.Replace(st.ParaStart(todo[k].i), st.ParaStart(todo[k].i), todo[k].label + "\t");
+            foreach (var t in todo) st.Pf(t.i).V.Remove("ListType");
+            st.Doc.Touch();
+        }
     }
 
-    /// <summary>Inline shapes, shapes, hyperlinks and comments: only counted; the stand-in makes none
+    /// <summary>Inline shapes, shapes and hyperlinks: only counted; the stand-in makes none
     /// (hyperlinks are a table of contents' entries).</summary>
     public class CountOnly
     {

@@ -1,6 +1,6 @@
 // Stand-in for Microsoft Word's object model, for running and testing the CALSATRO add-in without
 // Word: sections (split at section-break characters, each with its page setup, headers, footers and
-// page numbering), fields kept outside the text, bookmarks, styles and tables of contents.
+// page numbering), fields kept outside the text, bookmarks, comments, styles and tables of contents.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -244,6 +244,32 @@ namespace WordStandIn
         public int Start => doc.Marks[Name].start;
         public int End => doc.Marks[Name].end;
         public void Delete() { doc.Marks.Remove(Name); doc.Touch(); }
+    }
+
+    public class Comments
+    {
+        private readonly Document doc;
+
+        internal Comments(Document doc) { this.doc = doc; }
+
+        public int Count => doc.Notes.Count;
+
+        /// <summary>A comment on the range's text; deleting all of that text deletes the comment.</summary>
+        public Comment Add(Range Range, object Text = null)
+        {
+            var c = new Comment(new Range(Range.St, Range.start, Range.end) { Tag = "Comment" }, Convert.ToString(Text ?? ""));
+            doc.Notes.Add(c);
+            doc.Touch();
+            return c;
+        }
+    }
+
+    public class Comment
+    {
+        internal readonly Range At;      // the commented text, live
+        internal readonly string Note;
+
+        internal Comment(Range at, string note) { At = at; Note = note; }
     }
 
     internal sealed class StyleData { public string Name; public FontFmt F = FontFmt.Empty; public ParaFmt P = new ParaFmt(); }
