@@ -74,11 +74,12 @@ namespace CalsaTro.Addin
         {
             float width = ContentWidth(doc);
             IList<string> actual = recipients;
-            // Only a null list falls back: first to the signer's own recipients, then to the two
-            // default entries. A list passed in, even an empty one, is used as given.
+            // Only a null list falls back: first to the signer's own recipients, then to the saved
+            // shared list, then to the two default entries. A list passed in, even an empty one, is
+            // used as given.
             if (recipients == null)
             {
-                if (signer.Recipients.Count == 0)
+                if (signer.Recipients.Count == 0 && s.Recipients.Count == 0)
                 {
                     actual = new List<string>();
                     actual.Add("- Như trên;");
@@ -86,7 +87,7 @@ namespace CalsaTro.Addin
                 }
                 else
                 {
-                    actual = signer.Recipients;
+                    actual = signer.Recipients.Count > 0 ? signer.Recipients : s.Recipients;
                 }
             }
 

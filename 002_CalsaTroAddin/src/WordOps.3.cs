@@ -13,7 +13,7 @@ namespace CalsaTro.Addin
             int start = (int)at.Start;
             if (d.Addressees.Count == 1)
             {
-                var t1 = d.Addressees[0].TrimEnd(';', ',', '.');
+                var t1 = d.Addressees[0].EndsWith("...", StringComparison.Ordinal) ? d.Addressees[0] : d.Addressees[0].TrimEnd(';', ',', '.');
                 if (!t1.EndsWith("...", StringComparison.Ordinal)) t1 += ".";
                 var r = InsertLines(doc, at, new List<Line> { Line.T(label + " " + t1, pack.BodyFontPt, false, false, 1, 12d) }, cw);
                 // The text begins at start, so this range covers only the label.

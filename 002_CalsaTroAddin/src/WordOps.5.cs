@@ -52,7 +52,7 @@ namespace CalsaTro.Addin
             }
             // Standard empty body paragraph as a visual breath between parties and recipients.
             var bodyEmpty = EmptyParagraphAfter(doc, t);
-            InsertLines(doc, bodyEmpty, RecipientLines(d.Recipients), cw);
+            InsertLines(doc, doc.Range((int)bodyEmpty.Start, (int)bodyEmpty.Start), RecipientLines(d.Recipients), cw);
         }
     }
 }
