@@ -367,7 +367,7 @@ namespace WordStandIn
         private void Poll()
         {
             string bar = Convert.ToString(app.StatusBar);
-            if (!string.IsNullOrEmpty(bar) && bar != lastBar) { Status(bar); }
+            if (bar != lastBar) { Status(bar); }
             lastBar = bar;
             if (!ReferenceEquals(Active(), shown)) { Redraw(); }
         }
