@@ -36,6 +36,7 @@ namespace CalsaTro.Tests
         public readonly List<string> Shown = new List<string>();
         private readonly Queue<KeyValuePair<string, Action<Form>>> answers = new Queue<KeyValuePair<string, Action<Form>>>();
         private readonly HashSet<Form> seen = new HashSet<Form>();
+        private readonly List<Exception> failures = new List<Exception>();
         private readonly Timer timer = new Timer { Interval = 50 };
 
         public static readonly string Home = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -111,18 +112,26 @@ namespace CalsaTro.Tests
             string type = f.GetType().Name;
             Shown.Add(type + ": " + Texts(f));
             Action<Form> act = answers.Count > 0 && answers.Peek().Key == type ? answers.Dequeue().Value : x => x.Close();
-            f.BeginInvoke(new Action(() => act(f)));
+            f.BeginInvoke(new Action(() =>
+            {
+                // Under Mono an exception here would be lost: it is kept for Dispose to throw.
+                try { act(f); } catch (Exception e) { failures.Add(e); f.Close(); }
+            }));
         }
 
         private static void Assert(bool ok, string message) { if (!ok) throw new InvalidOperationException(message); }
 
         public void Dispose()
         {
+            // Work the add-in queued for this thread (such as saving settings after start) runs now,
+            // not in the next test.
+            Application.DoEvents();
             timer.Stop();
             timer.Dispose();
             Array custom = null;
             Addin.OnBeginShutdown(ref custom);
             Addin.OnDisconnection(ext_DisconnectMode.ext_dm_HostShutdown, ref custom);
+            if (failures.Count > 0) throw new InvalidOperationException("answer failed: " + failures[0].Message, failures[0]);
             if (answers.Count > 0) throw new InvalidOperationException("dialog never shown: " + answers.Peek().Key);
         }
     }
