@@ -42,7 +42,7 @@ namespace CalsaTro.Core
         [DataMember, DisplayName("Chức vụ")] public string Position { get; set; } = "";
         [DataMember, DisplayName("Họ và tên")] public string FullName { get; set; } = "";
         System.Collections.Generic.List<string> recipients;
-        /// <summary>Nơi nhận riêng của người ký; empty means the two default lines.</summary>
+        /// <summary>Nơi nhận riêng của người ký; empty means the shared list in Settings.Recipients.</summary>
         [DataMember, DisplayName("Nơi nhận")] public System.Collections.Generic.List<string> Recipients { get => recipients ?? (recipients = new System.Collections.Generic.List<string>()); set => recipients = value; }
 
         public SignerProfile Copy() => (SignerProfile)MemberwiseClone();
