@@ -411,15 +411,19 @@ namespace WordStandIn
                 dynamic normal = doc.Styles.Item(-1).Font;
                 view.Font = new System.Drawing.Font((string)normal.Name, (float)normal.Size);
                 view.Text = text;
+                // Alignment is set after the fonts, once for each stretch of paragraphs aligned alike: setting
+                // it makes Mono's RichTextBox lay out the whole view again.
+                int from = 0;
+                HorizontalAlignment last = HorizontalAlignment.Left;
                 for (dynamic p = doc.Paragraphs.First; p != null; p = p.Next())
                 {
                     int a = p.Range.Start, b = p.Range.End;
                     int align = (int)p.Alignment;
+                    HorizontalAlignment now = align == 1 ? HorizontalAlignment.Center : align == 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left;
                     Runs(doc, a, b);
-                    // Set after the fonts: setting the alignment makes Mono's RichTextBox lay its lines out again.
-                    view.Select(a, b - a);
-                    view.SelectionAlignment = align == 1 ? HorizontalAlignment.Center : align == 2 ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+                    if (now != last) { Align(from, a, last); from = a; last = now; }
                 }
+                Align(from, text.Length, last);
                 int start = app.Selection.Start, end = app.Selection.End;
                 view.Select(start, end - start);
                 view.ScrollToCaret();
@@ -449,11 +453,25 @@ namespace WordStandIn
                 Runs(doc, m, b);
                 return;
             }
-            // The paragraph mark is left out: Mono's RichTextBox fails on a selection ending at a line's start.
-            if (text[b - 1] == '\n') { b--; }
-            if (b == a) { return; }
-            view.Select(a, b - a);
-            view.SelectionFont = new System.Drawing.Font(name, size, (bold != 0 ? FontStyle.Bold : 0) | (italic != 0 ? FontStyle.Italic : 0));
+            // Set line by line, marks left out: Mono's RichTextBox fails on a selection that runs over a line break.
+            var font = new System.Drawing.Font(name, size, (bold != 0 ? FontStyle.Bold : 0) | (italic != 0 ? FontStyle.Italic : 0));
+            for (int i = a, j; i < b; i = j + 1)
+            {
+                j = text.IndexOf('\n', i, b - i);
+                j = j < 0 ? b : j;
+                if (j == i) { continue; }
+                view.Select(i, j - i);
+                view.SelectionFont = font;
+            }
+        }
+
+        /// <summary>Alignment of the paragraphs in [a, b); a left stretch that shares no line with the one
+        /// before keeps the view's own.</summary>
+        private void Align(int a, int b, HorizontalAlignment align)
+        {
+            if (b == a || align == HorizontalAlignment.Left && (a == 0 || text[a - 1] == '\n')) { return; }
+            view.Select(a, text[b - 1] == '\n' ? b - a - 1 : b - a);
+            view.SelectionAlignment = align;
         }
 
         /// <summary>A selection made in the view is the document's selection.</summary>
