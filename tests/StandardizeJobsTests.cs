@@ -108,6 +108,20 @@ namespace CalsaTro.Tests
         }
 
         [Fact]
+        public void AutoLeavesTcvn3ForConversion_ThenAutoAgainGivesThePackFont()
+        {
+            using (var w = new Word(Decision.Take(11).Concat(new[] { "Céng hoµ x· héi chñ nghÜa ViÖt Nam." }).Concat(Decision.Skip(11)).ToArray()))
+            {
+                Para(w, "Céng").Range.Font.Name = ".VnTime";
+                w.Click("btnAuto");
+                w.Click("btnTcvn");
+                w.Click("btnAuto");
+                Assert.Equal("Cộng hoà xã hội chủ nghĩa Việt Nam.", w.Paras[11]);
+                Assert.Equal("Times New Roman", (string)w.Doc.Content.Font.Name);
+            }
+        }
+
+        [Fact]
         public void ResultFormUndoPutsTheDocumentBack()
         {
             using (var w = new Word(Decision))

@@ -14,7 +14,7 @@ namespace CalsaTro.Addin
         private void pj(double size, bool bold, bool italic, [Optional] int? align, [Optional, DefaultParameterValue(false)] bool upper, [Optional, DefaultParameterValue(false)] bool keepIndent, ref object p)
         {
             var a = new hk { p = p, r = ((dynamic)p).Range };
-            a.r.Font.Name = pack.FontName;
+            if (!IsLegacy(FontsOf(a.r))) a.r.Font.Name = pack.FontName;
             a.r.Font.Size = (float)size;
             a.r.Font.Bold = bold ? 1 : 0;
             a.r.Font.Italic = italic ? 1 : 0;

@@ -14,7 +14,7 @@ namespace CalsaTro.Addin
         private void FixFont(dynamic r, FormatStats st)
         {
             HashSet<string> fonts = FontsOf(r);
-            if (fonts.Any(f => Tcvn3.IsTcvn3Font(f) || Vni.IsVniFont(f))) { st.Tcvn3Skipped++; return; }
+            if (IsLegacy(fonts)) { st.Tcvn3Skipped++; return; }
             bool symbols = fonts.Overlaps(KeepFonts);
             fonts.Remove(pack.FontName);
             fonts.ExceptWith(KeepFonts);
@@ -38,5 +38,7 @@ namespace CalsaTro.Addin
                     if (!KeepFonts.Contains((string)chars.Item(j).Font.Name ?? "")) chars.Item(j).Font.Name = pack.FontName;
             }
         }
+
+        private static bool IsLegacy(HashSet<string> fonts) => fonts.Any(f => Tcvn3.IsTcvn3Font(f) || Vni.IsVniFont(f));
     }
 }
