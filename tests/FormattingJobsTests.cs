@@ -141,6 +141,20 @@ namespace CalsaTro.Tests
             }
         }
 
+        [Fact]
+        public void Rules_RedrawThenRemove_KeepsTheLinesSpaceAfter()
+        {
+            using (var w = new Word(Decision))
+            {
+                Para(w, 2).SpaceAfter = 6f;
+                w.Select("Độc lập");
+                w.Click("btnRuleShort");
+                w.Click("btnRuleShort");
+                w.Click("btnRuleRemove");
+                Assert.Equal(6f, (float)Para(w, 2).SpaceAfter);
+            }
+        }
+
         [Theory]
         [InlineData("btnRuleFull", "Hãy đặt con trỏ vào dòng chữ cần kẻ đường bên dưới.")]
         [InlineData("btnRuleRemove", "Không thấy đường kẻ nào ở các dòng đang chọn (và dòng ngay sau).")]

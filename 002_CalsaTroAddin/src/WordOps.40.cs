@@ -24,7 +24,7 @@ namespace CalsaTro.Addin
                     dynamic next = p.Next();
                     // Replaces a rule left by an earlier run instead of stacking another; one
                     // ending a table cell is kept.
-                    if (next != null && IsRuleParagraph(next) && !(bool)LastInCell(next.Range)) { next.Range.Delete(); }
+                    if (next != null && IsRuleParagraph(next) && !(bool)LastInCell(next.Range)) { p.SpaceAfter = next.SpaceAfter; next.Range.Delete(); }
                     float fontPt = (float)p.Range.Font.Size;
                     if (fontPt <= 0 || fontPt > 200) fontPt = (float)pack.BodyFontPt;
                     double widthUnit = Measure(t, fontPt, (int)p.Range.Font.Bold == -1);
