@@ -259,6 +259,20 @@ namespace CalsaTro.Tests
         }
 
         [Fact]
+        public void TableFit_ColumnsAsWideAsTheirText()
+        {
+            using (var w = Plan())
+            {
+                InTable(w);
+                w.Click("btnTableFit");
+                dynamic c = w.Doc.Tables.Item(1).Columns, ps = w.Doc.Sections.Item(1).PageSetup;
+                float a = (float)c.Item(1).Width, b = (float)c.Item(2).Width, d = (float)c.Item(3).Width;
+                Assert.True(a < d && d < b, a + " " + b + " " + d);
+                Assert.Equal((float)ps.PageWidth - (float)ps.LeftMargin - (float)ps.RightMargin, a + b + d, 1);
+            }
+        }
+
+        [Fact]
         public void TableWidth_OutsideTables_ConfirmsAndFitsAllGridTables()
         {
             using (var w = Plan(second: true))

@@ -354,6 +354,23 @@ namespace CalsaTro.Tests
             }
         }
 
+        // J42 on a portrait section inserted after J41, numbering at the bottom: its page shows the number once
+        [Fact]
+        public void PageNumbersFromCursorInNewSection()
+        {
+            using (var w = new Word(Decision))
+            {
+                w.Answer("PageNumberForm", f => { Radio(f, "Cuối trang, ở giữa"); Word.PressIn(f, "Đánh số trang"); });
+                w.Click("btnPageNum");
+                w.Click("btnPnStd");
+                w.Select("Điều 2.");
+                w.Click("btnPortrait");
+                w.Click("btnPnHere1");
+                var page = Print(w)[1];
+                Assert.Equal("|1", Head(page) + "|" + Foot(page));
+            }
+        }
+
         // J43
         [Theory]
         [InlineData(true, "Đồng ý", "Đã bỏ số trang (1 chỗ).")]

@@ -134,9 +134,17 @@ namespace WordStandIn
             int rule = (int)V("LineSpacingRule");
             float line = rule == 1 ? single * 1.5f : rule == 2 ? single * 2 : rule == 3 ? Math.Max(ls, single) : rule == 4 ? ls : rule == 5 ? single * ls / 12f : single;
             float avail = Math.Max(20f, w - V("LeftIndent") - V("RightIndent") - Math.Max(0f, V("FirstLineIndent")));
-            int perLine = Math.Max(1, (int)(avail / (size * 0.5f))), n = 0;
-            for (int i = s; i < e; i++) if (!Main.Structural(i)) n++;
+            var (n, cw) = Chars(Main, s, e);
+            int perLine = Math.Max(1, (int)(avail / cw));
             return new Metrics { Before = V("SpaceBefore"), After = V("SpaceAfter"), Line = Math.Max(1f, line), Lines = Math.Max(1, (n + perLine - 1) / perLine), PerLine = perLine };
+        }
+
+        /// <summary>The characters of [s, e) (marks left out) and their width: about half the font size at s.</summary>
+        internal static (int n, float w) Chars(Story st, int s, int e)
+        {
+            int n = 0;
+            for (int i = s; i < e; i++) if (!st.Structural(i)) n++;
+            return (n, Convert.ToSingle(st.EffFont(Math.Min(s, st.Len - 1), 1)) * 0.5f);
         }
 
         /// <summary>Physical page (1-based) of a main-story position.</summary>

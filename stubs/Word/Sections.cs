@@ -126,17 +126,32 @@ namespace WordStandIn
         [IndexerName("Items")] public HeaderFooter this[int Index] => Item(Index);
     }
 
-    /// <summary>A header or footer: its own story.</summary>
+    /// <summary>A header or footer: its own story; a linked one shows the nearest earlier unlinked one's
+    /// (the first section's is never linked), and unlinking starts from a copy of what it showed.</summary>
     public class HeaderFooter
     {
         private readonly SectData sect;
         internal readonly Story St;
+        private bool link;
 
         internal HeaderFooter(SectData sect, Document d, int index) { this.sect = sect; St = new Story(d); Index = index; }
 
+        internal Story Shown
+        {
+            get
+            {
+                var secs = St.Doc.SectionsOf(0, St.Doc.Main.Len);
+                int si = secs.FindIndex(s => s.D == sect);
+                bool head = sect.H[Index - 1] == this;
+                var hf = this;
+                while (hf.link && si > 0) { si--; hf = head ? secs[si].D.H[Index - 1] : secs[si].D.F[Index - 1]; }
+                return hf.St;
+            }
+        }
+
         public int Index { get; }
-        public Range Range => new Range(St, 0, St.Len);
-        public bool LinkToPrevious { get; set; }
+        public Range Range { get { var st = Shown; return new Range(st, 0, st.Len); } }
+        public bool LinkToPrevious { get => link; set { if (!value && link) { var st = Shown; if (st != St) St.CopyFrom(st); } link = value; } }
         public PageNumbers PageNumbers => sect.PN;
     }
 

@@ -102,12 +102,28 @@ namespace WordStandIn
         public int PreferredWidthType { get => D.PreferredWidthType; set { D.PreferredWidthType = value; Touch(); } }
         public float PreferredWidth { get => D.PreferredWidth; set { D.PreferredWidth = value; Touch(); } }
 
-        /// <summary>2 (fit the window) stretches the columns over the text width; 1 (fit the content) keeps them.</summary>
+        /// <summary>1 (fit the content) makes each column as wide as its cells' longest line (measured as the
+        /// page layout measures text) plus the padding, shrunk to the text width if wider; 2 (fit the
+        /// window) stretches the columns over the text width.</summary>
         public void AutoFitBehavior(int Behavior)
         {
-            if (Behavior != 2 || D.Widths.Length == 0) return;
+            if (Behavior != 1 && Behavior != 2 || D.Widths.Length == 0) return;
             var ps = St.Doc.SectionsOf(Map.Start, Map.Start)[0].D.PS;
             float width = ps.PageWidth - ps.LeftMargin - ps.RightMargin, sum = D.Widths.Sum();
+            if (Behavior == 1)
+            {
+                var fit = new float[D.Widths.Length];
+                foreach (var row in Map.Rows)
+                    for (int c = 0; c < row.Cells.Count && c < fit.Length; c++)
+                        foreach (int p in St.ParasIn(row.Cells[c][0], row.Cells[c][1]))
+                        {
+                            var (n, cw) = Document.Chars(St, St.ParaStart(p), St.ParaEnd(p));
+                            fit[c] = Math.Max(fit[c], n * cw + D.LeftPadding + D.RightPadding);
+                        }
+                D.Widths = fit;
+                sum = fit.Sum();
+                if (sum <= width) { Touch(); return; }
+            }
             for (int i = 0; i < D.Widths.Length; i++) D.Widths[i] = sum > 0 ? D.Widths[i] * width / sum : width / D.Widths.Length;
             Touch();
         }
