@@ -450,6 +450,7 @@ namespace CalsaTro.Tests
         [InlineData("1.2a", false, 0)]
         [InlineData("2.500.000,50 đồng", false, 0)]
         [InlineData("1,5", false, 0)]
+        [InlineData("1.234,567", false, 0)]
         public void TryParse(string text, bool ok, long amount)
         {
             Assert.Equal(ok, VndReader.TryParse(text, out long v));

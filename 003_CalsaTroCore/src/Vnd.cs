@@ -28,7 +28,7 @@ namespace CalsaTro.Core
             string s = (text ?? "").Trim();
             foreach (string unit in new[] { "đồng", "đ" })
                 if (s.EndsWith(unit, StringComparison.OrdinalIgnoreCase)) { s = s.Substring(0, s.Length - unit.Length); break; }
-            if (!System.Text.RegularExpressions.Regex.IsMatch(s = s.Trim(), @"^(\d+|\d{1,3}([., ]\d{3})+)$")) return false;
+            if (!System.Text.RegularExpressions.Regex.IsMatch(s = s.Trim(), @"^(\d+|\d{1,3}([., ])\d{3}(\2\d{3})*)$")) return false;
             s = s.Replace(".", "").Replace(",", "").Replace(" ", "");
             return s.Length > 0 && s.Length <= 18 && s.All(c => c >= '0' && c <= '9') && long.TryParse(s, out amount);
         }
