@@ -250,9 +250,8 @@ namespace WordStandIn
 
         private static string HeaderText(List<SectSpan> secs, int si, bool head, int kind, string num)
         {
-            HeaderFooter hf = head ? secs[si].D.H[kind] : secs[si].D.F[kind];
-            while (hf.LinkToPrevious && si > 0) { si--; hf = head ? secs[si].D.H[kind] : secs[si].D.F[kind]; }
-            return Plain(hf.St, 0, hf.St.Len, num);
+            Story st = (head ? secs[si].D.H[kind] : secs[si].D.F[kind]).Shown;
+            return Plain(st, 0, st.Len, num);
         }
 
         /// <summary>[s, e) as lines: cells end in a tab, rows and paragraphs in a line break; PAGE fields show num.</summary>
