@@ -177,6 +177,31 @@ namespace CalsaTro.Tests
             }
         }
 
+        // J63: deleting a profile listed before the default (here the last one) keeps that default
+        [Theory]
+        [InlineData("agEdit", "Cơ quan ban hành", "ĐẢNG ỦY ...")]
+        [InlineData("sgEdit", "Người ký và nơi nhận", "Lê Văn C")]
+        public void PersonalizeDeleteKeepsTheDefault(string id, string title, string expected)
+        {
+            using (var w = new Word(null))
+            {
+                w.Answer("PersonalizeForm", f =>
+                {
+                    var page = Page(f, title);
+                    var combo = Word.All(page).OfType<ComboBox>().First();
+                    combo.SelectedIndex = 2;
+                    Word.All(page).OfType<CheckBox>().First(c => c.Text.StartsWith("Dùng ", StringComparison.Ordinal)).Checked = true;
+                    combo.SelectedIndex = 0;
+                    w.Press("MessageForm", "Đồng ý");
+                    Word.PressIn(page, "Xóa");
+                    Word.PressIn(f, "Lưu");
+                });
+                w.Click(id);
+                var s = Saved();
+                Assert.Equal(expected, id == "agEdit" ? s.Agency.AgencyName : s.Signer.FullName);
+            }
+        }
+
         // J64 from btnFirstRun: pack, agency and signer in three steps
         [Fact]
         public void FirstRunWizard()

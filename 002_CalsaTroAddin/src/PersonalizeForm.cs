@@ -233,9 +233,9 @@ namespace CalsaTro.Addin
                 if (!Ui.Confirm(this, "Xóa mẫu cơ quan \"" + items[shown] + "\"?")) return;
                 items.RemoveAt(shown);
                 // This keeps the default pointing at the same profile after a removal. Example:
-                // with four items, default 2, deleting item 1 makes the default 1. Deleting the
-                // default itself, or one that leaves it past the end, falls back to 0.
-                if (active >= items.Count || active == shown) active = 0;
+                // with four items, default 3, deleting item 1 makes the default 2. Deleting the
+                // default itself falls back to 0.
+                if (active == shown) active = 0;
                 else if (active > shown) active--;
                 shown = -1;
                 refresh(0);
@@ -342,7 +342,7 @@ namespace CalsaTro.Addin
                 if (items.Count < 2 || shown < 0) return;
                 if (!Ui.Confirm(this, "Xóa mẫu người ký \"" + items[shown] + "\"?")) return;
                 items.RemoveAt(shown);
-                if (active >= items.Count || active == shown) active = 0;
+                if (active == shown) active = 0;
                 else if (active > shown) active--;
                 shown = -1;
                 refresh(0);
