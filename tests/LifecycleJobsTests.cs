@@ -502,6 +502,18 @@ namespace CalsaTro.Tests
             Directory.Delete(dir, true);
         }
 
+        // J73: a folder that does not exist stops the run, and no test document stays open
+        [Fact]
+        public void SelfTest_MissingFolder_LeavesNoDocumentOpen()
+        {
+            using (var w = new Word(null))
+            {
+                string report = w.Addin.SelfTest(Path.Combine(Path.GetTempPath(), "calsatro-" + Guid.NewGuid().ToString("N")));
+                Assert.Contains("LỖI", report);
+                Assert.Equal(0, (int)w.App.Documents.Count);
+            }
+        }
+
         // J74
         [Fact]
         public void DialogSnapshots()

@@ -149,25 +149,31 @@ namespace CalsaTro.Addin
                     info.Addressees = dt.IsCongVan ? "Sở Nội vụ\nSở Tài chính\nỦy ban nhân dân các huyện" : (dt.Key == "TTR" ? "Viện trưởng Viện kiểm sát nhân dân tối cao" : "");
                     var sw = Stopwatch.StartNew();
                     dynamic doc = ops.CreateDocument(dt, info);
-                    string txt = ((string)((dynamic)app).Selection.Text ?? "").Trim();
-                    string flat = Flat((string)doc.Content.Text);
-                    int tables = (int)doc.Tables.Count;
-                    int paragraphs = (int)doc.Paragraphs.Count;
-                    int pages = (int)doc.ComputeStatistics(2);
-                    log.AppendLine($"[{pid}] {dt.Name}: {tables} bảng, {paragraphs} đoạn, {pages} trang, {sw.ElapsedMilliseconds} ms; con trỏ ở '{txt}'");
-                    // Only names in typesForPdf are saved, and the key must match its "pack|name"
-                    // form exactly.
-                    if (typesForPdf.Contains(pid + "|" + dt.Name))
+                    try
                     {
-                        string inner = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
-                        // Long content is cut to 700 characters plus an ellipsis to keep the log
-                        // short.
-                        log.AppendLine("  " + (flat.Length > 700 ? flat.Substring(0, 700) + "…" : flat));
-                        doc.SaveAs2(Path.Combine(folder, inner + ".docx"));
-                        doc.ExportAsFixedFormat(Path.Combine(folder, inner + ".pdf"), 17);
+                        string txt = ((string)((dynamic)app).Selection.Text ?? "").Trim();
+                        string flat = Flat((string)doc.Content.Text);
+                        int tables = (int)doc.Tables.Count;
+                        int paragraphs = (int)doc.Paragraphs.Count;
+                        int pages = (int)doc.ComputeStatistics(2);
+                        log.AppendLine($"[{pid}] {dt.Name}: {tables} bảng, {paragraphs} đoạn, {pages} trang, {sw.ElapsedMilliseconds} ms; con trỏ ở '{txt}'");
+                        // Only names in typesForPdf are saved, and the key must match its "pack|name"
+                        // form exactly.
+                        if (typesForPdf.Contains(pid + "|" + dt.Name))
+                        {
+                            string inner = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
+                            // Long content is cut to 700 characters plus an ellipsis to keep the log
+                            // short.
+                            log.AppendLine("  " + (flat.Length > 700 ? flat.Substring(0, 700) + "…" : flat));
+                            doc.SaveAs2(Path.Combine(folder, inner + ".docx"));
+                            doc.ExportAsFixedFormat(Path.Combine(folder, inner + ".pdf"), 17);
+                        }
                     }
-                    // Every created document is closed here, whether or not it was saved above.
-                    doc.Close(0);
+                    finally
+                    {
+                        // Every created document is closed here, whether or not it was saved above.
+                        doc.Close(0);
+                    }
                 }
             }
         }
