@@ -44,13 +44,14 @@ namespace CalsaTro.Addin
                 return;
             }
 
-            bool isParty = false;
-            // Any failure of this query, including a non-bool result, leaves isParty false.
-            try { isParty = (bool)((dynamic)app).Selection.Information(12); }
+            bool inTable = false;
+            // Information(12) is wdWithInTable. Any failure of this query, including a non-bool
+            // result, leaves inTable false.
+            try { inTable = (bool)((dynamic)app).Selection.Information(12); }
             catch { }
 
             var opts = settings.Toc ?? new TocOptions();
-            using (var f = new TocForm(entries, opts, ops.TocCount > 0, isParty))
+            using (var f = new TocForm(entries, opts, ops.TocCount > 0, inTable))
             {
                 if (f.ShowDialog(owner) != DialogResult.OK) return;
                 // The options are saved before the table is built, so they persist even if
