@@ -489,6 +489,8 @@ namespace CalsaTro.Tests
                 string report = w.Addin.SelfTest(dir);
                 Assert.DoesNotContain("LỖI", report);
                 Assert.Contains("HD36 tự động:", report);
+                // Each page-numbering run applies its own options.
+                Assert.Contains("Bỏ qua 2 trang đầu: Đã đánh số trang ở góc phải phía dưới: các trang 1 đến 2 không hiện số; trang 3 in số 1.", report);
                 var docs = "chuanhoa ks_tu_dong so_trang_hai_phan muc_luc muc_luc_quy_che".Split(' ')
                     .Concat("Quyet_dinh Cong_van Thong_bao To_trinh Bien_ban Ke_hoach Giay_moi".Split(' ').Select(t => "tao_ND30_" + t))
                     .Concat("Quyet_dinh Cong_van Nghi_quyet To_trinh Bien_ban".Split(' ').Select(t => "tao_HD36_" + t));
