@@ -21,7 +21,8 @@ namespace CalsaTro.Addin
         {
             int n = 0;
             // Capped at 20 passes. Each pass replaces every match in the range, so n counts passes
-            // that found something, not single replacements.
+            // that found something, not single replacements. A replacement that holds the search
+            // text gets one pass, since a second would match inside it again.
             for (int k = 0; k < 20; k++)
             {
                 // Find moves a range onto its match, so each pass searches a fresh copy of the
@@ -43,6 +44,7 @@ namespace CalsaTro.Addin
                                Replace: 2))
                     break;
                 n++;
+                if (with.IndexOf(find, matchCase ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0) break;
             }
             return n;
         }
