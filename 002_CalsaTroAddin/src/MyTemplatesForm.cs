@@ -143,8 +143,8 @@ namespace CalsaTro.Addin
             using (OpenFileDialog dlg = new OpenFileDialog())
             {
                 dlg.Title = title;
-                dlg.Filter = "Tệp Word (*.docx;*.doc;*.dotx;*.dot;*.docm)" +
-                             "|*.docx;*.doc;*.dotx;*.dot;*.docm";
+                dlg.Filter = "Tệp Word (*.docx;*.doc;*.dotx;*.dot;*.docm;*.dotm)" +
+                             "|*.docx;*.doc;*.dotx;*.dot;*.docm;*.dotm";
                 return dlg.ShowDialog(this) == DialogResult.OK
                     ? dlg.FileName : null;
             }
