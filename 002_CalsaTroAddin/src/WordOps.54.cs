@@ -47,7 +47,7 @@ namespace CalsaTro.Addin
         {
             try
             {
-                foreach (int b in new[] { -1, -6, -7 })
+                foreach (int b in new[] { -1, -6, -5 })
                 {
                     if ((int)t.Borders[b].LineStyle != 0) return true;
                 }
