@@ -56,7 +56,7 @@ namespace CalsaTro.Addin
                 // Bôi vàng (7) / xoá bôi (0) đúng vị trí lỗi
                 delegate(Issue it, bool on) { try { dynamic d = doc; d.Range(it.Start, it.Start + it.Length).HighlightColorIndex = (on ? 7 : 0); } catch { } },
                 // Bỏ qua mãi: thêm vào từ điển của người dùng
-                delegate(string w) { try { store.AppendUserWord(w); } catch { } },
+                delegate(string w) { try { store.AppendUserWord(w); } catch (Exception ex) { Ui.Error(owner, "Không lưu được từ \"" + w + "\" vào từ điển riêng: " + ex.Message); } },
                 delegate(Issue it)
                 {   // Bối cảnh: khoảng 35 ký tự mỗi bên quanh từ lỗi
                     int pre = Math.Max(0, it.Start - 35);
