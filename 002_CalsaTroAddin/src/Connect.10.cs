@@ -48,7 +48,7 @@ namespace CalsaTro.Addin
                     walk(f);
                 }
                 // An existing file with the same name is overwritten.
-                var bmp = new Bitmap(f.Width, f.Height); f.DrawToBitmap(bmp, new Rectangle(0, 0, f.Width, f.Height)); bmp.Save(Path.Combine(folder, name));
+                using (f) using (var bmp = new Bitmap(f.Width, f.Height)) { f.DrawToBitmap(bmp, new Rectangle(0, 0, f.Width, f.Height)); bmp.Save(Path.Combine(folder, name)); }
             }
             Shot(new CreateDocForm(s.Clone(), "ND30", "Thông báo"), "hop_tao_van_ban.png");
             Shot(new CreateDocForm(s.Clone(), "HD36", "Quyết định"), "hop_tao_van_ban_dang.png");
