@@ -23,7 +23,10 @@ namespace CalsaTro.Addin
             return Batch("Xóa đường kẻ", delegate
             {
                 int num = 0;
-                IEnumerable<object> paragraphs = Paragraphs(doc.Range(a, b));
+                // The range follows the deletions below, so its end still marks the selection's
+                // end when shapes are checked.
+                dynamic span = doc.Range(a, b);
+                IEnumerable<object> paragraphs = Paragraphs(span);
                 List<object> items = Enumerable.ToList(paragraphs);
                 // Walk backwards so deleting a paragraph never shifts the ones still to be
                 // visited.
@@ -81,7 +84,7 @@ namespace CalsaTro.Addin
                         }
                         // A shape whose properties throw is skipped without aborting the rest.
                         int num4 = (int)shape.Anchor.Start;
-                        if (num4 >= a && num4 <= b)
+                        if (num4 >= a && num4 <= (int)span.End)
                         {
                             shape.Delete();
                             num++;
