@@ -605,8 +605,9 @@ namespace CalsaTro.Addin
             bool any = false;
             foreach (string ver in OfficeVersions)
             {
+                // Policies keys are shared by the 32- and 64-bit views, so one view is read.
                 foreach (var hive in new[] { RegistryHive.CurrentUser, RegistryHive.LocalMachine })
-                foreach (var view in Views)
+                foreach (var view in Views.Take(1))
                 {
                     using (var root = RegistryKey.OpenBaseKey(hive, view))
                     {
