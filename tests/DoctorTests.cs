@@ -104,7 +104,10 @@ namespace CalsaTro.Tests
                 .Select(s => report.IndexOf(s, StringComparison.Ordinal)).ToArray();
             Assert.True(at[0] >= 0 && at.Zip(at.Skip(1), (a, b) => a < b).All(x => x), report);
             string tail = report.Substring(report.IndexOf("Nhật ký add-in (các dòng cuối):", StringComparison.Ordinal));
-            Assert.Equal(Enumerable.Range(9, 12).Select(i => "  dòng " + i), tail.Trim().Split('\n').Skip(1));
+            // A delayed update check of an earlier test's add-in may append a line: the tail is the
+            // log's last 12 lines as it stands.
+            Assert.Contains("  dòng 20", tail);
+            Assert.Equal(File.ReadAllLines(Path.Combine(data, "addin.log")).Reverse().Take(12).Reverse().Select(l => "  " + l), tail.Trim().Split('\n').Skip(1).Select(l => l.TrimEnd('\r')));
             // The saved report is the printed one (after the time line).
             string saved = File.ReadAllText(Path.Combine(data, "kiem-tra.txt"));
             Assert.Equal(report.Substring(report.IndexOf('\n')).Trim(), saved.Substring(saved.IndexOf('\n')).Trim());
