@@ -107,7 +107,7 @@ namespace CalsaTro.Tests
             // A delayed update check of an earlier test's add-in may append a line: the tail is the
             // log's last 12 lines as it stands.
             Assert.Contains("  dòng 20", tail);
-            Assert.Equal(File.ReadAllLines(Path.Combine(data, "addin.log")).Reverse().Take(12).Reverse().Select(l => "  " + l), tail.Trim().Split('\n').Skip(1).Select(l => l.TrimEnd('\r')));
+            Assert.Equal(File.ReadAllLines(Path.Combine(data, "addin.log")).Reverse().Take(12).Reverse().Select(l => "  " + l), tail.Trim().Split('\n').Skip(1));
             // The saved report is the printed one (after the time line).
             string saved = File.ReadAllText(Path.Combine(data, "kiem-tra.txt"));
             Assert.Equal(report.Substring(report.IndexOf('\n')).Trim(), saved.Substring(saved.IndexOf('\n')).Trim());
