@@ -13,10 +13,10 @@ trap 'rm -rf "$tmp"' EXIT
 
 # Build from a copy of the sources, so build/ and the projects' obj/ folders stay as they are.
 mkdir -p "$tmp/src/stubs"
-cp -r "$root/Directory.Build.props" "$root/003_CalsaTroCore" "$root/002_CalsaTroAddin" "$tmp/src/"
+cp -r "$root/Directory.Build.props" "$root/CalsaTro.Core" "$root/CalsaTro.Addin" "$tmp/src/"
 cp -r "$root/stubs/Office" "$tmp/src/stubs/"
 find "$tmp/src" -type d \( -name obj -o -name bin \) -prune -exec rm -rf {} +
-dotnet build "$tmp/src/002_CalsaTroAddin/CalsaTro.Addin.csproj" -nologo -v q \
+dotnet build "$tmp/src/CalsaTro.Addin/CalsaTro.Addin.csproj" -nologo -v q \
   -p:Version="$ver" -p:AssemblyVersion="$ver.0" -p:FileVersion="$ver.0" >"$tmp/build.log" \
   || { grep -E "error" "$tmp/build.log" | sort -u; exit 1; }
 
