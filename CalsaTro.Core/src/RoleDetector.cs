@@ -80,9 +80,9 @@ namespace CalsaTro.Core
             var roles = new Dictionary<int, string>();
             // Positions in this list skip blank paragraphs, so the limits 25 and 10 below count
             // non-blank paragraphs only.
-            var noteList = paras.Where(p => !string.IsNullOrWhiteSpace(p.Text))
+            var lines = paras.Where(p => !string.IsNullOrWhiteSpace(p.Text))
                                 .Select(p => (p.Index, T: p.Text.Trim(), p.InTable)).ToList();
-            if (noteList.Count == 0) return roles;
+            if (lines.Count == 0) return roles;
 
             // Đoạn mang tên loại văn bản (THÔNG TƯ, QUYẾT ĐỊNH...) → vai "ten_loai";
             // ngay sau nó thường là trích yếu
@@ -90,9 +90,9 @@ namespace CalsaTro.Core
             // Tests run in a fixed order and the first match wins, so "Căn cứ Điều 5..." becomes
             // can_cu, not dieu. Only the first type title within the first 25 non-blank paragraphs
             // counts.
-            for (int i = 0; i < noteList.Count; i++)
+            for (int i = 0; i < lines.Count; i++)
             {
-                var (idx, t, _) = noteList[i];
+                var (idx, t, _) = lines[i];
                 string role = null;
                 if (IsNational(t)) role = "quoc_hieu";
                 else if (Motto.IsMatch(t)) role = "tieu_ngu";
@@ -113,12 +113,12 @@ namespace CalsaTro.Core
             var head = new List<int>();
             // The header scan stops at the type title, or covers the first 10 non-blank paragraphs
             // when none was found.
-            int whenStart = typeAt >= 0 ? typeAt : Math.Min(noteList.Count, 10);
+            int headEnd = typeAt >= 0 ? typeAt : Math.Min(lines.Count, 10);
             // Dòng "Số:" — ranh giới của khối tiêu đề đầu trang
-            int numberAt = noteList.FindIndex(p => roles.TryGetValue(p.Index, out var r) && r == "so_ky_hieu");
-            for (int i = 0; i < whenStart; i++)
+            int numberAt = lines.FindIndex(p => roles.TryGetValue(p.Index, out var r) && r == "so_ky_hieu");
+            for (int i = 0; i < headEnd; i++)
             {
-                var (idx, t, inTable) = noteList[i];
+                var (idx, t, inTable) = lines[i];
                 if (roles.ContainsKey(idx)) continue;
                 if (t == "*" || Regex.IsMatch(t, @"^[-_–—\s]+$")) continue; // dòng phân cách CƠ QUAN
                 // Khối tiêu đề đầu trang nằm TRƯỚC dòng Số hoặc viết hoa toàn bộ,
@@ -140,27 +140,27 @@ namespace CalsaTro.Core
             }
 
             // Trích yếu: đoạn ngay sau dòng tên loại văn bản
-            if (typeAt >= 0 && typeAt + 1 < noteList.Count)
+            if (typeAt >= 0 && typeAt + 1 < lines.Count)
             {
-                var after = noteList[typeAt + 1];
+                var after = lines[typeAt + 1];
                 if (!roles.ContainsKey(after.Index) && after.T.Length < 300)
                     roles[after.Index] = "trich_yeu";
             }
 
             // Phần cuối văn bản
-            int recipAt = noteList.FindIndex(p => roles.TryGetValue(p.Index, out var r) && r == "noi_nhan_tieu_de");
+            int recipAt = lines.FindIndex(p => roles.TryGetValue(p.Index, out var r) && r == "noi_nhan_tieu_de");
             // Không có tiêu đề "Nơi nhận": lấy dòng quyền hạn ký đầu tiên làm mốc.
-            int locatedAt = noteList.FindIndex(Math.Max(0, recipAt), p =>
+            int authorityAt = lines.FindIndex(Math.Max(0, recipAt), p =>
                 !roles.ContainsKey(p.Index) && Authority.IsMatch(p.T) && p.T.Length < 80);
             // Without a "Nơi nhận" title, the tail starts at the first unassigned authority line
             // such as "KT. GIÁM ĐỐC". Without either, no signer roles are assigned.
-            if (recipAt < 0) recipAt = locatedAt;
+            if (recipAt < 0) recipAt = authorityAt;
             if (recipAt >= 0)
             {
                 bool inList = false, signerDone = false;
-                for (int i = recipAt; i < noteList.Count; i++)
+                for (int i = recipAt; i < lines.Count; i++)
                 {
-                    var (idx, t, _) = noteList[i];
+                    var (idx, t, _) = lines[i];
                     // Lines that already have a role are skipped. The list stays open only right
                     // after the "Nơi nhận" title, and any other known role closes it.
                     if (roles.TryGetValue(idx, out var r)) { inList = r == "noi_nhan_tieu_de"; continue; }
@@ -182,14 +182,14 @@ namespace CalsaTro.Core
             // Còn lại: nội dung chính — chỉ những đoạn NẰM SAU tiêu đề văn bản.
             // Đoạn trước đó là khối tiêu đề đầu trang (tên cơ quan, Số, ngày) chưa
             // được nhận ra nên không gán "nội dung".
-            int bodyAt = typeAt >= 0 ? typeAt + 1 : whenStart;
+            int bodyAt = typeAt >= 0 ? typeAt + 1 : headEnd;
             // The body runs up to the tail marker, or to the end if there is none. When no type
             // title was found, the first 10 non-blank paragraphs never become noi_dung. Table
             // paragraphs are always left out.
-            int bodyEnd = recipAt >= 0 ? recipAt : noteList.Count;
+            int bodyEnd = recipAt >= 0 ? recipAt : lines.Count;
             for (int i = bodyAt; i < bodyEnd; i++)
             {
-                var (idx, t, inTable) = noteList[i];
+                var (idx, t, inTable) = lines[i];
                 if (!roles.ContainsKey(idx) && !inTable) roles[idx] = "noi_dung";
             }
             return roles;
