@@ -194,8 +194,7 @@ namespace CalsaTro.Core
 
         public static bool IsValidSyllable(string lower)
         {
-            string r, f;
-            return IsValidSyllable(lower, out r, out f);
+            return IsValidSyllable(lower, out _, out _);
         }
 
         /// <summary>Tách hai chữ dính liền (thiếu dấu cách): "cảdo" → "cả do".
@@ -232,15 +231,15 @@ namespace CalsaTro.Core
         public static bool IsValidSyllable(string lower, out string reason, out string fix)
         {
             fix = null;
-            int tone; int periods;
-            string body = Viet.StripTone(lower, out tone, out periods);
+            int tone; int markCount;
+            string body = Viet.StripTone(lower, out tone, out markCount);
 
-            if (periods > 1) { reason = "Có nhiều hơn một dấu thanh"; return false; }
+            if (markCount > 1) { reason = "Có nhiều hơn một dấu thanh"; return false; }
             if (body.Any(c => (c < 'a' || c > 'z') && "ăâêôơưđ".IndexOf(c) < 0))
             { reason = "Ký tự không thuộc chữ Việt"; return false; }
 
             reason = "Không phải âm tiết tiếng Việt";
-            string bestFix = null;
+            string ruleReason = null;
             // Every onset that prefixes the body is tried, the empty one last, and any valid parse
             // wins. When several parses break a rule, the reason from the last one in this order
             // is kept. For example, "nge" fails as ng + e and yields the fix "nghe".
@@ -266,16 +265,16 @@ namespace CalsaTro.Core
                         // Recompose slices lower by the onset length. The slices line up because
                         // the onsets that get a fix contain no vowel and so carry no tone mark:
                         // "cé" becomes "ké".
-                        bestFix = rule; fix = Recompose(lower, onset.Length, better);
+                        ruleReason = rule; fix = Recompose(lower, onset.Length, better);
                         continue;
                     }
                     // A parse that fails only this rule gives a reason but no fix.
                     if (IsStopRhyme(r) && tone != 0 && tone != 4 && tone != 5)
-                    { bestFix = "Vần tắc (c, ch, p, t) chỉ đi với dấu sắc hoặc nặng"; continue; }
+                    { ruleReason = "Vần tắc (c, ch, p, t) chỉ đi với dấu sắc hoặc nặng"; continue; }
                     return true;
                 }
             }
-            if (bestFix != null) reason = bestFix;
+            if (ruleReason != null) reason = ruleReason;
             return false;
         }
 
