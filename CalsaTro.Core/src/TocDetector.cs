@@ -263,15 +263,15 @@ namespace CalsaTro.Core
             // TocParagraph.Index.
             List<TocParagraph> body = paras.Where(p => !p.InTable && Norm(p.Text).Length > 0).ToList();
             var result = new List<TocEntry>();
-            string[] keys = new string[body.Count];
+            string[] kinds = new string[body.Count];
             string[] labels = new string[body.Count];
             string[] rests = new string[body.Count];
             for (int i = 0; i < body.Count; i++)
             {
-                keys[i] = Classify(body[i].Text, out labels[i], out rests[i]);
+                kinds[i] = Classify(body[i].Text, out labels[i], out rests[i]);
             }
             // A letter heading is kept only if it is 'A' or the letter right after the last
-            // accepted one. Otherwise its key is cleared. seen carries across other paragraphs. A
+            // accepted one. Otherwise its kind is cleared. seen carries across other paragraphs. A
             // one-letter roman label that continues the run, such as "C." after "B", becomes a
             // letter.
             char seen = '\0';
@@ -279,7 +279,7 @@ namespace CalsaTro.Core
             {
                 char raw = labels[i].Length > 0 ? labels[i][0] : '\0';
                 bool ok = raw == 'A' || (seen != '\0' && raw == seen + 1);
-                if (keys[i] == "letter")
+                if (kinds[i] == "letter")
                 {
                     if (ok)
                     {
@@ -287,20 +287,20 @@ namespace CalsaTro.Core
                     }
                     else
                     {
-                        keys[i] = null;
+                        kinds[i] = null;
                     }
                 }
-                else if (keys[i] == "roman" && ok && raw != 'A' &&
+                else if (kinds[i] == "roman" && ok && raw != 'A' &&
                          labels[i].TrimEnd(new[] { '.', ')', '-', '–', '—', ':', ' ' }).Length == 1)
                 {
-                    keys[i] = "letter";
+                    kinds[i] = "letter";
                     seen = raw;
                 }
             }
             var merged = new HashSet<int>();
             for (int k = 0; k < body.Count; k++)
             {
-                if (merged.Contains(k) || keys[k] == null)
+                if (merged.Contains(k) || kinds[k] == null)
                 {
                     continue;
                 }
@@ -313,28 +313,28 @@ namespace CalsaTro.Core
                 // Caps is judged on the title after the label when there is one, since labels like
                 // "CHƯƠNG" are capitals anyway.
                 bool caps = IsAllCaps(rests[k].Length > 0 ? rests[k] : own);
-                bool listNeighbour = keys[k] == "num1" && !p.Bold &&
-                                     ((k > 0 && keys[k - 1] == "num1" && !body[k - 1].Bold) ||
-                                      (k + 1 < body.Count && keys[k + 1] == "num1" && !body[k + 1].Bold));
-                if (!LooksLikeHeading(keys[k], own, rests[k], p.Bold, caps, listNeighbour))
+                bool listNeighbour = kinds[k] == "num1" && !p.Bold &&
+                                     ((k > 0 && kinds[k - 1] == "num1" && !body[k - 1].Bold) ||
+                                      (k + 1 < body.Count && kinds[k + 1] == "num1" && !body[k + 1].Bold));
+                if (!LooksLikeHeading(kinds[k], own, rests[k], p.Bold, caps, listNeighbour))
                 {
                     continue;
                 }
-                var entry = new TocEntry { Index = p.Index, Kind = keys[k], Text = own };
+                var entry = new TocEntry { Index = p.Index, Kind = kinds[k], Text = own };
                 // A label with no title takes the next unclassified paragraph as its title if that
                 // paragraph is short, bold, centred or all caps. For example, "CHƯƠNG 1" and "GIỚI
                 // THIỆU CHUNG" become "CHƯƠNG 1. GIỚI THIỆU CHUNG". The merged paragraph is then
                 // skipped.
                 if (rests[k].Length == 0 &&
-                    (keys[k] == "part" || keys[k] == "chapter" || keys[k] == "section" || keys[k] == "letter") &&
+                    (kinds[k] == "part" || kinds[k] == "chapter" || kinds[k] == "section" || kinds[k] == "letter") &&
                     k + 1 < body.Count)
                 {
                     TocParagraph nextp = body[k + 1];
                     string next = Norm(nextp.Text);
-                    if (keys[k + 1] == null && next.Length <= 220 && !EndsWithAny(next, ";,") &&
+                    if (kinds[k + 1] == null && next.Length <= 220 && !EndsWithAny(next, ";,") &&
                         (IsAllCaps(next) || nextp.Bold || nextp.Centered) && !IsTocTitle(next))
                     {
-                        string sep = EndsWithAny(own, ".:") ? " " : (keys[k] == "part" ? ": " : ". ");
+                        string sep = EndsWithAny(own, ".:") ? " " : (kinds[k] == "part" ? ": " : ". ");
                         entry.Text = own + sep + next;
                         entry.TitleIndex = nextp.Index;
                         merged.Add(k + 1);
@@ -343,15 +343,15 @@ namespace CalsaTro.Core
                 result.Add(entry);
             }
             // Special entries take the outermost rank present, so they sit at the top level.
-            List<int> special = result.Where(e => e.Kind != "special").Select(e => Rank[e.Kind]).ToList();
-            int baseIdx = special.Count > 0 ? special.Min() : 0;
+            List<int> ranks = result.Where(e => e.Kind != "special").Select(e => Rank[e.Kind]).ToList();
+            int outerRank = ranks.Count > 0 ? ranks.Min() : 0;
             // The stack holds the ranks of open ancestors, and each entry pops anything at or
             // inside its own rank. Ranks chapter(2), num1(6), num2(7), chapter give levels 1, 2,
             // 3, 1, capped at 9.
             var stack = new List<int>();
             foreach (TocEntry e in result)
             {
-                int r = e.Kind == "special" ? baseIdx : Rank[e.Kind];
+                int r = e.Kind == "special" ? outerRank : Rank[e.Kind];
                 while (stack.Count > 0 && stack[stack.Count - 1] >= r)
                 {
                     stack.RemoveAt(stack.Count - 1);
@@ -371,10 +371,10 @@ namespace CalsaTro.Core
                 var byTitle = result.Where(e => e.TitleIndex >= 0).ToDictionary(e => e.TitleIndex);
                 foreach (TocEntry e in result)
                 {
-                    TocEntry using_;
-                    if (byIndex.TryGetValue(e.Index, out using_))
+                    TocEntry outlined;
+                    if (byIndex.TryGetValue(e.Index, out outlined))
                     {
-                        e.Level = using_.Level;
+                        e.Level = outlined.Level;
                         e.FromDocument = true;
                         byIndex.Remove(e.Index);
                     }
