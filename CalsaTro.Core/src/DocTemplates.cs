@@ -77,7 +77,7 @@ namespace CalsaTro.Core {
             string mid = Or(codePrefix, "...");
             string num = (number ?? "").Trim();
             if (party) {
-                if (System.Text.RegularExpressions.Regex.IsMatch(num, @"^\d$")) num = "0" + num;
+                if (Regex.IsMatch(num, @"^\d$")) num = "0" + num;
                 return "Số " + (num.Length == 0 ? "      " : num) + "-" +
                     (string.IsNullOrEmpty(type.Abbr) ? "CV" : type.Abbr) + "/" + mid;
             }
@@ -117,7 +117,7 @@ namespace CalsaTro.Core {
         // nguyên; dòng toàn chữ in được đưa về chữ thường, viết hoa chữ đầu,
         // tên riêng sau loại cơ quan và sau cấp hành chính.
         public static string AgencyInSentence(string name) {
-            name = System.Text.RegularExpressions.Regex.Replace((name ?? "").Trim(), @"\s+", " ");
+            name = Regex.Replace((name ?? "").Trim(), @"\s+", " ");
             if (name.Length == 0) return "...";
             if (name.Any(char.IsLower)) return name;
             var w = name.ToLowerInvariant().Split(' ').ToList();
@@ -138,15 +138,15 @@ namespace CalsaTro.Core {
 
         // Thẩm quyền: chức danh (bỏ tiền tố TM., KT....) hoặc chức vụ, ghép
         // với tên cơ quan viết hoa — "CHỦ TỊCH ỦY BAN NHÂN DÂN ...".
-        public static string DeriveAuthority(DocInfo i) {
-            string p = (i.Authority ?? "").Trim().ToUpperInvariant();
-            foreach (string x in SignPrefixes)
-                if (p.StartsWith(x, StringComparison.Ordinal)) { p = p.Substring(x.Length).Trim(); break; }
-            if (p.Length == 0) p = (i.Position ?? "").Trim().ToUpperInvariant();
-            string a = (i.AgencyName ?? "").Trim().ToUpperInvariant();
-            if (p.Length == 0) return a;
-            if (a.Length == 0) return p;
-            return a.StartsWith(p, StringComparison.Ordinal) ? a : p + " " + a;
+        public static string DeriveAuthority(DocInfo info) {
+            string title = (info.Authority ?? "").Trim().ToUpperInvariant();
+            foreach (string prefix in SignPrefixes)
+                if (title.StartsWith(prefix, StringComparison.Ordinal)) { title = title.Substring(prefix.Length).Trim(); break; }
+            if (title.Length == 0) title = (info.Position ?? "").Trim().ToUpperInvariant();
+            string agency = (info.AgencyName ?? "").Trim().ToUpperInvariant();
+            if (title.Length == 0) return agency;
+            if (agency.Length == 0) return title;
+            return agency.StartsWith(title, StringComparison.Ordinal) ? agency : title + " " + agency;
         }
 
         // "...gồm dòng 1: ; dòng 2: ..." — chấm phẩy giữa, chấm cuối.
@@ -196,46 +196,46 @@ namespace CalsaTro.Core {
 
         // Dựng bản thảo khung văn bản theo loại văn bản và bộ quy tắc.
         public static DocDraft Build(DocType type, RulePack pack, DocInfo info, int year) {
-            bool p = pack.IsParty;
-            var d = new DocDraft { Party = p };
-            d.NumberLine = NumberLine(type, p, info.Number, info.CodePrefix);
-            d.DateLine   = Or(info.Location, "...") + ", " +
+            bool party = pack.IsParty;
+            var draft = new DocDraft { Party = party };
+            draft.NumberLine = NumberLine(type, party, info.Number, info.CodePrefix);
+            draft.DateLine   = Or(info.Location, "...") + ", " +
                 (string.IsNullOrWhiteSpace(info.DateText) ? BlankDate(year) : info.DateText.Trim());
             string s = (info.Summary ?? "").Trim();
             if (type.IsCongVan) {
-                if (p) { string x = s.Length == 0 ? "..." : LowerFirst(s);
-                    d.CongVanSummary = x.StartsWith("về", StringComparison.OrdinalIgnoreCase) ? x : ("về việc " + x); }
-                else d.CongVanSummary = "V/v " + (Regex.Replace(s, @"^(V/v|về việc)\s*", "",
+                if (party) { string x = s.Length == 0 ? "..." : LowerFirst(s);
+                    draft.CongVanSummary = x.StartsWith("về", StringComparison.OrdinalIgnoreCase) ? x : ("về việc " + x); }
+                else draft.CongVanSummary = "V/v " + (Regex.Replace(s, @"^(V/v|về việc)\s*", "",
                     RegexOptions.IgnoreCase).Length == 0 ? "..." : Regex.Replace(s, @"^(V/v|về việc)\s*", "", RegexOptions.IgnoreCase));
             } else {
-                d.Title = type.Name.ToUpperInvariant();
-                if (HasSummary(type)) d.Summary = s.Length == 0 ? "..." : (p ? LowerFirst(s) : UpperFirst(s));
+                draft.Title = type.Name.ToUpperInvariant();
+                if (HasSummary(type)) draft.Summary = s.Length == 0 ? "..." : (party ? LowerFirst(s) : UpperFirst(s));
             }
             var addr = Lines(info.Addressees);
             if (NeedsAddressees(type) || (AllowsAddressees(type) && addr.Count > 0)) {
-                d.AddresseeLabel = p && type.Key == "TTR" ? "Kính trình" : "Kính gửi";
-                d.Addressees = addr.Count > 0 ? addr : new List<string> { "..." };
+                draft.AddresseeLabel = party && type.Key == "TTR" ? "Kính trình" : "Kính gửi";
+                draft.Addressees = addr.Count > 0 ? addr : new List<string> { "..." };
             }
             string auth = Or(info.IssuingAuthority, DeriveAuthority(info));
-            d.Body = Body(type, p, auth, info);
-            d.Authority = (info.Authority ?? "").Trim();
-            d.Position  = (info.Position  ?? "").Trim();
-            d.FullName  = Or(info.FullName, "...");
-            if (type.Key == "BB") { d.Signature = SignatureLayout.Minutes;
-                d.LeftHead = p ? "NGƯỜI GHI BIÊN BẢN" : "THƯ KÝ";
-                d.RightHead = p ? "CHỦ TRÌ" : "CHỦ TỌA";
-                d.LeftName = "..."; }
-            else if (type.Key == "GUQ") { d.Signature = SignatureLayout.TwoParties;
-                d.LeftHead = "BÊN ĐƯỢC ỦY QUYỀN";
-                d.RightHead = "BÊN ỦY QUYỀN"; d.LeftName = "..."; }
+            draft.Body = Body(type, party, auth, info);
+            draft.Authority = (info.Authority ?? "").Trim();
+            draft.Position  = (info.Position  ?? "").Trim();
+            draft.FullName  = Or(info.FullName, "...");
+            if (type.Key == "BB") { draft.Signature = SignatureLayout.Minutes;
+                draft.LeftHead = party ? "NGƯỜI GHI BIÊN BẢN" : "THƯ KÝ";
+                draft.RightHead = party ? "CHỦ TRÌ" : "CHỦ TỌA";
+                draft.LeftName = "..."; }
+            else if (type.Key == "GUQ") { draft.Signature = SignatureLayout.TwoParties;
+                draft.LeftHead = "BÊN ĐƯỢC ỦY QUYỀN";
+                draft.RightHead = "BÊN ỦY QUYỀN"; draft.LeftName = "..."; }
             // Nơi nhận: CV/TTr có Kính gửi thì "Như trên" đứng đầu (NĐ 30).
             var rcp = Lines(info.Recipients);
-            if (rcp.Count == 0) rcp = Lines(DefaultRecipients(type, p));
-            if ((type.IsCongVan || type.Key == "TTR") && d.Addressees.Count > 0 &&
+            if (rcp.Count == 0) rcp = Lines(DefaultRecipients(type, party));
+            if ((type.IsCongVan || type.Key == "TTR") && draft.Addressees.Count > 0 &&
                 !rcp.Any(r => r.IndexOf("Như trên", StringComparison.OrdinalIgnoreCase) >= 0))
                 rcp.Insert(0, "Như trên");
-            d.Recipients = FormatList(rcp);
-            return d;
+            draft.Recipients = FormatList(rcp);
+            return draft;
         }
 
         // --- thân văn bản -------------------------------------------------
@@ -263,165 +263,165 @@ namespace CalsaTro.Core {
 
         static List<BodyLine> BodyCore(DocType type, bool party, string authority, DocInfo info) {
             string title = type.Name, low = title.ToLowerInvariant();
-            var x = new List<BodyLine>();
+            var body = new List<BodyLine>();
             switch (type.Key) {
                 case "CV":
-                    x.Add(T("...")); x.Add(T("...\u0001"));
+                    body.Add(T("...")); body.Add(T("...\u0001"));
                     break;
                 case "QD":
                     if (party) {
-                        x.Add(B("- Căn cứ Điều lệ Đảng Cộng sản Việt Nam;"));
-                        x.Add(B("- Căn cứ ...;")); x.Add(B("- Xét đề nghị của ...,"));
-                        x.Add(C(authority + " QUYẾT ĐỊNH"));
+                        body.Add(B("- Căn cứ Điều lệ Đảng Cộng sản Việt Nam;"));
+                        body.Add(B("- Căn cứ ...;")); body.Add(B("- Xét đề nghị của ...,"));
+                        body.Add(C(authority + " QUYẾT ĐỊNH"));
                     } else {
-                        x.Add(C(authority));
-                        x.Add(B("Căn cứ ...;")); x.Add(B("Căn cứ ...;"));
-                        x.Add(B("Theo đề nghị của ...."));
-                        x.Add(C("QUYẾT ĐỊNH:"));
+                        body.Add(C(authority));
+                        body.Add(B("Căn cứ ...;")); body.Add(B("Căn cứ ...;"));
+                        body.Add(B("Theo đề nghị của ...."));
+                        body.Add(C("QUYẾT ĐỊNH:"));
                     }
-                    x.Add(A(1, "")); x.Add(A(2, "")); x.Add(A(3, ""));
+                    body.Add(A(1, "")); body.Add(A(2, "")); body.Add(A(3, ""));
                     break;
                 case "NQ":
                     if (party) {
-                        x.Add(T("...")); x.Add(H("I. TÌNH HÌNH VÀ NGUYÊN NHÂN"));
-                        x.Add(T("...")); x.Add(H("II. QUAN ĐIỂM, MỤC TIÊU"));
-                        x.Add(T("...")); x.Add(H("III. NHIỆM VỤ, GIẢI PHÁP"));
-                        x.Add(T("...")); x.Add(H("IV. TỔ CHỨC THỰC HIỆN"));
-                        x.Add(T("...\u0001"));
+                        body.Add(T("...")); body.Add(H("I. TÌNH HÌNH VÀ NGUYÊN NHÂN"));
+                        body.Add(T("...")); body.Add(H("II. QUAN ĐIỂM, MỤC TIÊU"));
+                        body.Add(T("...")); body.Add(H("III. NHIỆM VỤ, GIẢI PHÁP"));
+                        body.Add(T("...")); body.Add(H("IV. TỔ CHỨC THỰC HIỆN"));
+                        body.Add(T("...\u0001"));
                     } else {
-                        x.Add(C(authority));
-                        x.Add(B("Căn cứ ...;")); x.Add(B("Căn cứ ...;"));
-                        x.Add(B("Theo đề nghị của ...."));
-                        x.Add(C("QUYẾT NGHỊ:"));
-                        x.Add(A(1, "")); x.Add(A(2, "")); x.Add(A(3, ""));
+                        body.Add(C(authority));
+                        body.Add(B("Căn cứ ...;")); body.Add(B("Căn cứ ...;"));
+                        body.Add(B("Theo đề nghị của ...."));
+                        body.Add(C("QUYẾT NGHỊ:"));
+                        body.Add(A(1, "")); body.Add(A(2, "")); body.Add(A(3, ""));
                     }
                     break;
                 case "CT":
-                    x.Add(T("..."));
-                    x.Add(T("Để ..., ... yêu cầu:"));
-                    x.Add(T("1. ...")); x.Add(T("2. ...")); x.Add(T(""));
+                    body.Add(T("..."));
+                    body.Add(T("Để ..., ... yêu cầu:"));
+                    body.Add(T("1. ...")); body.Add(T("2. ...")); body.Add(T(""));
                     break;
                 case "KL":
-                    x.Add(T("Ngày ... tháng ... năm ..., ... đã họp, nghe ... Sau khi thảo luận, ... kết luận như sau:"));
-                    x.Add(T("1. ...")); x.Add(T("2. ...")); x.Add(T("3. ...\u0001"));
+                    body.Add(T("Ngày ... tháng ... năm ..., ... đã họp, nghe ... Sau khi thảo luận, ... kết luận như sau:"));
+                    body.Add(T("1. ...")); body.Add(T("2. ...")); body.Add(T("3. ...\u0001"));
                     break;
                 case "TT":
-                    x.Add(T("..."));
-                    x.Add(T("1. ...")); x.Add(T("2. ...")); x.Add(T("3. ...\u0001"));
+                    body.Add(T("..."));
+                    body.Add(T("1. ...")); body.Add(T("2. ...")); body.Add(T("3. ...\u0001"));
                     break;
                 case "QC": case "QYD":
-                    x.Add(N("(Kèm theo Quyết định số ... ngày ... tháng ... năm ... của ...)"));
-                    if (party) x.Add(B("- Căn cứ Điều lệ Đảng Cộng sản Việt Nam;"));
-                    x.Add(C("Chương I"));
-                    x.Add(C(party ? "NHỮNG QUY ĐỊNH CHUNG" : "QUY ĐỊNH CHUNG"));
-                    x.Add(A(1, "")); x.Add(T("..."));
-                    x.Add(A(2, "")); x.Add(T("..."));
-                    x.Add(C("Chương II")); x.Add(C("..."));
-                    x.Add(A(3, "")); x.Add(T("..."));
-                    x.Add(C("Chương III")); x.Add(C("TỔ CHỨC THỰC HIỆN"));
-                    x.Add(A(4, "")); x.Add(T("..."));
-                    x.Add(A(5, ""));
-                    x.Add(T((title == "Quy chế" ? "Quy chế" : "Quy định") +
+                    body.Add(N("(Kèm theo Quyết định số ... ngày ... tháng ... năm ... của ...)"));
+                    if (party) body.Add(B("- Căn cứ Điều lệ Đảng Cộng sản Việt Nam;"));
+                    body.Add(C("Chương I"));
+                    body.Add(C(party ? "NHỮNG QUY ĐỊNH CHUNG" : "QUY ĐỊNH CHUNG"));
+                    body.Add(A(1, "")); body.Add(T("..."));
+                    body.Add(A(2, "")); body.Add(T("..."));
+                    body.Add(C("Chương II")); body.Add(C("..."));
+                    body.Add(A(3, "")); body.Add(T("..."));
+                    body.Add(C("Chương III")); body.Add(C("TỔ CHỨC THỰC HIỆN"));
+                    body.Add(A(4, "")); body.Add(T("..."));
+                    body.Add(A(5, ""));
+                    body.Add(T((title == "Quy chế" ? "Quy chế" : "Quy định") +
                         " này có hiệu lực kể từ ngày ký. Trong quá trình thực hiện, nếu có vướng mắc, ... phản ánh về ... để xem xét, sửa đổi, bổ sung cho phù hợp\u0001"));
                     break;
                 case "TB":
-                    x.Add(T("...")); x.Add(T("...")); x.Add(T("...\u0001"));
+                    body.Add(T("...")); body.Add(T("...")); body.Add(T("...\u0001"));
                     break;
                 case "HD":
-                    x.Add(H("I. MỤC ĐÍCH, YÊU CẦU"));
-                    x.Add(H("1. Mục đích")); x.Add(T("..."));
-                    x.Add(H("2. Yêu cầu")); x.Add(T("..."));
-                    x.Add(H("II. NỘI DUNG HƯỚNG DẪN")); x.Add(T("..."));
-                    x.Add(H("III. TỔ CHỨC THỰC HIỆN")); x.Add(T("...\u0001"));
+                    body.Add(H("I. MỤC ĐÍCH, YÊU CẦU"));
+                    body.Add(H("1. Mục đích")); body.Add(T("..."));
+                    body.Add(H("2. Yêu cầu")); body.Add(T("..."));
+                    body.Add(H("II. NỘI DUNG HƯỚNG DẪN")); body.Add(T("..."));
+                    body.Add(H("III. TỔ CHỨC THỰC HIỆN")); body.Add(T("...\u0001"));
                     break;
                 case "CTR":
-                    x.Add(H("I. MỤC ĐÍCH, YÊU CẦU")); x.Add(T("..."));
-                    x.Add(H("II. NỘI DUNG CHƯƠNG TRÌNH")); x.Add(T("..."));
-                    x.Add(H("III. TỔ CHỨC THỰC HIỆN")); x.Add(T("...\u0001"));
+                    body.Add(H("I. MỤC ĐÍCH, YÊU CẦU")); body.Add(T("..."));
+                    body.Add(H("II. NỘI DUNG CHƯƠNG TRÌNH")); body.Add(T("..."));
+                    body.Add(H("III. TỔ CHỨC THỰC HIỆN")); body.Add(T("...\u0001"));
                     break;
                 case "KH":
-                    x.Add(T("Thực hiện ..., " + (party ? "..." : AgencyInSentence(info.AgencyName)) +
+                    body.Add(T("Thực hiện ..., " + (party ? "..." : AgencyInSentence(info.AgencyName)) +
                         " ban hành Kế hoạch ... như sau:"));
-                    x.Add(H("I. MỤC ĐÍCH, YÊU CẦU"));
-                    x.Add(H("1. Mục đích")); x.Add(T("..."));
-                    x.Add(H("2. Yêu cầu")); x.Add(T("..."));
-                    x.Add(H("II. NỘI DUNG")); x.Add(T("..."));
-                    x.Add(H("III. TỔ CHỨC THỰC HIỆN")); x.Add(T("..."));
-                    x.Add(T(""));
+                    body.Add(H("I. MỤC ĐÍCH, YÊU CẦU"));
+                    body.Add(H("1. Mục đích")); body.Add(T("..."));
+                    body.Add(H("2. Yêu cầu")); body.Add(T("..."));
+                    body.Add(H("II. NỘI DUNG")); body.Add(T("..."));
+                    body.Add(H("III. TỔ CHỨC THỰC HIỆN")); body.Add(T("..."));
+                    body.Add(T(""));
                     break;
                 case "PA":
-                    x.Add(H("I. SỰ CẦN THIẾT")); x.Add(T("..."));
-                    x.Add(H("II. MỤC TIÊU")); x.Add(T("..."));
-                    x.Add(H("III. NỘI DUNG PHƯƠNG ÁN")); x.Add(T("..."));
-                    x.Add(H("IV. TỔ CHỨC THỰC HIỆN")); x.Add(T("...\u0001"));
+                    body.Add(H("I. SỰ CẦN THIẾT")); body.Add(T("..."));
+                    body.Add(H("II. MỤC TIÊU")); body.Add(T("..."));
+                    body.Add(H("III. NỘI DUNG PHƯƠNG ÁN")); body.Add(T("..."));
+                    body.Add(H("IV. TỔ CHỨC THỰC HIỆN")); body.Add(T("...\u0001"));
                     break;
                 case "DA":
-                    x.Add(H("I. SỰ CẦN THIẾT XÂY DỰNG ĐỀ ÁN")); x.Add(T("..."));
-                    x.Add(H("II. MỤC TIÊU")); x.Add(T("..."));
-                    x.Add(H("III. NHIỆM VỤ, GIẢI PHÁP")); x.Add(T("..."));
-                    x.Add(H("IV. KINH PHÍ THỰC HIỆN")); x.Add(T("..."));
-                    x.Add(H("V. TỔ CHỨC THỰC HIỆN")); x.Add(T("...\u0001"));
+                    body.Add(H("I. SỰ CẦN THIẾT XÂY DỰNG ĐỀ ÁN")); body.Add(T("..."));
+                    body.Add(H("II. MỤC TIÊU")); body.Add(T("..."));
+                    body.Add(H("III. NHIỆM VỤ, GIẢI PHÁP")); body.Add(T("..."));
+                    body.Add(H("IV. KINH PHÍ THỰC HIỆN")); body.Add(T("..."));
+                    body.Add(H("V. TỔ CHỨC THỰC HIỆN")); body.Add(T("...\u0001"));
                     break;
                 case "BC":
-                    x.Add(H("I. KẾT QUẢ THỰC HIỆN"));
-                    x.Add(H("1. ...")); x.Add(T("...")); x.Add(H("II. TỒN TẠI, HẠN CHẾ VÀ NGUYÊN NHÂN"));
-                    x.Add(T("...")); x.Add(H("III. PHƯƠNG HƯỚNG, NHIỆM VỤ THỜI GIAN TỚI"));
-                    x.Add(T("...")); x.Add(H("IV. KIẾN NGHỊ, ĐỀ XUẤT")); x.Add(T("...\u0001"));
+                    body.Add(H("I. KẾT QUẢ THỰC HIỆN"));
+                    body.Add(H("1. ...")); body.Add(T("...")); body.Add(H("II. TỒN TẠI, HẠN CHẾ VÀ NGUYÊN NHÂN"));
+                    body.Add(T("...")); body.Add(H("III. PHƯƠNG HƯỚNG, NHIỆM VỤ THỜI GIAN TỚI"));
+                    body.Add(T("...")); body.Add(H("IV. KIẾN NGHỊ, ĐỀ XUẤT")); body.Add(T("...\u0001"));
                     break;
                 case "TTR":
-                    x.Add(T("..."));
-                    x.Add(H("I. SỰ CẦN THIẾT")); x.Add(T("..."));
-                    x.Add(H("II. NỘI DUNG ĐỀ XUẤT")); x.Add(T("..."));
-                    x.Add(T(""));
+                    body.Add(T("..."));
+                    body.Add(H("I. SỰ CẦN THIẾT")); body.Add(T("..."));
+                    body.Add(H("II. NỘI DUNG ĐỀ XUẤT")); body.Add(T("..."));
+                    body.Add(T(""));
                     break;
                 case "CD":
-                    x.Add(T(authority + " điện:"));
-                    x.Add(T("- ...;")); x.Add(T("- ..."));
-                    x.Add(T("...")); x.Add(T("...\u0001"));
+                    body.Add(T(authority + " điện:"));
+                    body.Add(T("- ...;")); body.Add(T("- ..."));
+                    body.Add(T("...")); body.Add(T("...\u0001"));
                     break;
                 case "BB":
-                    x.Add(T("Thời gian bắt đầu: ...")); x.Add(T("Địa điểm: ..."));
-                    x.Add(T("Thành phần tham dự: ...")); x.Add(T(party ? "Chủ trì: ..." : "Chủ trì (chủ tọa): ..."));
-                    x.Add(T(party ? "Người ghi biên bản: ..." : "Thư ký (người ghi biên bản): ..."));
-                    x.Add(T("Nội dung (theo diễn biến cuộc họp, hội nghị): ..."));
-                    x.Add(T(""));
+                    body.Add(T("Thời gian bắt đầu: ...")); body.Add(T("Địa điểm: ..."));
+                    body.Add(T("Thành phần tham dự: ...")); body.Add(T(party ? "Chủ trì: ..." : "Chủ trì (chủ tọa): ..."));
+                    body.Add(T(party ? "Người ghi biên bản: ..." : "Thư ký (người ghi biên bản): ..."));
+                    body.Add(T("Nội dung (theo diễn biến cuộc họp, hội nghị): ..."));
+                    body.Add(T(""));
                     break;
                 case "GM":
-                    x.Add(T(AgencyInSentence(info.AgencyName) + " trân trọng kính mời: ..."));
-                    x.Add(T("Tới dự: ...")); x.Add(T("Thời gian: ..."));
-                    x.Add(T(""));
+                    body.Add(T(AgencyInSentence(info.AgencyName) + " trân trọng kính mời: ..."));
+                    body.Add(T("Tới dự: ...")); body.Add(T("Thời gian: ..."));
+                    body.Add(T(""));
                     break;
                 case "GGT":
-                    x.Add(T(AgencyInSentence(info.AgencyName) + " trân trọng giới thiệu:"));
-                    x.Add(T("Ông (bà): ...")); x.Add(T("Chức vụ: ...")); x.Add(T("Được cử đến: ...")); x.Add(T("Về việc: ..."));
-                    x.Add(T("Đề nghị Quý cơ quan tạo điều kiện để ông (bà) có tên ở trên hoàn thành nhiệm vụ."));
-                    x.Add(T(""));
+                    body.Add(T(AgencyInSentence(info.AgencyName) + " trân trọng giới thiệu:"));
+                    body.Add(T("Ông (bà): ...")); body.Add(T("Chức vụ: ...")); body.Add(T("Được cử đến: ...")); body.Add(T("Về việc: ..."));
+                    body.Add(T("Đề nghị Quý cơ quan tạo điều kiện để ông (bà) có tên ở trên hoàn thành nhiệm vụ."));
+                    body.Add(T(""));
                     break;
                 case "GNP":
-                    x.Add(T("Xét Đơn đề nghị nghỉ phép ngày ... của ông (bà) ...,"));
-                    x.Add(T("... cấp cho:"));
-                    x.Add(T("Ông (bà): ...")); x.Add(T("Chức vụ: ...")); x.Add(T("Đơn vị công tác: ..."));
-                    x.Add(T("Được nghỉ phép ... ngày, kể từ ngày ... đến hết ngày ..., tại ..."));
-                    x.Add(T(""));
+                    body.Add(T("Xét Đơn đề nghị nghỉ phép ngày ... của ông (bà) ...,"));
+                    body.Add(T("... cấp cho:"));
+                    body.Add(T("Ông (bà): ...")); body.Add(T("Chức vụ: ...")); body.Add(T("Đơn vị công tác: ..."));
+                    body.Add(T("Được nghỉ phép ... ngày, kể từ ngày ... đến hết ngày ..., tại ..."));
+                    body.Add(T(""));
                     break;
                 case "GUQ":
-                    x.Add(B("Căn cứ ...;"));
-                    x.Add(T("Hôm nay, ngày ... tháng ... năm ..., tại ..., chúng tôi gồm:"));
-                    x.Add(H("1. Bên ủy quyền"));
-                    x.Add(T("Họ và tên: ...")); x.Add(T("Chức vụ: ..."));
-                    x.Add(H("2. Bên được ủy quyền"));
-                    x.Add(T("Họ và tên: ...")); x.Add(T("Chức vụ: ..."));
-                    x.Add(H("3. Nội dung ủy quyền")); x.Add(T("..."));
-                    x.Add(H("4. Thời hạn ủy quyền")); x.Add(T(""));
+                    body.Add(B("Căn cứ ...;"));
+                    body.Add(T("Hôm nay, ngày ... tháng ... năm ..., tại ..., chúng tôi gồm:"));
+                    body.Add(H("1. Bên ủy quyền"));
+                    body.Add(T("Họ và tên: ...")); body.Add(T("Chức vụ: ..."));
+                    body.Add(H("2. Bên được ủy quyền"));
+                    body.Add(T("Họ và tên: ...")); body.Add(T("Chức vụ: ..."));
+                    body.Add(H("3. Nội dung ủy quyền")); body.Add(T("..."));
+                    body.Add(H("4. Thời hạn ủy quyền")); body.Add(T(""));
                     break;
                 case "PG":
-                    x.Add(T("Được gửi kèm theo phiếu này: ...")); x.Add(T(""));
+                    body.Add(T("Được gửi kèm theo phiếu này: ...")); body.Add(T(""));
                     break;
                 default:
-                    x.Add(T("Nội dung " + low + " ...")); x.Add(T("...\u0001"));
+                    body.Add(T("Nội dung " + low + " ...")); body.Add(T("...\u0001"));
                     break;
             }
-            return x;
+            return body;
         }
     }
 }
