@@ -96,16 +96,16 @@ namespace CalsaTro.Core
         /// The default 0 equals FromStart; FrontStyle's default 1 equals LowerRoman, and Style and
         /// Position default to 0 (Arabic, TopCenter).
         /// </summary>
-        [DataMember] public int Mode { get; set; } = 0;
+        [DataMember] public int Mode { get; set; } = FromStart;
         [DataMember] public int StartPage { get; set; } = 3;
         [DataMember] public int StartNumber { get; set; } = 1;
         [DataMember] public int FrontEndPage { get; set; } = 5;
-        [DataMember] public int FrontStyle { get; set; } = 1;
+        [DataMember] public int FrontStyle { get; set; } = LowerRoman;
         [DataMember] public bool ShowFirstPage { get; set; } = false;  // lần vào / trang bìa
-        [DataMember] public int BackStyle { get; set; } = 0;
+        [DataMember] public int BackStyle { get; set; } = Arabic;
         [DataMember] public int BackStart { get; set; } = 1;
-        [DataMember] public int Style { get; set; } = 0;
-        [DataMember] public int Position { get; set; } = 0;
+        [DataMember] public int Style { get; set; } = Arabic;
+        [DataMember] public int Position { get; set; } = TopCenter;
 
         /// <summary>
         /// All members are value types, so the copy is fully independent.
@@ -121,7 +121,7 @@ namespace CalsaTro.Core
         /// <summary>
         /// The default 0 equals AtCursor.
         /// </summary>
-        [DataMember] public int Position { get; set; } = 0;
+        [DataMember] public int Position { get; set; } = AtCursor;
         [DataMember] public int Levels { get; set; } = 3;
         [DataMember] public string Title { get; set; } = "MỤC LỤC";
         [DataMember] public bool OwnPage { get; set; } = true;

@@ -57,8 +57,7 @@ namespace CalsaTro.Core
         /// </summary>
         public DocInfo LastDoc(string packId)
         {
-            var l = LastDocs;
-            return l == null ? null : l.FirstOrDefault(d => d.PackId == packId);
+            return LastDocs?.FirstOrDefault(d => d.PackId == packId);
         }
 
         /// <summary>

@@ -8,7 +8,7 @@ namespace CalsaTro.Core
     {
         private static Dictionary<char, char> Build()
         {
-            int[] lowerBlocks = { 181,182,183,184,185, 168,187,188,189,190, 198,169,199,200,201,202,203, 174,204,206,207,208,209,
+            int[] lowerCodes = { 181,182,183,184,185, 168,187,188,189,190, 198,169,199,200,201,202,203, 174,204,206,207,208,209,
                 170,210,211,212,213,214,215,216,220,221,222,223, 225,226,227,228,171,
                 229,230,231,232,233,172, 234,235,236,237,238,239, 241,242,243,244,173,
                 245,246,247,248,249,250,251,252,253,254 };
@@ -16,14 +16,14 @@ namespace CalsaTro.Core
             // Codes pair with letters by position, so one dropped or extra code shifts every later
             // letter. The length check makes type initialisation fail instead of building a skewed
             // map.
-            if (unicodeLower.Length != lowerBlocks.Length)
+            if (unicodeLower.Length != lowerCodes.Length)
             {
                 throw new InvalidOperationException("TCVN3 table mismatch");
             }
             var map = new Dictionary<char, char>();
-            for (int i = 0; i < lowerBlocks.Length; i++)
+            for (int i = 0; i < lowerCodes.Length; i++)
             {
-                map[(char)lowerBlocks[i]] = unicodeLower[i];
+                map[(char)lowerCodes[i]] = unicodeLower[i];
             }
             // Only these capitals have codes of their own. Every other capital comes from
             // upper-casing the mapped lowercase letter when the font is an upper-case one.

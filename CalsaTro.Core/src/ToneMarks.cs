@@ -32,9 +32,9 @@ namespace CalsaTro.Core
                 return w;
             }
             // "uy" after 'q' is excluded because that 'u' goes with the 'q'.
-            bool kernel = (b1 == 'o' && (b2 == 'a' || b2 == 'e')) ||
+            bool movablePair = (b1 == 'o' && (b2 == 'a' || b2 == 'e')) ||
                           (b1 == 'u' && b2 == 'y' && (n < 3 || char.ToLowerInvariant(w[n - 3]) != 'q'));
-            if (!kernel)
+            if (!movablePair)
             {
                 return w;
             }

@@ -12,7 +12,7 @@ namespace CalsaTro.Core
         public enum Method { Vni, Telex }
 
         // Real words that are spelled with "oo" and so are not Telex leftovers.
-        static readonly HashSet<string> Words = new HashSet<string> { "boong", "xoong" };
+        static readonly HashSet<string> RealOoWords = new HashSet<string> { "boong", "xoong" };
 
         /// <summary>
         /// Returns the word the keystrokes spell, or null when the token is not such a leftover:
@@ -23,7 +23,7 @@ namespace CalsaTro.Core
         {
             method = token.Any(char.IsDigit) ? Method.Vni : Method.Telex;
             if (token.Length < 2 || token.Any(c => c > 127) || !token.Any(char.IsLower)
-                || !char.IsLetter(token[0]) || Words.Contains(token.ToLowerInvariant()))
+                || !char.IsLetter(token[0]) || RealOoWords.Contains(token.ToLowerInvariant()))
                 return null;
             if (method == Method.Vni && token.Count(char.IsLetter) < 2) return null;
 
