@@ -101,20 +101,20 @@ namespace CalsaTro.Addin
                     "CALSATRO là add-in cho Word 2007 trở lên. Hãy cài Microsoft Word.");
                 return;
             }
-            var vi = FileVersionInfo.GetVersionInfo(WordPath);
-            WordMajor = vi.FileMajorPart;
+            var versionInfo = FileVersionInfo.GetVersionInfo(WordPath);
+            WordMajor = versionInfo.FileMajorPart;
             Word64 = IsPe64(WordPath);
-            string ten = WordMajor >= 16 ? "2016 / 2019 / 2021 / Microsoft 365"
+            string edition = WordMajor >= 16 ? "2016 / 2019 / 2021 / Microsoft 365"
                        : WordMajor == 15 ? "2013"
                        : WordMajor == 14 ? "2010"
                        : WordMajor == 12 ? "2007"
                        : WordMajor.ToString();
             // A Click-to-Run install is recognised only by a "\root\" folder in the exe path.
-            bool ctr = WordPath.IndexOf(@"\root\", StringComparison.OrdinalIgnoreCase) >= 0;
+            bool clickToRun = WordPath.IndexOf(@"\root\", StringComparison.OrdinalIgnoreCase) >= 0;
             // Only Word 2007 (major 12) and later pass. Major 13 would fall through to the plain
             // number.
             Add(WordMajor >= 12 ? Level.Ok : Level.Error,
-                "Microsoft Word " + ten + ", bản " + (Word64 ? "64" : "32") + "-bit" + (ctr ? ", Click-to-Run" : "") + " (" + vi.FileVersion + ")",
+                "Microsoft Word " + edition + ", bản " + (Word64 ? "64" : "32") + "-bit" + (clickToRun ? ", Click-to-Run" : "") + " (" + versionInfo.FileVersion + ")",
                 WordPath);
         }
 
@@ -150,9 +150,9 @@ namespace CalsaTro.Addin
             {
                 // Offset 0x3C holds the file offset of the PE header.
                 fs.Seek(0x3C, SeekOrigin.Begin);
-                int pe = br.ReadInt32();
+                int peOffset = br.ReadInt32();
                 // Adding 4 skips the "PE\0\0" signature, landing on the Machine field.
-                fs.Seek(pe + 4, SeekOrigin.Begin);
+                fs.Seek(peOffset + 4, SeekOrigin.Begin);
                 ushort machine = br.ReadUInt16();
                 // Only 0x8664 (x64) counts as 64-bit. Any other machine value, x86 included,
                 // counts as 32-bit.
@@ -199,16 +199,16 @@ namespace CalsaTro.Addin
             Add(Level.Ok, "Tệp add-in CALSATRO " + asm.Version.ToString(3), dir);
 
             // Tệp tải về bị Windows gắn Mark of the Web: Word bỏ qua add-in .NET.
-            int z = 0;
+            int marked = 0;
             foreach (string f in Directory.GetFiles(dir, "*.dll").Concat(Directory.GetFiles(dir, "*.exe")))
             {
                 // The Zone.Identifier alternate data stream carries the download mark.
                 // GetFileAttributes returns INVALID when the stream is absent.
-                if (GetFileAttributes(f + ":Zone.Identifier") != INVALID) { z++; if (fix) DeleteFile(f + ":Zone.Identifier"); }
+                if (GetFileAttributes(f + ":Zone.Identifier") != INVALID) { marked++; if (fix) DeleteFile(f + ":Zone.Identifier"); }
             }
-            if (z > 0)
+            if (marked > 0)
                 Add(fix ? Level.Fixed : Level.Error,
-                    z + " tệp mang dấu \"tải từ Internet\" nên Word không nạp được",
+                    marked + " tệp mang dấu \"tải từ Internet\" nên Word không nạp được",
                     fix ? "Đã gỡ dấu." : "Bấm Sửa lỗi để gỡ dấu.");
         }
 
@@ -373,7 +373,7 @@ namespace CalsaTro.Addin
             {
                 try
                 {
-                    using (var h = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view)) Register(h, expected);
+                    using (var machineRoot = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view)) Register(machineRoot, expected);
                     Add(Level.Fixed,
                         reason + ": đã ghi đăng ký COM cho mọi người dùng",
                         "Word chạy với quyền quản trị bỏ qua đăng ký theo người dùng nên cần mục này.");
@@ -421,10 +421,10 @@ namespace CalsaTro.Addin
             }
             catch { }
             if (WordPath != null)
-                foreach (var h in new[] { Registry.CurrentUser, Registry.LocalMachine })
+                foreach (var hive in new[] { Registry.CurrentUser, Registry.LocalMachine })
                     try
                     {
-                        using (var k = h.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers"))
+                        using (var k = hive.OpenSubKey(@"Software\Microsoft\Windows NT\CurrentVersion\AppCompatFlags\Layers"))
                         {
                             // Layers values are named by the full exe path. The path from App
                             // Paths must match that name (registry names ignore case) for a Run as
@@ -450,14 +450,14 @@ namespace CalsaTro.Addin
         {
             using (var k = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\" + ProgId))
             {
-                object bh = k == null ? null : k.GetValue("LoadBehavior");
-                if (k != null && bh is int && (int)bh == 3)
+                object loadBehavior = k == null ? null : k.GetValue("LoadBehavior");
+                if (k != null && loadBehavior is int && (int)loadBehavior == 3)
                     Add(Level.Ok, "Word được đặt nạp CALSATRO khi khởi động (LoadBehavior = 3)", null);
                 else
                 {
                     string detail = k == null
                         ? "Chưa có trong danh sách add-in của Word."
-                        : "LoadBehavior = " + (bh ?? "(trống)") + ": Word đã tắt CALSATRO (thường sau một lần lỗi hoặc khởi động chậm).";
+                        : "LoadBehavior = " + (loadBehavior ?? "(trống)") + ": Word đã tắt CALSATRO (thường sau một lần lỗi hoặc khởi động chậm).";
                     if (fix)
                     {
                         using (var w = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\Word\Addins\" + ProgId))
@@ -484,10 +484,10 @@ namespace CalsaTro.Addin
                 using (var lm = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
                 using (var k = lm.OpenSubKey(@"Software\Microsoft\Office\Word\Addins\" + ProgId))
                 {
-                    object bh = k == null ? null : k.GetValue("LoadBehavior");
+                    object loadBehavior = k == null ? null : k.GetValue("LoadBehavior");
                     // Only a DWORD other than 3 is reported. A missing value or another value kind
                     // is ignored.
-                    if (bh is int && (int)bh != 3)
+                    if (loadBehavior is int && (int)loadBehavior != 3)
                         Add(Level.Warning,
                             "Có mục CALSATRO cho cả máy (HKLM) đang tắt",
                             "Mục này do quản trị máy đặt; nhờ quản trị xóa khóa HKLM\\Software\\Microsoft\\Office\\Word\\Addins\\CalsaTro.Connect.");
@@ -618,16 +618,16 @@ namespace CalsaTro.Addin
                             if (On(k, "DisableAllAddins")) { any = true; Add(Level.Error, "Chính sách cơ quan tắt mọi add-in của Word (" + scope + ")", "Nhờ quản trị mạng bỏ chính sách \"Disable all application add-ins\"."); }
                         }
                         using (var k = root.OpenSubKey(@"Software\Policies\Microsoft\Office\" + ver + @"\Word\Resiliency"))
-                        using (var l = root.OpenSubKey(@"Software\Policies\Microsoft\Office\" + ver + @"\Word\Resiliency\AddinList"))
+                        using (var addinList = root.OpenSubKey(@"Software\Policies\Microsoft\Office\" + ver + @"\Word\Resiliency\AddinList"))
                         {
                             // Only string values are read. The "0" value blocks the add-in
                             // outright, the "1" value allows it, and any other kind of value
                             // counts as absent.
-                            string l0 = l == null ? null : l.GetValue(ProgId) as string;
+                            string listed = addinList == null ? null : addinList.GetValue(ProgId) as string;
                             // RestrictToList blocks the add-in unless it is listed with "1". An
                             // explicit "0" is reported as the stronger case, and only once.
-                            if (l0 == "0") { any = true; Add(Level.Error, "Chính sách cơ quan chặn riêng CALSATRO (" + scope + ")", "Nhờ quản trị mạng sửa danh sách add-in được quản lý (List of managed add-ins)."); }
-                            else if (On(k, "RestrictToList") && l0 != "1") { any = true; Add(Level.Error, "Chính sách cơ quan chỉ cho chạy add-in trong danh sách (" + scope + ")", "Nhờ quản trị mạng thêm CalsaTro.Connect với giá trị 1 vào \"List of managed add-ins\"."); }
+                            if (listed == "0") { any = true; Add(Level.Error, "Chính sách cơ quan chặn riêng CALSATRO (" + scope + ")", "Nhờ quản trị mạng sửa danh sách add-in được quản lý (List of managed add-ins)."); }
+                            else if (On(k, "RestrictToList") && listed != "1") { any = true; Add(Level.Error, "Chính sách cơ quan chỉ cho chạy add-in trong danh sách (" + scope + ")", "Nhờ quản trị mạng thêm CalsaTro.Connect với giá trị 1 vào \"List of managed add-ins\"."); }
                         }
                     }
                 }
@@ -741,23 +741,23 @@ namespace CalsaTro.Addin
             {
                 System.Runtime.InteropServices.ComTypes.IRunningObjectTable rot;
                 if (GetRunningObjectTable(0, out rot) != 0 || rot == null) return result;
-                System.Runtime.InteropServices.ComTypes.IEnumMoniker en;
-                rot.EnumRunning(out en);
-                System.Runtime.InteropServices.ComTypes.IBindCtx bc;
-                CreateBindCtx(0, out bc);
+                System.Runtime.InteropServices.ComTypes.IEnumMoniker monikers;
+                rot.EnumRunning(out monikers);
+                System.Runtime.InteropServices.ComTypes.IBindCtx bindCtx;
+                CreateBindCtx(0, out bindCtx);
                 // The one-element array is reused for every Next call, so m[0] holds only the
                 // current moniker.
                 var m = new System.Runtime.InteropServices.ComTypes.IMoniker[1];
-                while (en.Next(1, m, IntPtr.Zero) == 0)
+                while (monikers.Next(1, m, IntPtr.Zero) == 0)
                 {
-                    string dn = null;
-                    try { m[0].GetDisplayName(bc, null, out dn); } catch { }
-                    if (string.IsNullOrEmpty(dn)) continue;
+                    string displayName = null;
+                    try { m[0].GetDisplayName(bindCtx, null, out displayName); } catch { }
+                    if (string.IsNullOrEmpty(displayName)) continue;
                     // The Application entry is recognised by the Word Application CLSID in the
                     // moniker's display name.
-                    bool isApp = dn.IndexOf("000209FF-0000-0000-C000-000000000046", StringComparison.OrdinalIgnoreCase) >= 0;
+                    bool isApp = displayName.IndexOf("000209FF-0000-0000-C000-000000000046", StringComparison.OrdinalIgnoreCase) >= 0;
                     // Chỉ nhận tài liệu có phần mở rộng của Word.
-                    string ext = System.IO.Path.GetExtension(dn).ToLowerInvariant();
+                    string ext = System.IO.Path.GetExtension(displayName).ToLowerInvariant();
                     // Documents are matched by extension only. The Application name check below
                     // drops an object from another program that registered the same extension.
                     bool isDoc = !isApp && (ext == ".doc" || ext == ".docx" || ext == ".docm"
@@ -819,18 +819,18 @@ namespace CalsaTro.Addin
 
         private static Version RunningVersion(object item)
         {
-            string h = null;
-            try { h = (string)((dynamic)item).Object.HealthReport(); }
+            string report = null;
+            try { report = (string)((dynamic)item).Object.HealthReport(); }
             catch
             {
                 // Bản cũ không có HealthReport: dùng LoadedVersion.
-                try { h = (string)((dynamic)item).Object.LoadedVersion(); }
+                try { report = (string)((dynamic)item).Object.LoadedVersion(); }
                 catch { }
             }
             // Takes the first three-part number in the text, for example "CALSATRO 2.3.1 ..."
             // gives 2.3.1. With no report, or no such number, the result is null and no version
             // comparison is made.
-            var m = Regex.Match(h ?? "", @"(\d+)\.(\d+)\.(\d+)");
+            var m = Regex.Match(report ?? "", @"(\d+)\.(\d+)\.(\d+)");
             return m.Success ? new Version(int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), int.Parse(m.Groups[3].Value)) : null;
         }
 
@@ -1214,13 +1214,13 @@ namespace CalsaTro.Addin
         /// <summary>Trả null nếu tạo được; ngược lại trả "TênLỗi|thông điệp".</summary>
         public static string TryCreate()
         {
-            object ks = null;
+            object instance = null;
             try
             {
                 // Passing true makes a missing CLSID registration throw here instead of returning
                 // null.
                 var type = Type.GetTypeFromCLSID(new Guid(Clsid), true);
-                ks = Activator.CreateInstance(type);
+                instance = Activator.CreateInstance(type);
                 return null;
             }
             catch (Exception ex)
@@ -1232,7 +1232,7 @@ namespace CalsaTro.Addin
             }
             finally
             {
-                try { if (ks != null && Marshal.IsComObject(ks)) Marshal.ReleaseComObject(ks); } catch { }
+                try { if (instance != null && Marshal.IsComObject(instance)) Marshal.ReleaseComObject(instance); } catch { }
             }
         }
 
@@ -1246,9 +1246,9 @@ namespace CalsaTro.Addin
             try
             {
                 // Chép công cụ ra thư mục dữ liệu của người dùng rồi chạy bản sao.
-                string dllDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalsaTro");
-                Directory.CreateDirectory(dllDir);
-                string probe = Path.Combine(dllDir, "CalsaTro.Probe.exe");
+                string dataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CalsaTro");
+                Directory.CreateDirectory(dataDir);
+                string probe = Path.Combine(dataDir, "CalsaTro.Probe.exe");
                 // The copy is overwritten on every run. If a previous probe copy is still running
                 // and the file is locked, the copy throws, the catch returns null and ran stays
                 // false.
