@@ -56,9 +56,9 @@ namespace CalsaTro.Addin
 
         private string Dll { get { return Path.Combine(dir, "CalsaTro.Addin.dll"); } }
 
-        private void Add(Level l, string title, string detail = null)
+        private void Add(Level level, string title, string detail = null)
         {
-            Findings.Add(new Finding { Level = l, Title = title, Detail = detail });
+            Findings.Add(new Finding { Level = level, Title = title, Detail = detail });
         }
 
         public int ExitCode
@@ -203,8 +203,8 @@ namespace CalsaTro.Addin
             foreach (string f in Directory.GetFiles(dir, "*.dll").Concat(Directory.GetFiles(dir, "*.exe")))
             {
                 // The Zone.Identifier alternate data stream carries the download mark.
-                // GetFileAttributes returns INVALID when the stream is absent.
-                if (GetFileAttributes(f + ":Zone.Identifier") != INVALID) { marked++; if (fix) DeleteFile(f + ":Zone.Identifier"); }
+                // GetFileAttributes returns INVALID_FILE_ATTRIBUTES when the stream is absent.
+                if (GetFileAttributes(f + ":Zone.Identifier") != INVALID_FILE_ATTRIBUTES) { marked++; if (fix) DeleteFile(f + ":Zone.Identifier"); }
             }
             if (marked > 0)
                 Add(fix ? Level.Fixed : Level.Error,
@@ -554,7 +554,7 @@ namespace CalsaTro.Addin
                             // The match ignores case and catches any entry that mentions the
                             // add-in, so every matching entry is counted and, in repair mode,
                             // removed.
-                            if (text.Contains("calsatro") || text.Contains("calsatro"))
+                            if (text.Contains("calsatro"))
                             {
                                 found++;
                                 if (fix) k.DeleteValue(name, false);
@@ -880,7 +880,7 @@ namespace CalsaTro.Addin
                     KeepLoadAtStart();
                     if (!Loaded(item))
                         return new Finding { Level = Level.Warning, Title = where + " chưa nạp được CALSATRO",
-                            Detail = (bad == null ? "" : "Word báo: " + Short(bad) + "\n") + "Hãy đóng hẳn Word rồi mở lại; CALSATRO tự bật lại khi Word này đóng." };
+                            Detail = (bad == null ? "" : "Word báo: " + InnerMessage(bad) + "\n") + "Hãy đóng hẳn Word rồi mở lại; CALSATRO tự bật lại khi Word này đóng." };
                     success = true;
                 }
                 // This runs both for an add-in that was already loaded and for one loaded just
@@ -904,7 +904,7 @@ namespace CalsaTro.Addin
             }
             catch (Exception ex)
             {
-                return new Finding { Level = Level.Warning, Title = where + " chưa nạp được CALSATRO", Detail = Short(ex) + "\nHãy đóng hẳn Word rồi mở lại." };
+                return new Finding { Level = Level.Warning, Title = where + " chưa nạp được CALSATRO", Detail = InnerMessage(ex) + "\nHãy đóng hẳn Word rồi mở lại." };
             }
             finally
             {
@@ -1087,7 +1087,7 @@ namespace CalsaTro.Addin
                 if (!connected)
                 {
                     try { item.Connect = true; }
-                    catch (Exception ex) { bad = Short(ex); }
+                    catch (Exception ex) { bad = InnerMessage(ex); }
                 }
                 if (!(bool)item.Connect)
                     return new Finding { Level = Level.Error, Title = "Thử trong Word: Word không nạp được CALSATRO", Detail = bad ?? "Word từ chối nạp add-in (xem các mục chính sách, .NET ở trên)." };
@@ -1101,7 +1101,7 @@ namespace CalsaTro.Addin
             }
             catch (Exception ex)
             {
-                return new Finding { Level = Level.Error, Title = "Thử trong Word: lỗi", Detail = Short(ex) };
+                return new Finding { Level = Level.Error, Title = "Thử trong Word: lỗi", Detail = InnerMessage(ex) };
             }
             finally
             {
@@ -1287,10 +1287,10 @@ namespace CalsaTro.Addin
 
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)] private static extern uint GetFileAttributes(string path);
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)] private static extern bool DeleteFile(string path);
-        private const uint INVALID = 0xFFFFFFFF;
+        private const uint INVALID_FILE_ATTRIBUTES = 0xFFFFFFFF;
 
         /// <summary>Thông điệp của lỗi bên trong, nếu có; nếu không thì của chính lỗi đó.</summary>
-        private static string Short(Exception ex)
+        private static string InnerMessage(Exception ex)
         {
             return (ex.InnerException ?? ex).Message;
         }
