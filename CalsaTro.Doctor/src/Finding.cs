@@ -1,6 +1,4 @@
 using System;
-using System.IO.Compression;
-using System.Windows.Forms;
 
 namespace CalsaTro.Addin
 {
@@ -18,6 +16,6 @@ namespace CalsaTro.Addin
         /// <summary>
         /// Error and any unlisted level fall through to ✗.
         /// </summary>
-        public static string Mark(Level l) { switch (l) { case Level.Warning: return "⚠"; case Level.Info: return "•"; case Level.Fixed: return "↻"; case Level.Ok: return "✓"; default: return "✗"; } }
+        public static string Mark(Level level) { switch (level) { case Level.Warning: return "⚠"; case Level.Info: return "•"; case Level.Fixed: return "↻"; case Level.Ok: return "✓"; default: return "✗"; } }
     }
 }
