@@ -42,7 +42,7 @@ namespace CalsaTro.Addin
         public string WordPath;
         public int WordMajor;
         public bool Word64;
-        public readonly List<int> HiddenWord = new List<int>();
+        public readonly List<int> HiddenWordIds = new List<int>();
         public bool WordVisibleRunning;
         public bool HiddenRunsOld;
 
@@ -341,10 +341,9 @@ namespace CalsaTro.Addin
             RegistryView view = WordPath == null || !Environment.Is64BitOperatingSystem
                 ? RegistryView.Default
                 : Word64 ? RegistryView.Registry64 : RegistryView.Registry32;
-            RegistryKey root;
             bool ok, present;
             // The root handle is disposed at the end of this block and is not used after it.
-            using (root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
+            using (var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
             using (var k = root.OpenSubKey(InprocKey))
             {
                 present = k != null;
@@ -663,12 +662,12 @@ namespace CalsaTro.Addin
                 // A process without a visible main Word window is treated as hidden. Later, such a
                 // process may be killed by EndHiddenWord, and it decides whether
                 // ConnectRunningIfNeeded acts.
-                if (HasVisibleWindow(p.Id)) WordVisibleRunning = true; else HiddenWord.Add(p.Id);
+                if (HasVisibleWindow(p.Id)) WordVisibleRunning = true; else HiddenWordIds.Add(p.Id);
             }
             if (WordVisibleRunning)
                 Add(Level.Info, "Word đang mở", "Bấm Sửa lỗi để nạp CALSATRO ngay vào Word đang mở (không phải mở lại Word).");
-            if (HiddenWord.Count > 0)
-                Add(Level.Info, "Có " + HiddenWord.Count + " tiến trình Word chạy ngầm (không có cửa sổ)",
+            if (HiddenWordIds.Count > 0)
+                Add(Level.Info, "Có " + HiddenWordIds.Count + " tiến trình Word chạy ngầm (không có cửa sổ)",
                     "Word mở sau sẽ dùng lại tiến trình này. Bấm Sửa lỗi để nạp CALSATRO vào đó; nếu vẫn không thấy tab, tắt WINWORD.EXE trong Task Manager hoặc khởi động lại máy.");
         }
 
@@ -701,7 +700,7 @@ namespace CalsaTro.Addin
         public int EndHiddenWord()
         {
             int n = 0;
-            foreach (int pid in HiddenWord)
+            foreach (int pid in HiddenWordIds)
                 try
                 {
                     // Visibility is checked again right before killing, since a window may have
@@ -950,7 +949,7 @@ namespace CalsaTro.Addin
         /// <summary>Nạp CALSATRO vào Word đang chạy, nếu có.</summary>
         public void ConnectRunningIfNeeded()
         {
-            if (WordVisibleRunning || HiddenWord.Count > 0) ConnectRunning();
+            if (WordVisibleRunning || HiddenWordIds.Count > 0) ConnectRunning();
         }
 
         /// <summary>Chạy một việc COM trên luồng STA riêng, chờ tối đa <paramref name="timeout"/>.</summary>
