@@ -17,7 +17,7 @@ namespace CalsaTro.Addin
                 // Start is read before the break is inserted, because inserting the break changes
                 // what a covers.
                 int after = (int)a.Start; // điểm bắt đầu của dòng trống tại vị trí chọn
-                a.InsertBreak(7); // 7 = wdPageBreak → phụ lục sang trang mới
+                a.InsertBreak(PageBreak); // phụ lục sang trang mới
                 // The page break takes one character at after, so this collapsed range at after +
                 // 1 puts the appendix lines on the new page.
                 a = d.Range(after + 1, after + 1);

@@ -56,7 +56,7 @@ namespace CalsaTro.Addin
                 int jc = (int)p.Alignment;
                 // Only left-aligned (0) or justified (3) non-empty paragraphs count as body text.
                 // Centred and right-aligned lines such as headings and signatures are skipped.
-                if (CleanText(r).Trim().Length == 0 || (jc != 0 && jc != 3)) continue;
+                if (CleanText(r).Trim().Length == 0 || (jc != AlignLeft && jc != AlignJustify)) continue;
 
                 bodyTotal++;
                 float fs = (float)r.Font.Size;
@@ -69,7 +69,7 @@ namespace CalsaTro.Addin
                 if ((int)r.ListFormat.ListType == 0 && (float)p.FirstLineIndent < Cm(0.9)) indentBad++;
                 // Left-aligned body paragraphs pass the filter above but still count as not
                 // justified.
-                if (jc != 3) justBad++;
+                if (jc != AlignJustify) justBad++;
             }
             foreach (var kv in fonts.OrderByDescending(k => k.Value))
             {

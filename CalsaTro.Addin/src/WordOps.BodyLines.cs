@@ -18,7 +18,7 @@ namespace CalsaTro.Addin
                 b.Text, pack.BodyFontPt,
                 b.Kind == BodyKind.SignName || b.Kind == BodyKind.Name,
                 b.Kind == BodyKind.ClauseTitle || (b.Kind == BodyKind.Body && !pack.IsParty),
-                b.Kind == BodyKind.SignName || b.Kind == BodyKind.ClauseTitle ? 1 : 3))
+                b.Kind == BodyKind.SignName || b.Kind == BodyKind.ClauseTitle ? AlignCenter : AlignJustify))
                 .ToList();
             dynamic range = InsertLines(doc, at, lines, cw);
             IEnumerable<object> paragraphSeq = Paragraphs(doc.Range(mark, (int)range.Range.End));

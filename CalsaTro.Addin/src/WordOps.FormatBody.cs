@@ -14,11 +14,11 @@ namespace CalsaTro.Addin
 
             // Only left-aligned (0) or justified (3) paragraphs with text and no inline pictures
             // count as body text.
-            bool should = (align == 0 || align == 3) && !hasShapes && orig.Trim().Length > 0;
+            bool should = (align == AlignLeft || align == AlignJustify) && !hasShapes && orig.Trim().Length > 0;
             if (should)
             {
                 r.Font.Size = (float)pack.BodyFontPt;
-                p.Alignment = 3; // justify
+                p.Alignment = AlignJustify;
                 if ((int)r.ListFormat.ListType == 0)
                 {
                     // Hanging indents and paragraphs already indented from the left are left

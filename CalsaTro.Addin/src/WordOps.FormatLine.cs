@@ -5,10 +5,6 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private const int WdBorderTop = -1;
-        private const int WdLineStyleSingle = 1;
-        private const int WdLineWidth050pt = 4;
-
         private void FormatLine(dynamic p, Line line, float width)
         {
             dynamic r = p.Range;
@@ -25,7 +21,7 @@ namespace CalsaTro.Addin
             p.RightIndent = 0;
             p.SpaceBefore = (float)line.SpaceBefore;
             p.SpaceAfter = 0;
-            p.LineSpacingRule = 0;
+            p.LineSpacingRule = LineSpaceSingle;
 
             if (line.RuleRatio > 0)
             {
@@ -39,11 +35,11 @@ namespace CalsaTro.Addin
                 p.RightIndent = indent;
                 // Rule lines override the spacing set above.
                 p.SpaceBefore = 3f;
-                p.LineSpacingRule = 4;
+                p.LineSpacingRule = LineSpaceExactly;
                 p.LineSpacing = 2f;
-                dynamic border = p.Borders.Item(WdBorderTop);
-                border.LineStyle = WdLineStyleSingle;
-                border.LineWidth = WdLineWidth050pt;
+                dynamic border = p.Borders.Item(BorderTop);
+                border.LineStyle = LineStyleSingle;
+                border.LineWidth = LineWidth050;
             }
         }
     }

@@ -28,7 +28,7 @@ namespace CalsaTro.Addin
 
             {
 
-                dynamic styles = doc.Styles.Item(-1); // wdStyleNormal
+                dynamic styles = doc.Styles.Item(StyleNormal);
 
                 styles.Font.Name = pack.FontName;
 

@@ -19,25 +19,25 @@ namespace CalsaTro.Addin
             if (pack.IsParty)
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
+                left.Add(Line.T(b, pack.AgencyPt, true, false, AlignCenter, 0));
                 left.Add(Line.T("*", pack.AgencyPt));
                 left.Add(Line.T(numberLine, pack.NumberPt));
                 if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, true));
                 right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
                 right.Add(Line.Rule(pack.NationalText, pack.NationalPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.T(dateLine, pack.DatePt, false, true, AlignCenter, 6));
             }
             else
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
+                left.Add(Line.T(b, pack.AgencyPt, true, false, AlignCenter, 0));
                 left.Add(Line.Rule(b, pack.AgencyPt, true, 0.40));
-                left.Add(Line.T(numberLine, pack.NumberPt, false, false, 1, 6));
-                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, 1, 3));
+                left.Add(Line.T(numberLine, pack.NumberPt, false, false, AlignCenter, 6));
+                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, AlignCenter, 3));
                 right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
                 right.Add(Line.T(pack.MottoText, pack.MottoPt, true));
                 right.Add(Line.Rule(pack.MottoText, pack.MottoPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.T(dateLine, pack.DatePt, false, true, AlignCenter, 6));
             }
 
             // The right column is as wide as the wider of the national heading and the date line,
@@ -56,12 +56,12 @@ namespace CalsaTro.Addin
             var items = new List<Line>();
             // A công văn shows an addressee line in place of the type name and summary.
             if (type.IsCongVan)
-                items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, 1, 12));
+                items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, AlignCenter, 12));
             else
             {
                 string s = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
-                items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, 1, 18));
-                items.Add(Line.T(s, pack.SummaryPt, true, false, 1, 0));
+                items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, AlignCenter, 18));
+                items.Add(Line.T(s, pack.SummaryPt, true, false, AlignCenter, 0));
                 if (pack.IsParty)
                     items.Add(Line.T("-----", pack.SummaryPt));
                 else
@@ -93,10 +93,10 @@ namespace CalsaTro.Addin
 
             var left = RecipientLines(actual);
             var right = new List<Line>();
-            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.T(Upper(signer.Authority), pack.SignerPt, true, false, 1, 6));
+            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.T(Upper(signer.Authority), pack.SignerPt, true, false, AlignCenter, 6));
             // The 6-point gap above goes on the first line of the column, which is the position
             // only when no authority line precedes it.
-            right.Add(Line.T(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, 1, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
+            right.Add(Line.T(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
             // Four blank lines separate the position from the signer's full name.
             for (int i = 0; i < 4; i++) right.Add(Line.T("", pack.SignerPt));
             right.Add(Line.T(signer.FullName, pack.SignerPt, true));
@@ -109,10 +109,10 @@ namespace CalsaTro.Addin
 
         private List<Line> RecipientLines(IEnumerable<string> items)
         {
-            var result = new List<Line> { Line.T("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, 6) };
+            var result = new List<Line> { Line.T("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, AlignLeft, 6) };
             // Party documents underline the label; the others make it bold italic.
             result[0].Underline = pack.IsParty;
-            foreach (string item in items) result.Add(Line.T(item, pack.RecipientItemPt, false, false, 0, 0));
+            foreach (string item in items) result.Add(Line.T(item, pack.RecipientItemPt, false, false, AlignLeft, 0));
             return result;
         }
     }

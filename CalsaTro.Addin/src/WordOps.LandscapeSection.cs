@@ -18,10 +18,10 @@ namespace CalsaTro.Addin
             Batch("Chèn trang ngang", () =>
             {
                 int n = (int)app.Selection.Start;
-                d.Range(n, n).InsertBreak(2);
+                d.Range(n, n).InsertBreak(SectionBreakNextPage);
                 // The first break takes position n, so n + 1 is the start of the new section;
                 // breaking there leaves an empty section between two breaks.
-                dynamic r = d.Range(n + 1, n + 1); r.InsertBreak(2);
+                dynamic r = d.Range(n + 1, n + 1); r.InsertBreak(SectionBreakNextPage);
                 // Only this middle section gets the landscape setup; pages before and after keep
                 // their own.
                 dynamic s = d.Range(n + 1, n + 1).Sections.Item(1).PageSetup;

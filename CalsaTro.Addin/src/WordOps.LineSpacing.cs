@@ -12,7 +12,7 @@ namespace CalsaTro.Addin
             // applies instead.
             if (pack.LineExactPt > 0)
             {
-                p.LineSpacingRule = 4; // wdLineSpaceExactly
+                p.LineSpacingRule = LineSpaceExactly;
                 p.LineSpacing = (float)pack.LineExactPt;
             }
             else
@@ -25,10 +25,10 @@ namespace CalsaTro.Addin
         {
             // Near 1.0 → wdLineSpaceSingle; otherwise wdLineSpaceMultiple,
             // with the multiple converted from lines to points by Word.
-            if (System.Math.Abs(multiple - 1.0) < 0.01) p.LineSpacingRule = 0;
+            if (System.Math.Abs(multiple - 1.0) < 0.01) p.LineSpacingRule = LineSpaceSingle;
             else
             {
-                p.LineSpacingRule = 5;
+                p.LineSpacingRule = LineSpaceMultiple;
                 // LineSpacing under wdLineSpaceMultiple takes points, so a multiple of 1.5 lines
                 // becomes 18 pt.
                 p.LineSpacing = (float)app.LinesToPoints((float)multiple);

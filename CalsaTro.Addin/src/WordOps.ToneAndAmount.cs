@@ -36,7 +36,7 @@ namespace CalsaTro.Addin
             string spoken = VndReader.Read(n, o);
             var rng = sel.Range;
             // Collapsing to the end keeps the selected figure and appends after it.
-            rng.Collapse(0); // wdCollapseEnd
+            rng.Collapse(CollapseEnd);
             rng.InsertAfter(" (Bằng chữ: " + spoken + ")");
             return spoken;
         }
@@ -46,7 +46,7 @@ namespace CalsaTro.Addin
         {
             dynamic rng = app.Selection.Range;
             // Collapsing keeps any highlighted text and inserts at its end.
-            rng.Collapse(0); // wdCollapseEnd
+            rng.Collapse(CollapseEnd);
             rng.InsertAfter(text);
         }
     }

@@ -38,10 +38,10 @@ namespace CalsaTro.Addin
                                MatchSoundsLike: false,
                                MatchAllWordForms: false,
                                Forward: true,
-                               Wrap: 0,
+                               Wrap: FindStop,
                                Format: false,
                                ReplaceWith: with,
-                               Replace: 2))
+                               Replace: ReplaceAll))
                     break;
                 n++;
                 if (with.IndexOf(find, matchCase ? System.StringComparison.Ordinal : System.StringComparison.OrdinalIgnoreCase) >= 0) break;
