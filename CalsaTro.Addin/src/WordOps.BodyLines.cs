@@ -10,9 +10,9 @@ namespace CalsaTro.Addin
         private object BodyLines(dynamic doc, dynamic at, List<BodyLine> body)
         {
             float cw = ContentWidth(doc);
-            // InsertLines metinleri App şablonundan miras alSŽr (aktif ćsíbu
-            // metin stili formattan silinmiy olsa bile) narkčn tam márk biźŤm
-            // elle atanżyyor: font + yazý büyüklüßü + satżr aral§ę.
+            // InsertLines text inherits the template's formatting (even when the active body
+            // text style has been cleared), so each paragraph is set by hand below:
+            // font + font size + line spacing.
             int mark = (int)at.Start;
             List<Line> lines = body.Select(b => Line.T(
                 b.Text, pack.BodyFontPt,

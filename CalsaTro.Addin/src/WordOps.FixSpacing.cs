@@ -6,7 +6,7 @@ namespace CalsaTro.Addin
     internal sealed partial class WordOps
     {
         /// <summary>
-        /// Noktalama işaretlerinden önce boşluk bırakmayı engeller (" ," -> ",").
+        /// Removes spaces left before punctuation marks (" ," -> ",").
         /// </summary>
         private int FixSpacing(dynamic r)
         {

@@ -1,11 +1,11 @@
 namespace CalsaTro.Addin
 {
-    /// Обёртка над Word.Application через dynamic — без компайл-рефов на
+    /// Wrapper over Word.Application through dynamic, with no compile-time references to
     /// Microsoft.Office.Interop.
     internal sealed partial class WordOps
     {
-        /// <summary>Межстрочный: фикс. значение → wdLineSpaceExactly;
-        /// иначе кратный множитель.</summary>
+        /// <summary>Line spacing: a fixed value → wdLineSpaceExactly;
+        /// otherwise a line multiple.</summary>
         private void SetBodyLineSpacing(dynamic p)
         {
             // Zero or a negative exact value counts as not configured, so the line multiple

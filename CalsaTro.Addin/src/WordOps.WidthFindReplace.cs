@@ -4,8 +4,6 @@ using CalsaTro.Core;
 
 namespace CalsaTro.Addin
 {
-    #region === файл: Ops\WordOps.cs ===
-
     internal sealed partial class WordOps
     {
         private float ContentWidth(dynamic doc)
@@ -50,7 +48,7 @@ namespace CalsaTro.Addin
         }
 
 
-        // измерить ширину текста шрифтом Times New Roman заданного кегля
+        // Measures the width of the text in Times New Roman at the given point size
         private static float Measure(string text, double size, bool bold)
         {
             using (var bmp = new System.Drawing.Bitmap(1, 1))
@@ -69,6 +67,4 @@ namespace CalsaTro.Addin
 
     }
 
-
-    #endregion
 }
