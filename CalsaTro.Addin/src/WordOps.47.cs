@@ -58,7 +58,7 @@ namespace CalsaTro.Addin
         {
             dynamic doc = Doc;
             int page = CursorPage;
-            var s = this.s.PageNumbering ?? new PageNumberOptions();
+            var s = this.settings.PageNumbering ?? new PageNumberOptions();
             // On page 1 the whole document is numbered. Otherwise numbering starts at the cursor
             // page; with keepRealNumber, page 4 shows 4, not 1.
             var opts = page > 1

@@ -22,7 +22,7 @@ namespace CalsaTro.Addin
             });
         }
 
-        public string ApplyPageNumbers(object doc) { return ApplyPageNumbers((dynamic)doc, s.PageNumbering ?? new PageNumberOptions()); }
+        public string ApplyPageNumbers(object doc) { return ApplyPageNumbers((dynamic)doc, settings.PageNumbering ?? new PageNumberOptions()); }
 
         private static int WordNumberStyle(int style)
         {

@@ -22,7 +22,7 @@ namespace CalsaTro.Addin
                 // would act on the role-styled paragraphs.
                 applied = ApplyRolesCore(doc, map);
                 // Đánh số trang tự động vào cuối (tùy chọn trong Cài đặt).
-                if (s.PageNumbersOnStandardize)
+                if (settings.PageNumbersOnStandardize)
                 {
                     // Page numbers are added only when the document has more than one page.
                     if ((int)doc.ComputeStatistics(2) > 1) stats.PageNumbers = ApplyPageNumbers(doc);

@@ -7,7 +7,7 @@ namespace CalsaTro.Addin {
     internal sealed partial class WordOps {
         public WordOps(object application, Settings settings) {
             app = application;
-            s = settings;
+            this.settings = settings;
             pack = settings.Pack;
         }
 

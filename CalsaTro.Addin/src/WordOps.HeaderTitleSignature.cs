@@ -79,7 +79,7 @@ namespace CalsaTro.Addin
             // used as given.
             if (recipients == null)
             {
-                if (signer.Recipients.Count == 0 && s.Recipients.Count == 0)
+                if (signer.Recipients.Count == 0 && settings.Recipients.Count == 0)
                 {
                     actual = new List<string>();
                     actual.Add("- Như trên;");
@@ -87,7 +87,7 @@ namespace CalsaTro.Addin
                 }
                 else
                 {
-                    actual = signer.Recipients.Count > 0 ? signer.Recipients : s.Recipients;
+                    actual = signer.Recipients.Count > 0 ? signer.Recipients : settings.Recipients;
                 }
             }
 

@@ -25,7 +25,7 @@ namespace CalsaTro.Addin
                 ps.BottomMargin = Mm(pack.MarginBottomMm);
                 ps.LeftMargin   = Mm(pack.MarginLeftMm);
                 ps.RightMargin  = Mm(pack.MarginRightMm);
-                ps.MirrorMargins = s.TwoSided ? -1 : 0;   // -1 = True, 0 = False
+                ps.MirrorMargins = settings.TwoSided ? -1 : 0;   // -1 = True, 0 = False
             }
         }
 
@@ -40,7 +40,7 @@ namespace CalsaTro.Addin
                 dynamic stats = FormatParagraphs(doc.Content);
                 // Statistic 2 counts pages; page numbers are added only when the document spans
                 // more than one page.
-                if (s.PageNumbersOnStandardize && (int)doc.ComputeStatistics(2) > 1)
+                if (settings.PageNumbersOnStandardize && (int)doc.ComputeStatistics(2) > 1)
                 {
                     stats.PageNumbers = ApplyPageNumbers(doc);
                 }

@@ -31,7 +31,7 @@ namespace CalsaTro.Addin
         private const int UpperCase = 1;
 
         private readonly dynamic app;
-        private readonly Settings s;
+        private readonly Settings settings;
         private readonly RulePack pack;
 
         private const int SectionBreakNextPage = 2;
@@ -89,7 +89,7 @@ namespace CalsaTro.Addin
 
                 // Only the Position is carried over from settings. If PageNumbering is null, a
                 // default PageNumberOptions supplies it.
-                PageNumberOptions pn = new PageNumberOptions { Position = (s.PageNumbering ?? new PageNumberOptions()).Position };
+                PageNumberOptions pn = new PageNumberOptions { Position = (settings.PageNumbering ?? new PageNumberOptions()).Position };
                 ApplyPageNumbers(doc, pn);
 
                 // Runs after page numbering, so the cursor is left in the body on the first blank.
