@@ -20,24 +20,24 @@ namespace CalsaTro.Addin
             int problems = 0;
 
             int nSec = d.Sections.Count;
-            for (int s = 1; s <= nSec; s++)
+            for (int section = 1; section <= nSec; section++)
             {
-                dynamic sec = d.Sections.Item(s).PageSetup;
-                float w = (float)sec.PageWidth;
-                float h = (float)sec.PageHeight;
+                dynamic ps = d.Sections.Item(section).PageSetup;
+                float w = (float)ps.PageWidth;
+                float h = (float)ps.PageHeight;
                 // A4 is accepted in either orientation, and Near allows a small tolerance on the
                 // size.
                 bool isA4 = (Near(w, Mm(210) ) && Near(h, Mm(297))) || (Near(w, Mm(297)) && Near(h, Mm(210)));
-                string tag = nSec > 1 ? $" (phần {s})" : "";
+                string tag = nSec > 1 ? $" (phần {section})" : "";
                 if (!isA4)
                 {
                     problems++;
                     sb.AppendLine("✗ Khổ giấy không phải A4" + tag + ": " + ToMm(w) + " × " + ToMm(h) + " mm");
                 }
-                CheckMargin(sb, ref problems, "trên", (float)sec.TopMargin, pack.MarginTopMm, tag);
-                CheckMargin(sb, ref problems, "dưới", (float)sec.BottomMargin, pack.MarginBottomMm, tag);
-                CheckMargin(sb, ref problems, "trái", (float)sec.LeftMargin, pack.MarginLeftMm, tag);
-                CheckMargin(sb, ref problems, "phải", (float)sec.RightMargin, pack.MarginRightMm, tag);
+                CheckMargin(sb, ref problems, "trên", (float)ps.TopMargin, pack.MarginTopMm, tag);
+                CheckMargin(sb, ref problems, "dưới", (float)ps.BottomMargin, pack.MarginBottomMm, tag);
+                CheckMargin(sb, ref problems, "trái", (float)ps.LeftMargin, pack.MarginLeftMm, tag);
+                CheckMargin(sb, ref problems, "phải", (float)ps.RightMargin, pack.MarginRightMm, tag);
             }
 
             // A font is counted once per paragraph that uses it, not once per run.
@@ -53,23 +53,23 @@ namespace CalsaTro.Addin
                 // Table cells still feed the font tally above but are kept out of the body-text
                 // statistics.
                 if (InTable(r)) continue;
-                int jc = (int)p.Alignment;
+                int align = (int)p.Alignment;
                 // Only left-aligned (0) or justified (3) non-empty paragraphs count as body text.
                 // Centred and right-aligned lines such as headings and signatures are skipped.
-                if (CleanText(r).Trim().Length == 0 || (jc != AlignLeft && jc != AlignJustify)) continue;
+                if (CleanText(r).Trim().Length == 0 || (align != AlignLeft && align != AlignJustify)) continue;
 
                 bodyTotal++;
-                float fs = (float)r.Font.Size;
+                float size = (float)r.Font.Size;
                 // A size above 1000 means Word reported a mixed size for the range, so a paragraph
                 // with mixed sizes counts as wrong. With a 14 pt standard, 13.5 passes and 13
                 // fails.
-                if (fs > 1000 || Math.Abs(fs - pack.BodyFontPt) > 0.6) bodyBad++;
+                if (size > 1000 || Math.Abs(size - pack.BodyFontPt) > 0.6) bodyBad++;
                 // List paragraphs (ListType 0 means no list) are exempt from the first-line indent
                 // rule.
                 if ((int)r.ListFormat.ListType == 0 && (float)p.FirstLineIndent < Cm(0.9)) indentBad++;
                 // Left-aligned body paragraphs pass the filter above but still count as not
                 // justified.
-                if (jc != AlignJustify) justBad++;
+                if (align != AlignJustify) justBad++;
             }
             foreach (var kv in fonts.OrderByDescending(k => k.Value))
             {
@@ -134,8 +134,8 @@ namespace CalsaTro.Addin
             {
                 bool numbered = false;
                 // The search stops once a section with a PAGE field is found.
-                for (int s = 1; s <= nSec && !numbered; s++)
-                    foreach (dynamic hf in HeadersFooters(d.Sections.Item(s)))
+                for (int section = 1; section <= nSec && !numbered; section++)
+                    foreach (dynamic hf in HeadersFooters(d.Sections.Item(section)))
                     {
                         dynamic hr = hf.Range;
                         for (int nf = (int)hr.Fields.Count, fi = 1; fi <= nf; fi++)

@@ -20,8 +20,8 @@ namespace CalsaTro.Addin
                 b.Kind == BodyKind.ClauseTitle || (b.Kind == BodyKind.Body && !pack.IsParty),
                 b.Kind == BodyKind.SignName || b.Kind == BodyKind.ClauseTitle ? AlignCenter : AlignJustify))
                 .ToList();
-            dynamic range = InsertLines(doc, at, lines, cw);
-            IEnumerable<object> paragraphSeq = Paragraphs(doc.Range(mark, (int)range.Range.End));
+            dynamic last = InsertLines(doc, at, lines, cw);
+            IEnumerable<object> paragraphSeq = Paragraphs(doc.Range(mark, (int)last.Range.End));
             var paragraphs = paragraphSeq.ToList();
             // Paragraphs pair with body lines by index; bounding both counts stops at the shorter
             // list.
@@ -29,8 +29,8 @@ namespace CalsaTro.Addin
             {
                 dynamic para = paragraphs[i];
                 var line = body[i];
-                bool indented = line.Kind == BodyKind.SignName || line.Kind == BodyKind.ClauseTitle;
-                para.FirstLineIndent = indented ? 0f : Cm(pack.FirstLineIndentCm);
+                bool unindented = line.Kind == BodyKind.SignName || line.Kind == BodyKind.ClauseTitle;
+                para.FirstLineIndent = unindented ? 0f : Cm(pack.FirstLineIndentCm);
                 // The first line always gets 12 pt before; clause titles get none.
                 para.SpaceBefore = (float)(i == 0 ? 12d : line.Kind == BodyKind.ClauseTitle ? 0d : pack.SpaceBeforePt);
                 para.SpaceAfter = (float)pack.SpaceAfterPt;
@@ -45,7 +45,7 @@ namespace CalsaTro.Addin
                     doc.Range(start, start + line.BoldPrefix).Font.Bold = 1;
                 }
             }
-            return range;
+            return last;
         }
     }
 }

@@ -10,19 +10,19 @@ namespace CalsaTro.Addin
         /// </summary>
         private int FixSpacing(dynamic r)
         {
-            int c = FindReplace(r, "  ", " ");
-            foreach (string s in new[] { ",", ";", ":", "!", "?", ")", "]" })
+            int fixes = FindReplace(r, "  ", " ");
+            foreach (string mark in new[] { ",", ";", ":", "!", "?", ")", "]" })
             {
-                c += FindReplace(r, " " + s, s);
+                fixes += FindReplace(r, " " + mark, mark);
             }
-            c += FindReplace(r, "( ", "(");
-            c += FindReplace(r, "[ ", "[");
+            fixes += FindReplace(r, "( ", "(");
+            fixes += FindReplace(r, "[ ", "[");
             // Text is read after the replacements, so match offsets reflect the shortened range.
-            string t = (string)r.Text ?? "";
+            string text = (string)r.Text ?? "";
             int baseStart = (int)r.Start;
             // Index + 1 points just past the comma; in "a,b" the comma sits at 1 and the space is
             // inserted at 2.
-            var positions = System.Text.RegularExpressions.Regex.Matches(t, @"(?<=\p{L})[,;](?=\p{L})")
+            var positions = System.Text.RegularExpressions.Regex.Matches(text, @"(?<=\p{L})[,;](?=\p{L})")
                 .Cast<System.Text.RegularExpressions.Match>()
                 .Select(m => m.Index + 1)
                 .OrderByDescending(i => i)
@@ -33,9 +33,9 @@ namespace CalsaTro.Addin
             foreach (int i in positions)
             {
                 doc.Range(baseStart + i, baseStart + i).InsertAfter(" ");
-                c++;
+                fixes++;
             }
-            return c;
+            return fixes;
         }
     }
 }

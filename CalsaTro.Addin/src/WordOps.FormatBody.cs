@@ -6,7 +6,7 @@ namespace CalsaTro.Addin
     /// <summary>Formatting operations over Word documents.</summary>
     internal sealed partial class WordOps
     {
-        private void FormatBody(dynamic p, dynamic r, FormatStats st)
+        private void FormatBody(dynamic p, dynamic r, FormatStats stats)
         {
             string orig = CleanText(r);
             int align = (int)p.Alignment;
@@ -14,8 +14,8 @@ namespace CalsaTro.Addin
 
             // Only left-aligned (0) or justified (3) paragraphs with text and no inline pictures
             // count as body text.
-            bool should = (align == AlignLeft || align == AlignJustify) && !hasShapes && orig.Trim().Length > 0;
-            if (should)
+            bool isBody = (align == AlignLeft || align == AlignJustify) && !hasShapes && orig.Trim().Length > 0;
+            if (isBody)
             {
                 r.Font.Size = (float)pack.BodyFontPt;
                 p.Alignment = AlignJustify;
@@ -24,9 +24,9 @@ namespace CalsaTro.Addin
                     // Hanging indents and paragraphs already indented from the left are left
                     // unchanged.
                     if ((float)p.FirstLineIndent >= 0 && (float)p.LeftIndent < 1f)
-                        p.FirstLineIndent = (float)Cm(pack.FirstLineIndentCm);
+                        p.FirstLineIndent = Cm(pack.FirstLineIndentCm);
                 }
-                st.Body++;
+                stats.Body++;
             }
 
             // Spacing applies to every paragraph, even empty or picture ones; auto spacing is
@@ -38,14 +38,14 @@ namespace CalsaTro.Addin
 
             if (!hasShapes)
             {
-                if (should)
+                if (isBody)
                     SetBodyLineSpacing(p);
                 else
                     SetLineSpacing(p, pack.LineSpacing);
             }
 
-            if (should && SpellChecker.HasSpacingIssues(orig))
-                st.SpacingFixed += FixSpacing(r);
+            if (isBody && SpellChecker.HasSpacingIssues(orig))
+                stats.SpacingFixed += FixSpacing(r);
         }
     }
 }

@@ -28,15 +28,13 @@ namespace CalsaTro.Addin
 
             {
 
-                dynamic styles = doc.Styles.Item(StyleNormal);
+                dynamic normal = doc.Styles.Item(StyleNormal);
 
-                styles.Font.Name = pack.FontName;
+                normal.Font.Name = pack.FontName;
 
 
 
-                dynamic f = styles.Font;
-
-                f.Size = (float)pack.BodyFontPt;
+                normal.Font.Size = (float)pack.BodyFontPt;
 
             }
 
@@ -49,7 +47,7 @@ namespace CalsaTro.Addin
 
             var stats = new FormatStats();
 
-            foreach (dynamic para in (System.Collections.IEnumerable)Paragraphs(range))
+            foreach (dynamic para in Paragraphs(range))
 
             {
 

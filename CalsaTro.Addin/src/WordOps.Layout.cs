@@ -14,7 +14,7 @@ namespace CalsaTro.Addin
             // After the header, insertion starts at a collapsed range at the start of the
             // document's last paragraph, so later blocks go in ahead of it.
             dynamic first = doc.Paragraphs.Last;
-            dynamic r0 = doc.Range((int)first.Range.Start, (int)first.Range.Start);
+            dynamic insertAt = doc.Range((int)first.Range.Start, (int)first.Range.Start);
 
             var lines = new List<Line>();
             if (d.Title != null)
@@ -34,23 +34,23 @@ namespace CalsaTro.Addin
             // With no title, the addressees or body start at the header's insertion point.
             if (lines.Count > 0)
             {
-                last = InsertLines(doc, r0, lines, cw);
-                r0 = AppendEmptyParagraph(doc, last);
+                last = InsertLines(doc, insertAt, lines, cw);
+                insertAt = AppendEmptyParagraph(doc, last);
             }
 
             if (d.AddresseeLabel != null)
             {
-                last = Addressees(doc, r0, d, cw);
-                r0 = AppendEmptyParagraph(doc, last);
+                last = Addressees(doc, insertAt, d, cw);
+                insertAt = AppendEmptyParagraph(doc, last);
             }
 
-            last = BodyLines(doc, r0, d.Body);
+            last = BodyLines(doc, insertAt, d.Body);
             dynamic after = AppendEmptyParagraph(doc, last);
 
-            var sp = new SignerProfile { Authority = d.Authority, Position = d.Position, FullName = d.FullName };
+            var signer = new SignerProfile { Authority = d.Authority, Position = d.Position, FullName = d.FullName };
             // Any layout other than Single uses two signers.
             if (d.Signature == SignatureLayout.Single)
-                InsertSignature(doc, after, sp, d.Recipients);
+                InsertSignature(doc, after, signer, d.Recipients);
             else
                 TwoSigners(doc, after, d, cw);
         }

@@ -19,15 +19,15 @@ namespace CalsaTro.Addin
                 dynamic r = p.Range;
                 string txt = CleanText(r);
                 if (txt.Length == 0) continue;
-                int off = (int)r.Start;
+                int offset = (int)r.Start;
                 bool inTable = InTable(r);
-                foreach (var isu in sc.Check(txt))
+                foreach (var issue in sc.Check(txt))
                 {
-                    if (inTable && isu.Kind == IssueKind.Mechanical) continue;
+                    if (inTable && issue.Kind == IssueKind.Mechanical) continue;
                     // Check reports offsets within txt, and adding the paragraph's Start turns
                     // them into document positions, e.g. 5 in a paragraph starting at 1200 becomes
                     // 1205.
-                    isu.Start += off; issues.Add(isu);
+                    issue.Start += offset; issues.Add(issue);
                 }
                 // Updates progress only on every 50th paragraph.
                 if (++n % 50 == 0) Progress("đã kiểm tra " + n + " đoạn");

@@ -14,13 +14,13 @@ namespace CalsaTro.Addin
             for (int i = 1; i <= sections; i++)
             {
                 dynamic ps = doc.Sections.Item(i).PageSetup;
-                bool land = (int)ps.Orientation == 1;   // 1 = khổ ngang
+                bool landscape = (int)ps.Orientation == 1;   // 1 = khổ ngang
                 float a4Short = Mm(210d);
                 float a4Long = Mm(297d);
                 // Landscape sections get the long A4 side as width, so the page is never forced
                 // back to portrait.
-                ps.PageWidth  = land ? a4Long : a4Short;
-                ps.PageHeight = land ? a4Short : a4Long;
+                ps.PageWidth  = landscape ? a4Long : a4Short;
+                ps.PageHeight = landscape ? a4Short : a4Long;
                 ps.TopMargin    = Mm(pack.MarginTopMm);
                 ps.BottomMargin = Mm(pack.MarginBottomMm);
                 ps.LeftMargin   = Mm(pack.MarginLeftMm);
@@ -33,11 +33,11 @@ namespace CalsaTro.Addin
         public FormatStats StandardizeDocument()
         {
             dynamic doc = Doc;
-            return (FormatStats)Batch<object>("Chuẩn hoá văn bản", delegate
+            return Batch("Chuẩn hoá văn bản", delegate
             {
                 ApplyPageSetup(doc);
                 SetNormalStyle(doc);
-                dynamic stats = FormatParagraphs(doc.Content);
+                FormatStats stats = FormatParagraphs(doc.Content);
                 // Statistic 2 counts pages; page numbers are added only when the document spans
                 // more than one page.
                 if (settings.PageNumbersOnStandardize && (int)doc.ComputeStatistics(2) > 1)
@@ -52,7 +52,7 @@ namespace CalsaTro.Addin
         {
             dynamic doc = Doc;
             dynamic rng = app.Selection.Range;
-            return (FormatStats)Batch<object>("Chuẩn hoá vùng chọn",
+            return Batch<FormatStats>("Chuẩn hoá vùng chọn",
                 delegate { return FormatParagraphs(rng); });
         }
     }

@@ -26,14 +26,14 @@ namespace CalsaTro.Addin
         }
 
         /// <summary>Chèn "(Bằng chữ: …)" sau vùng chọn. Không làm gì nếu vùng chọn không đếm được.</summary>
-        public string InsertAmountForSelection(VndOptions o)
+        public string InsertAmountForSelection(VndOptions options)
         {
             dynamic sel = app.Selection;
             string text = (string)sel.Text ?? "";
             int start = (int)sel.Start, end = (int)sel.End;
             // A caret with no selection or an unparsable amount returns null and inserts nothing.
-            if (start == end || !VndReader.TryParse(text, out long n)) return null;
-            string spoken = VndReader.Read(n, o);
+            if (start == end || !VndReader.TryParse(text, out long amount)) return null;
+            string spoken = VndReader.Read(amount, options);
             var rng = sel.Range;
             // Collapsing to the end keeps the selected figure and appends after it.
             rng.Collapse(CollapseEnd);

@@ -11,17 +11,17 @@ namespace CalsaTro.Addin
         /// its position under the header.</summary>
         private void TwoSigners(dynamic doc, dynamic at, DocDraft d, float cw)
         {
-            var a = new List<Line>
+            var left = new List<Line>
             {
                 Line.T(d.LeftHead, pack.SignerPt, true, false, AlignCenter, 6),
             };
             for (int i = 0; i < 4; i++)
             {
-                a.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
+                left.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
             }
-            a.Add(Line.T(d.LeftName, pack.SignerPt, true, false, AlignCenter));
+            left.Add(Line.T(d.LeftName, pack.SignerPt, true, false, AlignCenter));
 
-            var b = new List<Line>
+            var right = new List<Line>
             {
                 Line.T(d.RightHead, pack.SignerPt, true, false, AlignCenter, 6),
             };
@@ -30,19 +30,19 @@ namespace CalsaTro.Addin
             if (d.Signature == SignatureLayout.WithPosition && d.Position.Length > 0)
             {
                 // The position is bold only when pack.IsParty is false.
-                b.Add(Line.T(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter));
+                right.Add(Line.T(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter));
             }
             for (int i = 0; i < 4; i++)
             {
-                b.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
+                right.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
             }
-            b.Add(Line.T(d.FullName, pack.SignerPt, true, false, AlignCenter));
+            right.Add(Line.T(d.FullName, pack.SignerPt, true, false, AlignCenter));
 
             // Each column gets half of cw, so both parties have equal width.
-            var t = LayoutTable(doc, at, cw * 0.5f, cw * 0.5f);
+            var table = LayoutTable(doc, at, cw * 0.5f, cw * 0.5f);
             // Word cell indexes are 1-based: (1,1) is the left party, (1,2) the right.
-            FillCell(t.Cell(1, 1), a);
-            FillCell(t.Cell(1, 2), b);
+            FillCell(table.Cell(1, 1), left);
+            FillCell(table.Cell(1, 2), right);
 
             // Recipients (people to forward to) live BELOW the parties table, as a separate block.
             if (d.Recipients.Count == 0)
@@ -51,7 +51,7 @@ namespace CalsaTro.Addin
                 return;
             }
             // Standard empty body paragraph as a visual breath between parties and recipients.
-            var bodyEmpty = EmptyParagraphAfter(doc, t);
+            var bodyEmpty = EmptyParagraphAfter(doc, table);
             InsertLines(doc, doc.Range((int)bodyEmpty.Start, (int)bodyEmpty.Start), RecipientLines(d.Recipients), cw);
         }
     }
