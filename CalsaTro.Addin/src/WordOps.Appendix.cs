@@ -13,26 +13,26 @@ namespace CalsaTro.Addin
             dynamic d = Doc;
             Batch("Chèn phụ lục", () =>
             {
-                dynamic a = EmptyParagraphAtSelection(d);
+                dynamic at = EmptyParagraphAtSelection(d);
                 // Start is read before the break is inserted, because inserting the break changes
-                // what a covers.
-                int after = (int)a.Start; // điểm bắt đầu của dòng trống tại vị trí chọn
-                a.InsertBreak(PageBreak); // phụ lục sang trang mới
+                // what at covers.
+                int after = (int)at.Start; // điểm bắt đầu của dòng trống tại vị trí chọn
+                at.InsertBreak(PageBreak); // phụ lục sang trang mới
                 // The page break takes one character at after, so this collapsed range at after +
                 // 1 puts the appendix lines on the new page.
-                a = d.Range(after + 1, after + 1);
+                at = d.Range(after + 1, after + 1);
                 // A blank title or agency name falls back to placeholder text, so the heading and
                 // reference lines are never empty.
-                string pays = string.IsNullOrWhiteSpace(title) ? "TÊN PHỤ LỤC" : Upper(title.Trim());
-                string dvt = string.IsNullOrWhiteSpace(ag.AgencyName) ? "..." : ag.AgencyName.Trim();
+                string heading = string.IsNullOrWhiteSpace(title) ? "TÊN PHỤ LỤC" : Upper(title.Trim());
+                string agency = string.IsNullOrWhiteSpace(ag.AgencyName) ? "..." : ag.AgencyName.Trim();
                 var lines = new List<Line>
                 {
                     Line.T("Phụ lục " + (string.IsNullOrWhiteSpace(number) ? "I" : number.Trim()), pt: pack.TitlePt, bold: true),
-                    Line.T(pays, pt: pack.TitlePt, bold: true),
-                    Line.T("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year.ToString() + " của " + dvt + ")", pt: pack.BodyFontPt, italic: true),
-                    Line.Rule(pays, pack.TitlePt, true, 0.4)
+                    Line.T(heading, pt: pack.TitlePt, bold: true),
+                    Line.T("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year + " của " + agency + ")", pt: pack.BodyFontPt, italic: true),
+                    Line.Rule(heading, pack.TitlePt, true, 0.4)
                 };
-                InsertLines(d, a, lines, ContentWidth(d));
+                InsertLines(d, at, lines, ContentWidth(d));
                 return 0;
             });
         }

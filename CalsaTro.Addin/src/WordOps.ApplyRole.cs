@@ -70,14 +70,14 @@ namespace CalsaTro.Addin
                     // Length to bold. Text of up to 160 characters is bolded whole; longer text
                     // bolds only its "Điều N." prefix. For example, a 200-character article bolds
                     // just "Điều 5." (7 characters).
-                    int la = text.Length <= 160
+                    int boldLength = text.Length <= 160
                         ? text.Length
                         : System.Text.RegularExpressions.Regex.Match(
                             text, @"^\s*Điều\s+\d+[a-z]?\s*\.?",
                             System.Text.RegularExpressions.RegexOptions.IgnoreCase).Length;
-                    // If the prefix match fails on long text, la is 0 and nothing is bolded.
-                    if (m.Success && la > 0)
-                        DocOf(r).Range((int)r.Start, (int)r.Start + la).Font.Bold = 1;
+                    // If the prefix match fails on long text, boldLength is 0 and nothing is bolded.
+                    if (m.Success && boldLength > 0)
+                        DocOf(r).Range((int)r.Start, (int)r.Start + boldLength).Font.Bold = 1;
                     break;
                 case "noi_dung":
                     if (inTable) return false;
@@ -112,6 +112,6 @@ namespace CalsaTro.Addin
             return true;
         }
 
-        private static object DocOf(object r) { dynamic rr = r; return rr.Document; }
+        private static object DocOf(object r) { return ((dynamic)r).Document; }
     }
 }

@@ -28,7 +28,7 @@ namespace CalsaTro.Addin
                     int end = (int)range.End;
 
                     // Tables and shapes count as content even when the paragraph has no text.
-                    dynamic hasObjects = InTable(range) || (int)range.InlineShapes.Count > 0;
+                    bool hasObjects = InTable(range) || (int)range.InlineShapes.Count > 0;
                     char kind;
                     if (hasObjects || (int)range.ShapeRange.Count > 0)
                     {

@@ -11,7 +11,7 @@ namespace CalsaTro.Addin
         public void InsertCopyBlock(int kind, AgencyProfile ag, SignerProfile signer)
         {
             dynamic d = Doc;
-            Batch("Chèn bản sao", (Func<int>)(() =>
+            Batch("Chèn bản sao", () =>
             {
                 // kind must be 0 to 2, an index into CopyKinds; any other value throws before
                 // anything is inserted.
@@ -19,10 +19,10 @@ namespace CalsaTro.Addin
                 // Selecting the last character places the new block at the end of the document.
                 d.Characters.Last.Select();
                 dynamic at = EmptyParagraphAtSelection(d);
-                float w = ContentWidth(d);
-                var th = Line.Rule("", pack.BodyFontPt, false, 1);
-                th.FullRule = true; th.SpaceBefore = 12;
-                at = AppendEmptyParagraph(d, InsertLines(d, at, new List<Line> { th }, w));
+                float width = ContentWidth(d);
+                var rule = Line.Rule("", pack.BodyFontPt, false, 1);
+                rule.FullRule = true; rule.SpaceBefore = 12;
+                at = AppendEmptyParagraph(d, InsertLines(d, at, new List<Line> { rule }, width));
                 string agencyName = Upper(ag.AgencyName);
                 // A blank or missing prefix falls back to "...", so copy kind 0 prints "Số:
                 // /SY-...".
@@ -31,12 +31,12 @@ namespace CalsaTro.Addin
                 var right = new List<Line> { Line.T(title, pack.TitlePt, true, false, AlignCenter, 0), Line.T(DateLine(ag), pack.DatePt, false, true, AlignCenter, 6) };
                 // The columns split the content width 45 to 55, so a width of 450 points gives
                 // 202.5 and 247.5.
-                dynamic ct = LayoutTable(d, at, w * 0.45f, w * 0.55f);
-                FillCell(ct.Cell(1, 1), left);
-                FillCell(ct.Cell(1, 2), right);
-                InsertSignature(d, EmptyParagraphAfter(d, ct), signer);
+                dynamic table = LayoutTable(d, at, width * 0.45f, width * 0.55f);
+                FillCell(table.Cell(1, 1), left);
+                FillCell(table.Cell(1, 2), right);
+                InsertSignature(d, EmptyParagraphAfter(d, table), signer);
                 return 0;
-            }));
+            });
         }
     }
 }

@@ -7,9 +7,9 @@ namespace CalsaTro.Addin
         private object EmptyParagraphAtSelection(dynamic doc)
         {
             // Paragraph tại vị trí con trỏ
-            var insertAfterParagraph = app.Selection.Paragraphs.Item(1);
+            var para = app.Selection.Paragraphs.Item(1);
 
-            var rng = insertAfterParagraph.Range;
+            var rng = para.Range;
 
             // Đừng chèn trong bảng (để không phá layout)
             if (InTable(rng))
@@ -28,20 +28,20 @@ namespace CalsaTro.Addin
                 // the old End is the new paragraph's start.
                 rng.InsertParagraphAfter();
 
-                // Sau khi chèn, lấy paragraph vừa được tạo (nằm ngay sau insertAfterParagraph)
-                insertAfterParagraph = doc.Range(insertPos, insertPos).Paragraphs.First;
+                // Sau khi chèn, lấy paragraph vừa được tạo (nằm ngay sau para)
+                para = doc.Range(insertPos, insertPos).Paragraphs.First;
             }
 
             // Reset định dạng paragraph
-            insertAfterParagraph.Reset();
+            para.Reset();
 
             // Reset font
-            insertAfterParagraph.Range.Font.Reset();
+            para.Range.Font.Reset();
 
             // Start equals end, so the returned range is empty.
             return doc.Range(
-                (int)insertAfterParagraph.Range.Start,
-                (int)insertAfterParagraph.Range.Start
+                (int)para.Range.Start,
+                (int)para.Range.Start
             );
         }
     }

@@ -7,16 +7,15 @@ namespace CalsaTro.Addin
     {
         private object EmptyParagraphAtStart(dynamic doc)
         {
-            dynamic paras = doc.Paragraphs;
-            dynamic first = paras.First;
+            dynamic first = doc.Paragraphs.First;
             // Inserting before a table's first cell would land inside the cell, so the table is
             // split at row 1 to open an empty paragraph above it.
             if (InTable(first.Range)) { doc.Tables.Item(1).Split(1); }
             else { doc.Range(0, 0).InsertParagraphBefore(); }
-            dynamic first2 = doc.Paragraphs.First;
+            dynamic top = doc.Paragraphs.First;
             // Clears the formatting the new paragraph took from the text that followed it.
-            first2.Reset();
-            first2.Range.Font.Reset();
+            top.Reset();
+            top.Range.Font.Reset();
             return doc.Range(0, 0);
         }
 
@@ -34,16 +33,16 @@ namespace CalsaTro.Addin
 
         public void InsertHeader(dynamic doc, DocType type, AgencyProfile ag, string summary, dynamic at = null)
         {
-            string sum = null;
+            string summaryLine = null;
             if (type.IsCongVan && !string.IsNullOrWhiteSpace(summary))
             {
                 // Party style adds "về việc" unless the text already starts with "về".
-                sum = pack.IsParty
+                summaryLine = pack.IsParty
                     ? (summary.Trim().StartsWith("về", StringComparison.OrdinalIgnoreCase) ? summary.Trim() : "về việc " + summary.Trim())
                     : "V/v " + summary.Trim();
             }
             // With no target given, the header goes in a fresh paragraph at the top.
-            HeaderBlock(doc, at ?? EmptyParagraphAtStart(doc), ag.ParentAgency, ag.AgencyName, NumberLine(type, ag), DateLine(ag), sum);
+            HeaderBlock(doc, at ?? EmptyParagraphAtStart(doc), ag.ParentAgency, ag.AgencyName, NumberLine(type, ag), DateLine(ag), summaryLine);
         }
     }
 }

@@ -12,14 +12,14 @@ namespace CalsaTro.Addin
             float width = ContentWidth(doc);
             var left = new List<Line>();
             var right = new List<Line>();
-            string b = Upper(agencyName);
+            string agency = Upper(agencyName);
             // A blank agency name becomes "..." so the bold agency line and the rule measured from
             // it are never empty.
-            if (b.Trim().Length == 0) b = "...";
+            if (agency.Trim().Length == 0) agency = "...";
             if (pack.IsParty)
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, AlignCenter, 0));
+                left.Add(Line.T(agency, pack.AgencyPt, true, false, AlignCenter, 0));
                 left.Add(Line.T("*", pack.AgencyPt));
                 left.Add(Line.T(numberLine, pack.NumberPt));
                 if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, true));
@@ -30,8 +30,8 @@ namespace CalsaTro.Addin
             else
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, AlignCenter, 0));
-                left.Add(Line.Rule(b, pack.AgencyPt, true, 0.40));
+                left.Add(Line.T(agency, pack.AgencyPt, true, false, AlignCenter, 0));
+                left.Add(Line.Rule(agency, pack.AgencyPt, true, 0.40));
                 left.Add(Line.T(numberLine, pack.NumberPt, false, false, AlignCenter, 6));
                 if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, AlignCenter, 3));
                 right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
@@ -44,10 +44,10 @@ namespace CalsaTro.Addin
             // plus 10, kept between 55% and 64% of the content width. With a width of 450 it falls
             // between 247.5 and 288, so a measured 200 becomes 247.5.
             float rightWidth = Math.Min(Math.Max(Math.Max(Measure(pack.NationalText, pack.NationalPt, true), Measure(dateLine, pack.DatePt, false)) + 10, width * 0.55f), width * 0.64f);
-            dynamic t = LayoutTable(doc, at, width - rightWidth, rightWidth);
-            FillCell(t.Cell(1, 1), left);
-            FillCell(t.Cell(1, 2), right);
-            return t;
+            dynamic table = LayoutTable(doc, at, width - rightWidth, rightWidth);
+            FillCell(table.Cell(1, 1), left);
+            FillCell(table.Cell(1, 2), right);
+            return table;
         }
 
         public dynamic InsertTitle(dynamic doc, dynamic at, DocType type, string summary, string recipient)
@@ -59,13 +59,13 @@ namespace CalsaTro.Addin
                 items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, AlignCenter, 12));
             else
             {
-                string s = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
+                string summaryText = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
                 items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, AlignCenter, 18));
-                items.Add(Line.T(s, pack.SummaryPt, true, false, AlignCenter, 0));
+                items.Add(Line.T(summaryText, pack.SummaryPt, true, false, AlignCenter, 0));
                 if (pack.IsParty)
                     items.Add(Line.T("-----", pack.SummaryPt));
                 else
-                    items.Add(Line.Rule(s, pack.SummaryPt, true, 0.40));
+                    items.Add(Line.Rule(summaryText, pack.SummaryPt, true, 0.40));
             }
             return InsertLines(doc, at, items, width);
         }
@@ -102,9 +102,9 @@ namespace CalsaTro.Addin
             right.Add(Line.T(signer.FullName, pack.SignerPt, true));
             // The signature table splits the content width 45% for recipients and 55% for the
             // signer.
-            dynamic t = LayoutTable(doc, at, width * 0.45f, width * 0.55f);
-            FillCell(t.Cell(1, 1), left);
-            FillCell(t.Cell(1, 2), right);
+            dynamic table = LayoutTable(doc, at, width * 0.45f, width * 0.55f);
+            FillCell(table.Cell(1, 1), left);
+            FillCell(table.Cell(1, 2), right);
         }
 
         private List<Line> RecipientLines(IEnumerable<string> items)

@@ -21,18 +21,18 @@ namespace CalsaTro.Addin
                 d.Range(n, n).InsertBreak(SectionBreakNextPage);
                 // The first break takes position n, so n + 1 is the start of the new section;
                 // breaking there leaves an empty section between two breaks.
-                dynamic r = d.Range(n + 1, n + 1); r.InsertBreak(SectionBreakNextPage);
+                d.Range(n + 1, n + 1).InsertBreak(SectionBreakNextPage);
                 // Only this middle section gets the landscape setup; pages before and after keep
                 // their own.
-                dynamic s = d.Range(n + 1, n + 1).Sections.Item(1).PageSetup;
-                s.Orientation = 1;            // WdOrientation: 1 = LandscapePrinting
+                dynamic ps = d.Range(n + 1, n + 1).Sections.Item(1).PageSetup;
+                ps.Orientation = 1;            // WdOrientation: 1 = LandscapePrinting
                 // Width is larger than height to match landscape A4.
-                s.PageWidth = Mm(297);
-                s.PageHeight = Mm(210);
-                s.TopMargin = Mm(pack.MarginTopMm);
-                s.BottomMargin = Mm(pack.MarginBottomMm);
-                s.LeftMargin = Mm(pack.MarginLeftMm);
-                s.RightMargin = Mm(pack.MarginRightMm);
+                ps.PageWidth = Mm(297);
+                ps.PageHeight = Mm(210);
+                ps.TopMargin = Mm(pack.MarginTopMm);
+                ps.BottomMargin = Mm(pack.MarginBottomMm);
+                ps.LeftMargin = Mm(pack.MarginLeftMm);
+                ps.RightMargin = Mm(pack.MarginRightMm);
                 d.Range(n + 1, n + 1).Select();
                 return 0;
             });

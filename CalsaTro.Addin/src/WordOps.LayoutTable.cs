@@ -2,10 +2,9 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private object LayoutTable(object doc, object at, float leftWidth, float rightWidth)
+        private object LayoutTable(dynamic doc, dynamic at, float leftWidth, float rightWidth)
         {
-            var tables = ((dynamic)doc).Tables;
-            var table = tables.Add(at, 1, 2);
+            var table = doc.Tables.Add(at, 1, 2);
             table.Borders.Enable = 0;
             table.TopPadding = 0;
             table.BottomPadding = 0;

@@ -15,7 +15,7 @@ namespace CalsaTro.Addin {
 
         public int RemoveDiacriticsInSelection() {
             dynamic d = Doc;
-            dynamic sel = ((dynamic)app).Selection;
+            dynamic sel = app.Selection;
             if ((int)sel.Start == (int)sel.End)
                 throw new UserMessage("Hãy bôi đen đoạn văn bản cần bỏ dấu tiếng Việt.");
             int start = (int)sel.Start, end = (int)sel.End;
@@ -26,10 +26,10 @@ namespace CalsaTro.Addin {
                 // Each distinct character gets one find-and-replace over the whole selection, so n
                 // adds up every replacement.
                 foreach (char ch in text.Distinct()) {
-                    string r = Viet.Unsign(ch.ToString());
-                    if (r == ch.ToString())
+                    string plain = Viet.Unsign(ch.ToString());
+                    if (plain == ch.ToString())
                         continue;
-                    n += FindReplace(d.Range(start, end), ch.ToString(), r, matchCase: true);
+                    n += FindReplace(d.Range(start, end), ch.ToString(), plain, matchCase: true);
                 }
                 return n;
             });

@@ -18,7 +18,7 @@ namespace CalsaTro.Addin
             foreach (dynamic p in Paragraphs(doc.Content))
             {
                 dynamic rg = p.Range;
-                string text = (string)CleanText(rg).Trim();
+                string text = CleanText(rg).Trim();
                 // The trimmed text is tested, so a whitespace-only paragraph counts as empty.
                 if (!skipEmpty || text.Length > 0)
                 {
@@ -26,7 +26,7 @@ namespace CalsaTro.Addin
                     {
                         Index   = idx,
                         Text    = text,
-                        InTable = (bool)InTable(rg),
+                        InTable = InTable(rg),
                     });
                 }
                 // Skipped paragraphs still advance idx, so Index stays the absolute position that
