@@ -32,13 +32,13 @@ namespace CalsaTro.Addin {
             try {
                 // With no table this throws, and the empty catch then leaves the selection as it
                 // was.
-                int n = (int)doc.Tables.Item(1).Range.End;
-                dynamic r = doc.Range(n, (int)doc.Content.End);
+                int tableEnd = (int)doc.Tables.Item(1).Range.End;
+                dynamic r = doc.Range(tableEnd, (int)doc.Content.End);
                 dynamic find = r.Find;
                 find.ClearFormatting();
                 // Wrap 0 keeps the search inside r, and a match redefines r to the found text.
                 if ((bool)find.Execute("...", false, false, false, false, false, true, 0)) r.Select();
-                else doc.Range(n, n).Select();
+                else doc.Range(tableEnd, tableEnd).Select();
             } catch { }
         }
     }

@@ -12,10 +12,10 @@ namespace CalsaTro.Addin
         {
             var set = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             // An empty name means the range mixes fonts; null is treated the same way.
-            string f = (string)r.Font.Name ?? "";
-            if (f.Length > 0)
+            string name = (string)r.Font.Name ?? "";
+            if (name.Length > 0)
             {
-                set.Add(f);
+                set.Add(name);
                 return set;
             }
             // mixed fonts: enumerate words
@@ -24,8 +24,8 @@ namespace CalsaTro.Addin
             for (int i = 1; i <= n; i++)
             {
                 dynamic w = r.Words.Item(i);
-                string ff = (string)w.Font.Name ?? "";
-                if (ff.Length > 0) set.Add(ff);
+                string wordName = (string)w.Font.Name ?? "";
+                if (wordName.Length > 0) set.Add(wordName);
                 else
                 {
                     var chars = w.Characters;
