@@ -10,18 +10,18 @@ namespace CalsaTro.Addin
         private object BodyLines(dynamic doc, dynamic at, List<BodyLine> body)
         {
             float cw = ContentWidth(doc);
-            // InsertLines metinleri App şablonundan miras alSŽr (aktif ćsíbu
-            // metin stili formattan silinmiy olsa bile) narkčn tam márk biźŤm
-            // elle atanżyyor: font + yazý büyüklüßü + satżr aral§ę.
+            // InsertLines text inherits the template's formatting (even when the active body
+            // text style has been cleared), so each paragraph is set by hand below:
+            // font + font size + line spacing.
             int mark = (int)at.Start;
             List<Line> lines = body.Select(b => Line.T(
                 b.Text, pack.BodyFontPt,
                 b.Kind == BodyKind.SignName || b.Kind == BodyKind.Name,
                 b.Kind == BodyKind.ClauseTitle || (b.Kind == BodyKind.Body && !pack.IsParty),
-                b.Kind == BodyKind.SignName || b.Kind == BodyKind.ClauseTitle ? 1 : 3))
+                b.Kind == BodyKind.SignName || b.Kind == BodyKind.ClauseTitle ? AlignCenter : AlignJustify))
                 .ToList();
-            dynamic range = InsertLines(doc, at, lines, cw);
-            IEnumerable<object> paragraphSeq = Paragraphs(doc.Range(mark, (int)range.Range.End));
+            dynamic last = InsertLines(doc, at, lines, cw);
+            IEnumerable<object> paragraphSeq = Paragraphs(doc.Range(mark, (int)last.Range.End));
             var paragraphs = paragraphSeq.ToList();
             // Paragraphs pair with body lines by index; bounding both counts stops at the shorter
             // list.
@@ -29,8 +29,8 @@ namespace CalsaTro.Addin
             {
                 dynamic para = paragraphs[i];
                 var line = body[i];
-                bool indented = line.Kind == BodyKind.SignName || line.Kind == BodyKind.ClauseTitle;
-                para.FirstLineIndent = indented ? 0f : Cm(pack.FirstLineIndentCm);
+                bool unindented = line.Kind == BodyKind.SignName || line.Kind == BodyKind.ClauseTitle;
+                para.FirstLineIndent = unindented ? 0f : Cm(pack.FirstLineIndentCm);
                 // The first line always gets 12 pt before; clause titles get none.
                 para.SpaceBefore = (float)(i == 0 ? 12d : line.Kind == BodyKind.ClauseTitle ? 0d : pack.SpaceBeforePt);
                 para.SpaceAfter = (float)pack.SpaceAfterPt;
@@ -45,7 +45,7 @@ namespace CalsaTro.Addin
                     doc.Range(start, start + line.BoldPrefix).Font.Bold = 1;
                 }
             }
-            return range;
+            return last;
         }
     }
 }

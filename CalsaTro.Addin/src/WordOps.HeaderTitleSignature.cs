@@ -12,42 +12,42 @@ namespace CalsaTro.Addin
             float width = ContentWidth(doc);
             var left = new List<Line>();
             var right = new List<Line>();
-            string b = Upper(agencyName);
+            string agency = Upper(agencyName);
             // A blank agency name becomes "..." so the bold agency line and the rule measured from
             // it are never empty.
-            if (b.Trim().Length == 0) b = "...";
+            if (agency.Trim().Length == 0) agency = "...";
             if (pack.IsParty)
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
+                left.Add(Line.T(agency, pack.AgencyPt, true, false, AlignCenter, 0));
                 left.Add(Line.T("*", pack.AgencyPt));
                 left.Add(Line.T(numberLine, pack.NumberPt));
                 if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, true));
                 right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
                 right.Add(Line.Rule(pack.NationalText, pack.NationalPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.T(dateLine, pack.DatePt, false, true, AlignCenter, 6));
             }
             else
             {
                 if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
-                left.Add(Line.Rule(b, pack.AgencyPt, true, 0.40));
-                left.Add(Line.T(numberLine, pack.NumberPt, false, false, 1, 6));
-                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, 1, 3));
+                left.Add(Line.T(agency, pack.AgencyPt, true, false, AlignCenter, 0));
+                left.Add(Line.Rule(agency, pack.AgencyPt, true, 0.40));
+                left.Add(Line.T(numberLine, pack.NumberPt, false, false, AlignCenter, 6));
+                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, AlignCenter, 3));
                 right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
                 right.Add(Line.T(pack.MottoText, pack.MottoPt, true));
                 right.Add(Line.Rule(pack.MottoText, pack.MottoPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.T(dateLine, pack.DatePt, false, true, AlignCenter, 6));
             }
 
             // The right column is as wide as the wider of the national heading and the date line,
             // plus 10, kept between 55% and 64% of the content width. With a width of 450 it falls
             // between 247.5 and 288, so a measured 200 becomes 247.5.
             float rightWidth = Math.Min(Math.Max(Math.Max(Measure(pack.NationalText, pack.NationalPt, true), Measure(dateLine, pack.DatePt, false)) + 10, width * 0.55f), width * 0.64f);
-            dynamic t = LayoutTable(doc, at, width - rightWidth, rightWidth);
-            FillCell(t.Cell(1, 1), left);
-            FillCell(t.Cell(1, 2), right);
-            return t;
+            dynamic table = LayoutTable(doc, at, width - rightWidth, rightWidth);
+            FillCell(table.Cell(1, 1), left);
+            FillCell(table.Cell(1, 2), right);
+            return table;
         }
 
         public dynamic InsertTitle(dynamic doc, dynamic at, DocType type, string summary, string recipient)
@@ -56,16 +56,16 @@ namespace CalsaTro.Addin
             var items = new List<Line>();
             // A công văn shows an addressee line in place of the type name and summary.
             if (type.IsCongVan)
-                items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, 1, 12));
+                items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, AlignCenter, 12));
             else
             {
-                string s = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
-                items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, 1, 18));
-                items.Add(Line.T(s, pack.SummaryPt, true, false, 1, 0));
+                string summaryText = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
+                items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, AlignCenter, 18));
+                items.Add(Line.T(summaryText, pack.SummaryPt, true, false, AlignCenter, 0));
                 if (pack.IsParty)
                     items.Add(Line.T("-----", pack.SummaryPt));
                 else
-                    items.Add(Line.Rule(s, pack.SummaryPt, true, 0.40));
+                    items.Add(Line.Rule(summaryText, pack.SummaryPt, true, 0.40));
             }
             return InsertLines(doc, at, items, width);
         }
@@ -79,7 +79,7 @@ namespace CalsaTro.Addin
             // used as given.
             if (recipients == null)
             {
-                if (signer.Recipients.Count == 0 && s.Recipients.Count == 0)
+                if (signer.Recipients.Count == 0 && settings.Recipients.Count == 0)
                 {
                     actual = new List<string>();
                     actual.Add("- Như trên;");
@@ -87,32 +87,32 @@ namespace CalsaTro.Addin
                 }
                 else
                 {
-                    actual = signer.Recipients.Count > 0 ? signer.Recipients : s.Recipients;
+                    actual = signer.Recipients.Count > 0 ? signer.Recipients : settings.Recipients;
                 }
             }
 
             var left = RecipientLines(actual);
             var right = new List<Line>();
-            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.T(Upper(signer.Authority), pack.SignerPt, true, false, 1, 6));
+            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.T(Upper(signer.Authority), pack.SignerPt, true, false, AlignCenter, 6));
             // The 6-point gap above goes on the first line of the column, which is the position
             // only when no authority line precedes it.
-            right.Add(Line.T(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, 1, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
+            right.Add(Line.T(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
             // Four blank lines separate the position from the signer's full name.
             for (int i = 0; i < 4; i++) right.Add(Line.T("", pack.SignerPt));
             right.Add(Line.T(signer.FullName, pack.SignerPt, true));
             // The signature table splits the content width 45% for recipients and 55% for the
             // signer.
-            dynamic t = LayoutTable(doc, at, width * 0.45f, width * 0.55f);
-            FillCell(t.Cell(1, 1), left);
-            FillCell(t.Cell(1, 2), right);
+            dynamic table = LayoutTable(doc, at, width * 0.45f, width * 0.55f);
+            FillCell(table.Cell(1, 1), left);
+            FillCell(table.Cell(1, 2), right);
         }
 
         private List<Line> RecipientLines(IEnumerable<string> items)
         {
-            var result = new List<Line> { Line.T("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, 6) };
+            var result = new List<Line> { Line.T("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, AlignLeft, 6) };
             // Party documents underline the label; the others make it bold italic.
             result[0].Underline = pack.IsParty;
-            foreach (string item in items) result.Add(Line.T(item, pack.RecipientItemPt, false, false, 0, 0));
+            foreach (string item in items) result.Add(Line.T(item, pack.RecipientItemPt, false, false, AlignLeft, 0));
             return result;
         }
     }

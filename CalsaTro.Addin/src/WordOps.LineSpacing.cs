@@ -1,18 +1,18 @@
 namespace CalsaTro.Addin
 {
-    /// Обёртка над Word.Application через dynamic — без компайл-рефов на
+    /// Wrapper over Word.Application through dynamic, with no compile-time references to
     /// Microsoft.Office.Interop.
     internal sealed partial class WordOps
     {
-        /// <summary>Межстрочный: фикс. значение → wdLineSpaceExactly;
-        /// иначе кратный множитель.</summary>
+        /// <summary>Line spacing: a fixed value → wdLineSpaceExactly;
+        /// otherwise a line multiple.</summary>
         private void SetBodyLineSpacing(dynamic p)
         {
             // Zero or a negative exact value counts as not configured, so the line multiple
             // applies instead.
             if (pack.LineExactPt > 0)
             {
-                p.LineSpacingRule = 4; // wdLineSpaceExactly
+                p.LineSpacingRule = LineSpaceExactly;
                 p.LineSpacing = (float)pack.LineExactPt;
             }
             else
@@ -25,10 +25,10 @@ namespace CalsaTro.Addin
         {
             // Near 1.0 → wdLineSpaceSingle; otherwise wdLineSpaceMultiple,
             // with the multiple converted from lines to points by Word.
-            if (System.Math.Abs(multiple - 1.0) < 0.01) p.LineSpacingRule = 0;
+            if (System.Math.Abs(multiple - 1.0) < 0.01) p.LineSpacingRule = LineSpaceSingle;
             else
             {
-                p.LineSpacingRule = 5;
+                p.LineSpacingRule = LineSpaceMultiple;
                 // LineSpacing under wdLineSpaceMultiple takes points, so a multiple of 1.5 lines
                 // becomes 18 pt.
                 p.LineSpacing = (float)app.LinesToPoints((float)multiple);
