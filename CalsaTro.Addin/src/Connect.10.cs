@@ -44,7 +44,7 @@ namespace CalsaTro.Addin
                     Action<Control> walk = null;
                     // Each handler is removed before it is added, so a control reached twice still
                     // ends up with one subscription per event.
-                    walk = (c) => { foreach (Control ch in c.Controls) { ch.Click -= Mini.Press; ch.Click += Mini.Press; ch.MouseDown -= Mini.Down; ch.MouseDown += Mini.Down; ch.MouseUp -= Mini.Up; ch.MouseUp += Mini.Up; ch.MouseLeave -= Mini.Up; ch.MouseLeave += Mini.Up; walk(ch); } };
+                    walk = (c) => { foreach (Control ch in c.Controls) { ch.Click -= PressEffect.Press; ch.Click += PressEffect.Press; ch.MouseDown -= PressEffect.Down; ch.MouseDown += PressEffect.Down; ch.MouseUp -= PressEffect.Up; ch.MouseUp += PressEffect.Up; ch.MouseLeave -= PressEffect.Up; ch.MouseLeave += PressEffect.Up; walk(ch); } };
                     walk(f);
                 }
                 // An existing file with the same name is overwritten.

@@ -143,7 +143,7 @@ namespace CalsaTro.Addin
 
             AddButton("Đặt lại thông tin", ButtonKind.Ghost, (o, e) => ResetPack(), start: true);
             var cancel = AddButton("Hủy", ButtonKind.Secondary, (o, e) => DialogResult = DialogResult.Cancel);
-            var ok = AddButton("Tạo văn bản", ButtonKind.Primary, (o, e) => Finish(), extraOffset: 140);
+            var ok = AddButton("Tạo văn bản", ButtonKind.Primary, (o, e) => Finish(), minWidth: 140);
             AcceptButton = ok;
             CancelButton = cancel;
 

@@ -237,13 +237,13 @@ namespace CalsaTro.Addin
 
         /// <summary>
         /// start puts the button in the left group (secondary actions), otherwise it joins the
-        /// right-aligned group; buttons keep the order they were added in. extraOffset is the
+        /// right-aligned group; buttons keep the order they were added in. minWidth is the
         /// least width, for a caption that changes later.
         /// </summary>
-        protected VButton AddButton(string text, ButtonKind kind, EventHandler onClick, bool start = false, int extraOffset = 0)
+        protected VButton AddButton(string text, ButtonKind kind, EventHandler onClick, bool start = false, int minWidth = 0)
         {
             var b = new VButton(text, kind);
-            b.Width = Math.Max(b.Width, extraOffset);
+            b.Width = Math.Max(b.Width, minWidth);
             b.Click += onClick;
             b.VisibleChanged += (o, e) => Arrange(dialogWidth);
             (start ? startButtons : endButtons).Add(b);
