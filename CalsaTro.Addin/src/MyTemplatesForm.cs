@@ -337,29 +337,26 @@ namespace CalsaTro.Addin
             s2.Controls.Add(Lbl("Cơ quan ban hành", 0, 0, wT, Theme.Caption,
                                 Theme.Text));
             int r2y = 20;
-            int ty1 = r2y;
+            int yRow = r2y;
             InputBox parent = Ui.Field(s2, "Cơ quan cấp trên (để trống nếu không có)",
                 Clean(ag.ParentAgency), 0, ref r2y, half);
             // The right-hand field starts at the row's top from a copy of the y value; only r2y
             // moves the layout down, driven by the left column.
-            int ty2 = ty1;
             InputBox name = Ui.Field(s2, "Tên cơ quan của bạn",
-                Clean(ag.AgencyName), half + 14, ref ty2, half);
-            int ll = r2y;
+                Clean(ag.AgencyName), half + 14, ref yRow, half);
+            yRow = r2y;
             InputBox loc = Ui.Field(s2, "Địa danh ở dòng ngày tháng",
                 Clean(ag.Location), 0, ref r2y, half);
-            int lr = ll;
             InputBox code = Ui.Field(s2, "Chữ viết tắt trong số, ký hiệu",
-                Clean(ag.CodePrefix), half + 14, ref lr, half);
+                Clean(ag.CodePrefix), half + 14, ref yRow, half);
             s2.Controls.Add(Lbl("Người ký thường dùng", 0, r2y + 4, wT,
                                 Theme.Caption, Theme.Text));
             r2y += 24;
-            int ll2 = r2y;
+            yRow = r2y;
             InputBox auth = Ui.Field(s2, "Dòng ký thay (để trống nếu thủ trưởng ký)",
                 Clean(sg.Authority), 0, ref r2y, half);
-            int lr2 = ll2;
             InputBox pos = Ui.Field(s2, "Chức vụ",
-                Clean(sg.Position), half + 14, ref lr2, half);
+                Clean(sg.Position), half + 14, ref yRow, half);
             InputBox who = Ui.Field(s2, "Họ và tên",
                 Clean(sg.FullName), 0, ref r2y, half);
 

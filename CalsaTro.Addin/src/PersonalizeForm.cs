@@ -153,9 +153,8 @@ namespace CalsaTro.Addin
             var code = Ui.Field(page, "Chữ viết tắt trong số, ký hiệu (ví dụ: UBND)", "", half + 14, ref ry, half, false, 0);
             var parent = Ui.Field(page, "Cơ quan cấp trên (ví dụ: VIỆN KSND TỈNH ...)", "", 0, ref y, w, false, 0);
             var name = Ui.Field(page, "Cơ quan ban hành (ví dụ: VIỆN KIỂM SÁT NHÂN DÂN HUYỆN ...)", "", 0, ref y, w, false, 0);
-            int ry2 = y;
+            ry = y;
             var loc = Ui.Field(page, "Địa danh ở dòng ngày tháng", "", 0, ref y, half, false, 0);
-            ry = ry2;
             var addr = Ui.Field(page, "Địa chỉ (chân trang)", "", half + 14, ref ry, half, false, 0);
             int third = (w - 28) / 3;
             int ry3 = y;
@@ -290,9 +289,9 @@ namespace CalsaTro.Addin
             int sy = y;
             var alias = Ui.Field(page, "Tên mẫu (để bạn dễ nhận ra)", "", 0, ref y, half, false, 0);
             var auth = Ui.Field(page, "Dòng ký thay (ví dụ: KT. VIỆN TRƯỞNG)", "", half + 14, ref sy, half, false, 0);
-            int sy2 = y;
+            sy = y;
             var pos = Ui.Field(page, "Chức vụ (ví dụ: PHÓ VIỆN TRƯỞNG)", "", 0, ref y, half, false, 0);
-            sy = sy2; var name = Ui.Field(page, "Họ và tên người ký", "", half + 14, ref sy, half, false, 0);
+            var name = Ui.Field(page, "Họ và tên người ký", "", half + 14, ref sy, half, false, 0);
             // Recipients are one list shared by all signers, not part of a signer profile.
             var rec = Ui.Field(page,
                 "Nơi nhận: mỗi nơi một dòng, dòng cuối thường là \"- Lưu: VT, ...\"",
@@ -383,73 +382,73 @@ namespace CalsaTro.Addin
                 "Bỏ chọn thì CALSATRO dùng thông số của quy chuẩn đang chọn (" + pack.Name + ").").Bottom + 12;
 
             // --- Lề trang ---
-            bool useMar = o.MarginTopMm > 0 || o.MarginBottomMm > 0 || o.MarginLeftMm > 0 || o.MarginRightMm > 0;
+            bool marginsSet = o.MarginTopMm > 0 || o.MarginBottomMm > 0 || o.MarginLeftMm > 0 || o.MarginRightMm > 0;
             var mCard = new Card("Lề trang (mm)") { Left = 0, Top = y, Width = w, Height = 136 };
             // The box starts checked when any stored margin is above zero. A zero margin means the
             // rule pack's value is used.
-            var useM = Check("Dùng lề trang riêng của đơn vị khi chuẩn hóa", 14, mCard.Top0, w - 28, useMar);
+            var useMargins = Check("Dùng lề trang riêng của đơn vị khi chuẩn hóa", 14, mCard.Top0, w - 28, marginsSet);
             int r1 = mCard.Top0 + 32;
             // Each box shows the stored value if it is above zero, otherwise the pack value,
             // within 5–60 mm with one decimal.
-            var top = M("Lề trên:", o.MarginTopMm, pack.MarginTopMm, 14, r1);
-            var bottom = M("Lề dưới:", o.MarginBottomMm, pack.MarginBottomMm, half + 14, r1);
-            var left = M("Lề trái:", o.MarginLeftMm, pack.MarginLeftMm, 14, r1 + 34);
-            var right = M("Lề phải:", o.MarginRightMm, pack.MarginRightMm, half + 14, r1 + 34);
-            mCard.Controls.Add(useM);
+            var top = MarginBox("Lề trên:", o.MarginTopMm, pack.MarginTopMm, 14, r1);
+            var bottom = MarginBox("Lề dưới:", o.MarginBottomMm, pack.MarginBottomMm, half + 14, r1);
+            var left = MarginBox("Lề trái:", o.MarginLeftMm, pack.MarginLeftMm, 14, r1 + 34);
+            var right = MarginBox("Lề phải:", o.MarginRightMm, pack.MarginRightMm, half + 14, r1 + 34);
+            mCard.Controls.Add(useMargins);
             page.Controls.Add(mCard);
 
-            useM.CheckedChanged += (a, b) => Grey();
-            Grey();
+            useMargins.CheckedChanged += (a, b) => GreyMargins();
+            GreyMargins();
 
             // --- Phông chữ và đoạn ---
-            bool useP = o.BodyFontPt > 0 || o.LineSpacing > 0 || o.FirstLineIndentCm > 0 || o.UseSpacing;
+            bool paragraphSet = o.BodyFontPt > 0 || o.LineSpacing > 0 || o.FirstLineIndentCm > 0 || o.UseSpacing;
             var pCard = new Card("Phông chữ và đoạn văn") { Left = 0, Top = mCard.Bottom + 12, Width = w, Height = 172 };
-            var useP2 = Check("Dùng cỡ chữ, giãn dòng, thụt đầu dòng và khoảng cách đoạn dưới đây", 14, pCard.Top0, w - 28, useP);
+            var useParagraph = Check("Dùng cỡ chữ, giãn dòng, thụt đầu dòng và khoảng cách đoạn dưới đây", 14, pCard.Top0, w - 28, paragraphSet);
             int r2 = pCard.Top0 + 32;
             // Font size is limited to 10–16 pt, line spacing to 1–3 in steps of 0.05, and indent
             // to 0–3 cm in steps of 0.1.
-            var font = N("Cỡ chữ nội dung (pt):", o.BodyFontPt, pack.BodyFontPt, 10, 16, 14, r2, 1);
-            var line = N("Giãn dòng (lần):", o.LineSpacing, pack.LineSpacing, 1, 3, half + 14, r2, 2);
+            var font = ParagraphBox("Cỡ chữ nội dung (pt):", o.BodyFontPt, pack.BodyFontPt, 10, 16, 14, r2, 1);
+            var line = ParagraphBox("Giãn dòng (lần):", o.LineSpacing, pack.LineSpacing, 1, 3, half + 14, r2, 2);
             line.Increment = 0.05M;
-            var indent = N("Thụt đầu dòng (cm):", o.FirstLineIndentCm, pack.FirstLineIndentCm, 0, 3, 14, r2 + 34, 2);
+            var indent = ParagraphBox("Thụt đầu dòng (cm):", o.FirstLineIndentCm, pack.FirstLineIndentCm, 0, 3, 14, r2 + 34, 2);
             indent.Increment = 0.1M;
             // Spacing has no "0 means not set" marker, because 0 pt is a valid spacing. UseSpacing
             // decides whether the stored values or the pack values are shown.
-            var before = N("Cách đoạn trước (pt):", o.UseSpacing ? o.SpaceBeforePt : pack.SpaceBeforePt, pack.SpaceBeforePt, 0, 30, half + 14, r2 + 34, 0);
-            var after = N("Cách đoạn sau (pt):", o.UseSpacing ? o.SpaceAfterPt : pack.SpaceAfterPt, pack.SpaceAfterPt, 0, 30, 14, r2 + 68, 0);
-            // N substitutes the rule-pack value whenever the stored value is 0. A saved spacing of
+            var before = ParagraphBox("Cách đoạn trước (pt):", o.UseSpacing ? o.SpaceBeforePt : pack.SpaceBeforePt, pack.SpaceBeforePt, 0, 30, half + 14, r2 + 34, 0);
+            var after = ParagraphBox("Cách đoạn sau (pt):", o.UseSpacing ? o.SpaceAfterPt : pack.SpaceAfterPt, pack.SpaceAfterPt, 0, 30, 14, r2 + 68, 0);
+            // ParagraphBox substitutes the rule-pack value whenever the stored value is 0. A saved spacing of
             // 0 pt would therefore appear as the pack spacing, so the real stored values are put
             // back here.
             if (o.UseSpacing) { before.Value = (decimal)o.SpaceBeforePt; after.Value = (decimal)o.SpaceAfterPt; }
-            pCard.Controls.Add(useP2);
+            pCard.Controls.Add(useParagraph);
             page.Controls.Add(pCard);
 
-            useP2.CheckedChanged += (a, b) => Grey2();
-            Grey2();
+            useParagraph.CheckedChanged += (a, b) => GreyParagraph();
+            GreyParagraph();
 
             // These local functions may be called above their declaration. Everything they capture
             // is assigned before the first call.
-            NumericUpDown M(string label, double v, double def, int x, int yy)
+            NumericUpDown MarginBox(string label, double v, double def, int x, int yy)
             {
                 mCard.Controls.Add(Lbl(label, x, yy + 3, 90, null));
                 var n = Num(v > 0 ? v : def, 5, 60, x + 90, yy, 80, 1);
                 mCard.Controls.Add(n);
                 return n;
             }
-            NumericUpDown N(string label, double v, double def, double min, double max, int x, int yy, int dec)
+            NumericUpDown ParagraphBox(string label, double v, double def, double min, double max, int x, int yy, int dec)
             {
                 pCard.Controls.Add(Lbl(label, x, yy + 3, 170, null));
                 var n = Num(v > 0 ? v : def, min, max, x + 170, yy, 80, dec);
                 pCard.Controls.Add(n);
                 return n;
             }
-            void Grey()
+            void GreyMargins()
             {
-                foreach (var n in new[] { top, bottom, left, right }) n.Enabled = useM.Checked;
+                foreach (var n in new[] { top, bottom, left, right }) n.Enabled = useMargins.Checked;
             }
-            void Grey2()
+            void GreyParagraph()
             {
-                foreach (var n in new[] { font, line, indent, before, after }) n.Enabled = useP2.Checked;
+                foreach (var n in new[] { font, line, indent, before, after }) n.Enabled = useParagraph.Checked;
             }
 
             var num = Check("Đánh số trang khi bấm Chuẩn hóa tự động (theo cách đã chọn ở nút Đánh số trang)",
@@ -459,14 +458,14 @@ namespace CalsaTro.Addin
             commits.Add(() =>
             {
                 // Writing 0 marks a value as not overridden.
-                o.MarginTopMm = useM.Checked ? (double)top.Value : 0;
-                o.MarginBottomMm = useM.Checked ? (double)bottom.Value : 0;
-                o.MarginLeftMm = useM.Checked ? (double)left.Value : 0;
-                o.MarginRightMm = useM.Checked ? (double)right.Value : 0;
-                o.BodyFontPt = useP2.Checked ? (double)font.Value : 0;
-                o.LineSpacing = useP2.Checked ? (double)line.Value : 0;
-                o.FirstLineIndentCm = useP2.Checked ? (double)indent.Value : 0;
-                o.UseSpacing = useP2.Checked;
+                o.MarginTopMm = useMargins.Checked ? (double)top.Value : 0;
+                o.MarginBottomMm = useMargins.Checked ? (double)bottom.Value : 0;
+                o.MarginLeftMm = useMargins.Checked ? (double)left.Value : 0;
+                o.MarginRightMm = useMargins.Checked ? (double)right.Value : 0;
+                o.BodyFontPt = useParagraph.Checked ? (double)font.Value : 0;
+                o.LineSpacing = useParagraph.Checked ? (double)line.Value : 0;
+                o.FirstLineIndentCm = useParagraph.Checked ? (double)indent.Value : 0;
+                o.UseSpacing = useParagraph.Checked;
                 // Spacing values are saved even when unchecked. UseSpacing decides whether they
                 // apply.
                 o.SpaceBeforePt = (double)before.Value;
@@ -476,7 +475,7 @@ namespace CalsaTro.Addin
             resets.Add(() =>
             {
                 // The reset only changes controls; o is written only when saving.
-                useM.Checked = false; useP2.Checked = false; num.Checked = true;
+                useMargins.Checked = false; useParagraph.Checked = false; num.Checked = true;
                 top.Value = (decimal)pack.MarginTopMm; bottom.Value = (decimal)pack.MarginBottomMm;
                 left.Value = (decimal)pack.MarginLeftMm; right.Value = (decimal)pack.MarginRightMm;
                 font.Value = (decimal)pack.BodyFontPt; line.Value = (decimal)pack.LineSpacing;

@@ -63,9 +63,8 @@ namespace CalsaTro.Addin
             foreach (var (k, label) in Kinds)
             {
                 var chip = new VButton(label, ButtonKind.Secondary) { Left = fx, Top = 0, Height = 30 };
-                var captured = k;
                 // Row indices change under a new filter, so selection restarts at the first row.
-                chip.Click += (_, _) => { filter = captured; Fill(0); };
+                chip.Click += (_, _) => { filter = k; Fill(0); };
                 Body.Controls.Add(chip);
                 filters.Add(chip);
                 fx += chip.Width + 8;
