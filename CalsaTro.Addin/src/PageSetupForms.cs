@@ -80,11 +80,11 @@ namespace CalsaTro.Addin
             cardStyle.Controls.Add(style);
 
             Card cardPos = new Card("Đặt số trang ở đâu", null) { Left = col + gap, Top = cardStyle.Bottom + 10, Width = rightW, Height = 180 };
-            RadioButton p0 = Radio("Trên đầu trang, ở giữa", 14, cardPos.Top0, rightW - 28, Options.Position == PageNumberPosition.HeaderCenter);
-            Label p0note = Lbl("đúng quy định văn bản hành chính", 34, cardPos.Top0 + 24, rightW - 48, Theme.Small, Theme.TextMuted);
-            RadioButton p1 = Radio("Cuối trang, ở giữa", 14, cardPos.Top0 + 52, rightW - 28, Options.Position == PageNumberPosition.FooterCenter);
-            RadioButton p2 = Radio("Cuối trang, bên phải", 14, cardPos.Top0 + 82, rightW - 28, Options.Position == PageNumberPosition.FooterRight);
-            cardPos.Controls.AddRange(new Control[] { p0, p0note, p1, p2 });
+            RadioButton headerCenter = Radio("Trên đầu trang, ở giữa", 14, cardPos.Top0, rightW - 28, Options.Position == PageNumberPosition.HeaderCenter);
+            Label headerNote = Lbl("đúng quy định văn bản hành chính", 34, cardPos.Top0 + 24, rightW - 48, Theme.Small, Theme.TextMuted);
+            RadioButton footerCenter = Radio("Cuối trang, ở giữa", 14, cardPos.Top0 + 52, rightW - 28, Options.Position == PageNumberPosition.FooterCenter);
+            RadioButton footerRight = Radio("Cuối trang, bên phải", 14, cardPos.Top0 + 82, rightW - 28, Options.Position == PageNumberPosition.FooterRight);
+            cardPos.Controls.AddRange(new Control[] { headerCenter, headerNote, footerCenter, footerRight });
 
             // This stretches the note so the right column ends level with cardC. Example: cardC
             // bottom 208+216=424, cardPos bottom 88+180=268, so the note is at top 278 with height
@@ -142,8 +142,8 @@ namespace CalsaTro.Addin
                 Options.BackStyle = backStyle.SelectedIndex;
                 Options.BackStart = (int)backStart.Value;
                 Options.Style = style.SelectedIndex;
-                Options.Position = p0.Checked ? PageNumberPosition.HeaderCenter
-                                 : p1.Checked ? PageNumberPosition.FooterCenter : PageNumberPosition.FooterRight;
+                Options.Position = headerCenter.Checked ? PageNumberPosition.HeaderCenter
+                                 : footerCenter.Checked ? PageNumberPosition.FooterCenter : PageNumberPosition.FooterRight;
                 DialogResult = DialogResult.OK;
             });
             AcceptButton = ok;
@@ -217,13 +217,13 @@ namespace CalsaTro.Addin
             Body.Controls.Add(save);
             // The note lists each pack's margins with at most one decimal: 20 prints as "20" and
             // 30.5 as "30.5".
-            Label p0l = Lbl("Ghi chú: " + string.Join(". ", RulePack.All.Select(delegate(RulePack p)
+            Label note = Lbl("Ghi chú: " + string.Join(". ", RulePack.All.Select(delegate(RulePack p)
     {
         return string.Format("{0}: trên {1:0.#}, dưới {2:0.#}, trái {3:0.#}, phải {4:0.#} mm",
                              p.Name, p.MarginTopMm, p.MarginBottomMm, p.MarginLeftMm, p.MarginRightMm);
     }).ToArray()) + ".", 0, save.Bottom + 6, Body.Width, Theme.Small, Theme.TextMuted);
-            Body.Controls.Add(p0l);
-            SetBodyHeight(720, p0l.Bottom);
+            Body.Controls.Add(note);
+            SetBodyHeight(720, note.Bottom);
 
             // This is wired after the initial SelectedIndex is set, so the dialog opens with the
             // document's margins rather than the pack's.
@@ -253,9 +253,9 @@ namespace CalsaTro.Addin
             // must lie within 0–80 as set in Mk.
             void Fill()
             {
-                RulePack p0 = packs[Math.Max(0, pack.SelectedIndex)];
-                top_.Value = (decimal)p0.MarginTopMm; bottom.Value = (decimal)p0.MarginBottomMm;
-                left.Value = (decimal)p0.MarginLeftMm; right.Value = (decimal)p0.MarginRightMm;
+                RulePack chosen = packs[Math.Max(0, pack.SelectedIndex)];
+                top_.Value = (decimal)chosen.MarginTopMm; bottom.Value = (decimal)chosen.MarginBottomMm;
+                left.Value = (decimal)chosen.MarginLeftMm; right.Value = (decimal)chosen.MarginRightMm;
             }
         }
     }
