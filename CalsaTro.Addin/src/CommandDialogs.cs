@@ -96,9 +96,9 @@ namespace CalsaTro.Addin
             Body.Controls.Add(ReportForm.StatusStrip(Body.Width, true, "Đã chuẩn hóa theo " + packName + "."));
 
             var notes = new Card("Đã thực hiện") { Left = 0, Top = 56, Width = Body.Width };
-            // Rows start under the card's title at Top0 and each row begins 4 px below the
+            // Rows start under the card's title at ContentTop and each row begins 4 px below the
             // previous label's bottom, so multi-line items push later rows down.
-            int y = notes.Top0;
+            int y = notes.ContentTop;
             foreach (var it in items)
             {
                 notes.Controls.Add(Lbl("✓", 14, y, 18, Theme.BodyBold, Theme.Success));
@@ -137,11 +137,11 @@ namespace CalsaTro.Addin
             : base("Nhận diện thể thức", "Kết quả nhận diện thể thức", "Phân tích phần đầu, số ký hiệu và nội dung của văn bản đang mở.", 620, 10)
         {
             var head = new Card("Quy chuẩn phù hợp", Theme.PrimaryLight) { Left = 0, Top = 0, Width = Body.Width, Height = 72, BorderColor = Color.FromArgb(191, 219, 254) };
-            head.Controls.Add(Lbl(pack.Name, 14, head.Top0 - 2, head.Width - 28, Theme.Large, Theme.PrimaryPressed));
+            head.Controls.Add(Lbl(pack.Name, 14, head.ContentTop - 2, head.Width - 28, Theme.Large, Theme.PrimaryPressed));
             Body.Controls.Add(head);
 
             var card = new Card("Thông tin nhận diện và thông số sẽ áp dụng") { Left = 0, Top = 84, Width = Body.Width };
-            int y = card.Top0;
+            int y = card.ContentTop;
             foreach (var kv in facts)
             {
                 card.Controls.Add(Lbl(kv.Key, 14, y, 170, null, Theme.TextSecondary));
@@ -173,7 +173,7 @@ namespace CalsaTro.Addin
         {
             int W = Body.Width, half = (W - 14) / 2;
             var doc = new Card("Văn bản") { Left = 0, Top = 0, Width = W };
-            int y = doc.Top0;
+            int y = doc.ContentTop;
             doc.Controls.Add(Lbl("Loại văn bản", 14, y, W - 28, null, Theme.TextSecondary, 20));
             type = Combo(14, y + 21, W - 28, pack.DocTypes.Cast<object>().ToArray());
             if (type.Items.Count > 0) type.SelectedIndex = 0;
@@ -185,7 +185,7 @@ namespace CalsaTro.Addin
             Body.Controls.Add(doc);
 
             var who = new Card("Cơ quan và người ký") { Left = 0, Top = doc.Bottom + 12, Width = W };
-            y = who.Top0;
+            y = who.ContentTop;
             who.Controls.Add(Lbl("Cơ quan ban hành", 14, y, half - 14, null, Theme.TextSecondary, 20));
             who.Controls.Add(Lbl("Người ký", half + 14, y, half - 28, null, Theme.TextSecondary, 20));
             agency = Combo(14, y + 21, half - 14, s.Agencies.Cast<object>().ToArray());
@@ -234,17 +234,17 @@ namespace CalsaTro.Addin
 
             var input = Ui.Field(Body, "Số tiền (ví dụ 1.250.000)", "", 0, ref y, W, false);
             var options = new Card("Cách đọc", Theme.Subtle) { Left = 0, Top = y, Width = W, Height = 98 };
-            var c1 = Check("\"ngàn\" thay \"nghìn\"", 14, options.Top0, 240, o.ThousandAsNgan);
-            var c2 = Check("\"lẻ\" thay \"linh\"", 270, options.Top0, 240, o.ZeroTensAsLe);
-            var c3 = Check("Hàng đơn vị 4 đọc \"tư\"", 14, options.Top0 + 28, 240, o.FourAsTu);
+            var c1 = Check("\"ngàn\" thay \"nghìn\"", 14, options.ContentTop, 240, o.ThousandAsNgan);
+            var c2 = Check("\"lẻ\" thay \"linh\"", 270, options.ContentTop, 240, o.ZeroTensAsLe);
+            var c3 = Check("Hàng đơn vị 4 đọc \"tư\"", 14, options.ContentTop + 28, 240, o.FourAsTu);
             // Any non-empty suffix ticks this box, but refresh then rewrites the suffix to "đồng"
             // or "".
-            var c4 = Check("Thêm chữ \"đồng\"", 270, options.Top0 + 28, 240, !string.IsNullOrEmpty(o.Suffix));
+            var c4 = Check("Thêm chữ \"đồng\"", 270, options.ContentTop + 28, 240, !string.IsNullOrEmpty(o.Suffix));
             options.Controls.AddRange(new Control[] { c1, c2, c3, c4 });
             Body.Controls.Add(options);
 
             var box = new Card("Xem trước", Theme.PrimaryLight) { Left = 0, Top = options.Bottom + 12, Width = W, Height = 86, BorderColor = Color.FromArgb(191, 219, 254) };
-            var text = Lbl("(nhập số)", 14, box.Top0, W - 28, Theme.BodyBold, Theme.PrimaryPressed, 44);
+            var text = Lbl("(nhập số)", 14, box.ContentTop, W - 28, Theme.BodyBold, Theme.PrimaryPressed, 44);
             box.Controls.Add(text);
             Body.Controls.Add(box);
 

@@ -72,7 +72,7 @@ namespace CalsaTro.Addin
             // Two fields share a row with a 10 px gap, so the right field starts at 14 + half + 10
             // = 24 + half.
             int half = (lw - 10) / 2;
-            int y = left.Top0;
+            int y = left.ContentTop;
             savedAgency = KsDialog.Combo(14, y, lw, new object[] { "Lấy từ cơ quan đã lưu..." }.Concat(settings.Agencies.Cast<object>()).ToArray());
             savedAgency.SelectedIndexChanged += (o, e) => UseSavedAgency();
             left.Controls.Add(savedAgency);
@@ -93,7 +93,7 @@ namespace CalsaTro.Addin
             Body.Controls.Add(left);
 
             var mid = new Card("Nội dung") { Left = col + gap, Top = top, Width = col, Height = colH };
-            y = mid.Top0;
+            y = mid.ContentTop;
             mid.Controls.Add(new Label { Text = "Loại văn bản", Left = 14, Top = y, Width = lw, Height = 20, ForeColor = Theme.TextSecondary, BackColor = Color.Transparent });
             typeBox = KsDialog.Combo(14, y + 21, lw);
             typeBox.MaxDropDownItems = 22;
@@ -116,7 +116,7 @@ namespace CalsaTro.Addin
             Body.Controls.Add(mid);
 
             var right = new Card("Người ký và nơi nhận") { Left = (col + gap) * 2, Top = top, Width = col, Height = colH };
-            y = right.Top0;
+            y = right.ContentTop;
             savedSigner = KsDialog.Combo(14, y, lw, new object[] { "Lấy từ người ký đã lưu..." }.Concat(settings.Signers.Cast<object>()).ToArray());
             savedSigner.SelectedIndexChanged += (o, e) => UseSavedSigner();
             right.Controls.Add(savedSigner);

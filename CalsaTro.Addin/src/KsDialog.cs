@@ -136,7 +136,7 @@ namespace CalsaTro.Addin
         }
     }
 
-    /// <summary>A panel with a rounded border and an optional title; content starts at Top0.</summary>
+    /// <summary>A panel with a rounded border and an optional title; content starts at ContentTop.</summary>
     internal class Card : Panel
     {
         readonly string title;
@@ -146,12 +146,12 @@ namespace CalsaTro.Addin
             this.title = title;
             BackColor = back ?? Color.White;
             BorderColor = Theme.BorderLight;
-            Top0 = title == null ? 12 : 36;
+            ContentTop = title == null ? 12 : 36;
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw |
                      ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
         }
 
-        public int Top0 { get; }
+        public int ContentTop { get; }
         public Color BorderColor { get; set; }
 
         protected override void OnPaintBackground(PaintEventArgs e)

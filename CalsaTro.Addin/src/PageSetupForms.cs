@@ -75,15 +75,15 @@ namespace CalsaTro.Addin
 
             // ---------- Vế phải
             Card cardStyle = new Card("Kiểu số", null) { Left = col + gap, Top = 0, Width = rightW, Height = 78 };
-            ComboBox style = Combo(14, cardStyle.Top0, rightW - 28, Styles);
+            ComboBox style = Combo(14, cardStyle.ContentTop, rightW - 28, Styles);
             style.SelectedIndex = Clamp(Options.Style);
             cardStyle.Controls.Add(style);
 
             Card cardPos = new Card("Đặt số trang ở đâu", null) { Left = col + gap, Top = cardStyle.Bottom + 10, Width = rightW, Height = 180 };
-            RadioButton headerCenter = Radio("Trên đầu trang, ở giữa", 14, cardPos.Top0, rightW - 28, Options.Position == PageNumberPosition.HeaderCenter);
-            Label headerNote = Lbl("đúng quy định văn bản hành chính", 34, cardPos.Top0 + 24, rightW - 48, Theme.Small, Theme.TextMuted);
-            RadioButton footerCenter = Radio("Cuối trang, ở giữa", 14, cardPos.Top0 + 52, rightW - 28, Options.Position == PageNumberPosition.FooterCenter);
-            RadioButton footerRight = Radio("Cuối trang, bên phải", 14, cardPos.Top0 + 82, rightW - 28, Options.Position == PageNumberPosition.FooterRight);
+            RadioButton headerCenter = Radio("Trên đầu trang, ở giữa", 14, cardPos.ContentTop, rightW - 28, Options.Position == PageNumberPosition.HeaderCenter);
+            Label headerNote = Lbl("đúng quy định văn bản hành chính", 34, cardPos.ContentTop + 24, rightW - 48, Theme.Small, Theme.TextMuted);
+            RadioButton footerCenter = Radio("Cuối trang, ở giữa", 14, cardPos.ContentTop + 52, rightW - 28, Options.Position == PageNumberPosition.FooterCenter);
+            RadioButton footerRight = Radio("Cuối trang, bên phải", 14, cardPos.ContentTop + 82, rightW - 28, Options.Position == PageNumberPosition.FooterRight);
             cardPos.Controls.AddRange(new Control[] { headerCenter, headerNote, footerCenter, footerRight });
 
             // This stretches the note so the right column ends level with cardC. Example: cardC
@@ -181,7 +181,7 @@ namespace CalsaTro.Addin
             Body.Controls.Add(pack);
 
             Card card = new Card("Thông số căn lề trang A4 (mm)") { Left = 0, Top = 40, Width = Body.Width, Height = 190 };
-            int c1 = 14, c2 = Body.Width / 2 + 8, nx = 170, top = card.Top0;
+            int c1 = 14, c2 = Body.Width / 2 + 8, nx = 170, top = card.ContentTop;
             NumericUpDown Mk(string label, double v, int x, int y)
             {
                 card.Controls.Add(Lbl(label, x, y + 3, nx - 10));
@@ -203,13 +203,13 @@ namespace CalsaTro.Addin
             // Two equal cards sit side by side with a 12-pixel gap between them.
             int half = (Body.Width - 12) / 2;
             Card cardScope = new Card("Phạm vi áp dụng") { Left = 0, Top = card.Bottom + 12, Width = half, Height = 96 };
-            RadioButton scopeAll = Radio("Toàn bộ văn bản", 14, cardScope.Top0, half - 28, true);
-            RadioButton scopeSec = Radio("Phần (section) đang đặt con trỏ", 14, cardScope.Top0 + 28, half - 28, false);
+            RadioButton scopeAll = Radio("Toàn bộ văn bản", 14, cardScope.ContentTop, half - 28, true);
+            RadioButton scopeSec = Radio("Phần (section) đang đặt con trỏ", 14, cardScope.ContentTop + 28, half - 28, false);
             cardScope.Controls.AddRange(new Control[] { scopeAll, scopeSec });
 
             Card cardOri = new Card("Hướng giấy") { Left = half + 12, Top = card.Bottom + 12, Width = half, Height = 96 };
-            RadioButton oriP = Radio("Trang đứng (dọc)", 14, cardOri.Top0, half - 28, !now.Landscape);
-            RadioButton oriL = Radio("Trang ngang", 14, cardOri.Top0 + 28, half - 28, now.Landscape);
+            RadioButton oriP = Radio("Trang đứng (dọc)", 14, cardOri.ContentTop, half - 28, !now.Landscape);
+            RadioButton oriL = Radio("Trang ngang", 14, cardOri.ContentTop + 28, half - 28, now.Landscape);
             cardOri.Controls.AddRange(new Control[] { oriP, oriL });
             Body.Controls.AddRange(new Control[] { cardScope, cardOri });
 

@@ -386,8 +386,8 @@ namespace CalsaTro.Addin
             var mCard = new Card("Lề trang (mm)") { Left = 0, Top = y, Width = w, Height = 136 };
             // The box starts checked when any stored margin is above zero. A zero margin means the
             // rule pack's value is used.
-            var useMargins = Check("Dùng lề trang riêng của đơn vị khi chuẩn hóa", 14, mCard.Top0, w - 28, marginsSet);
-            int r1 = mCard.Top0 + 32;
+            var useMargins = Check("Dùng lề trang riêng của đơn vị khi chuẩn hóa", 14, mCard.ContentTop, w - 28, marginsSet);
+            int r1 = mCard.ContentTop + 32;
             // Each box shows the stored value if it is above zero, otherwise the pack value,
             // within 5–60 mm with one decimal.
             var top = MarginBox("Lề trên:", o.MarginTopMm, pack.MarginTopMm, 14, r1);
@@ -403,8 +403,8 @@ namespace CalsaTro.Addin
             // --- Phông chữ và đoạn ---
             bool paragraphSet = o.BodyFontPt > 0 || o.LineSpacing > 0 || o.FirstLineIndentCm > 0 || o.UseSpacing;
             var pCard = new Card("Phông chữ và đoạn văn") { Left = 0, Top = mCard.Bottom + 12, Width = w, Height = 172 };
-            var useParagraph = Check("Dùng cỡ chữ, giãn dòng, thụt đầu dòng và khoảng cách đoạn dưới đây", 14, pCard.Top0, w - 28, paragraphSet);
-            int r2 = pCard.Top0 + 32;
+            var useParagraph = Check("Dùng cỡ chữ, giãn dòng, thụt đầu dòng và khoảng cách đoạn dưới đây", 14, pCard.ContentTop, w - 28, paragraphSet);
+            int r2 = pCard.ContentTop + 32;
             // Font size is limited to 10–16 pt, line spacing to 1–3 in steps of 0.05, and indent
             // to 0–3 cm in steps of 0.1.
             var font = ParagraphBox("Cỡ chữ nội dung (pt):", o.BodyFontPt, pack.BodyFontPt, 10, 16, 14, r2, 1);
@@ -498,10 +498,10 @@ namespace CalsaTro.Addin
             Card AddRule(string caption, string a, string b, bool second, string example, out RadioButton rb)
             {
                 var card = new Card(caption) { Left = 0, Top = y, Width = w, Height = 82 };
-                var r1 = Radio(a, 14, card.Top0 - 2, half - 20, !second);
-                rb = Radio(b, half, card.Top0 - 2, half - 20, second);
+                var r1 = Radio(a, 14, card.ContentTop - 2, half - 20, !second);
+                rb = Radio(b, half, card.ContentTop - 2, half - 20, second);
                 card.Controls.AddRange(new Control[] { r1, rb,
-                    Lbl(example, 14, card.Top0 + 24, w - 28, Theme.Small, Theme.TextMuted, 18) });
+                    Lbl(example, 14, card.ContentTop + 24, w - 28, Theme.Small, Theme.TextMuted, 18) });
                 page.Controls.Add(card);
                 // y is captured from the enclosing method and must be assigned before the first
                 // call.
@@ -534,8 +534,8 @@ namespace CalsaTro.Addin
                 Height = 84,
                 BorderColor = Color.FromArgb(191, 219, 254),
             };
-            var input = new InputBox("2.345.000") { Left = 14, Top = demo.Top0, Width = 160 };
-            outText = Lbl("", 186, demo.Top0 + 6, w - 200, Theme.BodyBold, Theme.PrimaryPressed, 48);
+            var input = new InputBox("2.345.000") { Left = 14, Top = demo.ContentTop, Width = 160 };
+            outText = Lbl("", 186, demo.ContentTop + 6, w - 200, Theme.BodyBold, Theme.PrimaryPressed, 48);
             demo.Controls.AddRange(new Control[] { input, outText });
             page.Controls.Add(demo);
 

@@ -86,7 +86,7 @@ namespace CalsaTro.Addin
             // Detail card.
             int x = listW + 16, w = Body.Width - x;
             var card = new Card("Chi tiết vấn đề") { Left = x, Top = 42, Width = w, Height = Body.Height - 42 };
-            int cy = card.Top0;
+            int cy = card.ContentTop;
             card.Controls.Add(Lbl("Từ phát hiện:", 14, cy, 100, color: Theme.TextSecondary));
             word = Lbl("", 114, cy - 2, w - 128, Theme.Large, Theme.Danger, 26); card.Controls.Add(word);
             cy += 30;

@@ -47,7 +47,7 @@ namespace CalsaTro.Addin
             Body.Controls.Add(down);
 
             var card = new Card("Cách trình bày") { Left = lw + gap, Top = 0, Width = side, Height = Body.Height };
-            int w = side - 28, y = card.Top0;
+            int w = side - 28, y = card.ContentTop;
             InputBox title = Ui.Field(card, "Tiêu đề", Options.Title, 14, ref y, w);
             card.Controls.Add(Lbl("Số cấp trong mục lục", 14, y + 3, w - 80, null, Theme.TextSecondary));
             NumericUpDown levels = Num(Options.Levels, 1, 9, 14 + w - 70, y, 70);

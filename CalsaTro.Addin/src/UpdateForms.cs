@@ -16,14 +16,14 @@ namespace CalsaTro.Addin
             : base("Cập nhật", "Có phiên bản mới", "CALSATRO " + m.VersionText + " đã tải về, sẵn sàng để cài (đang dùng " + Brand.Version + ").", 520, 10)
         {
             var card = new Card("Có gì mới", Theme.Subtle) { Left = 0, Top = 0, Width = Body.Width };
-            int y = card.Top0;
+            int y = card.ContentTop;
             foreach (string n in m.Notes)
             {
                 Label l = Lbl("• " + n, 14, y, card.Width - 28);
                 card.Controls.Add(l);
                 y = l.Bottom + 2;
             }
-            if (m.Notes.Count == 0) y = card.Top0 + 2;
+            if (m.Notes.Count == 0) y = card.ContentTop + 2;
             card.Height = y + 10;
             Body.Controls.Add(card);
             Label note = Lbl("Bản mới có hiệu lực từ lần mở Word sau.", 0, card.Bottom + 10, Body.Width, Theme.Small, Theme.TextMuted);
