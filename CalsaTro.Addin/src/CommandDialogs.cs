@@ -234,13 +234,13 @@ namespace CalsaTro.Addin
 
             var input = Ui.Field(Body, "Số tiền (ví dụ 1.250.000)", "", 0, ref y, W, false);
             var options = new Card("Cách đọc", Theme.Subtle) { Left = 0, Top = y, Width = W, Height = 98 };
-            var c1 = Check("\"ngàn\" thay \"nghìn\"", 14, options.ContentTop, 240, o.ThousandAsNgan);
-            var c2 = Check("\"lẻ\" thay \"linh\"", 270, options.ContentTop, 240, o.ZeroTensAsLe);
-            var c3 = Check("Hàng đơn vị 4 đọc \"tư\"", 14, options.ContentTop + 28, 240, o.FourAsTu);
+            var thousandAsNgan = Check("\"ngàn\" thay \"nghìn\"", 14, options.ContentTop, 240, o.ThousandAsNgan);
+            var zeroTensAsLe = Check("\"lẻ\" thay \"linh\"", 270, options.ContentTop, 240, o.ZeroTensAsLe);
+            var fourAsTu = Check("Hàng đơn vị 4 đọc \"tư\"", 14, options.ContentTop + 28, 240, o.FourAsTu);
             // Any non-empty suffix ticks this box, but refresh then rewrites the suffix to "đồng"
             // or "".
-            var c4 = Check("Thêm chữ \"đồng\"", 270, options.ContentTop + 28, 240, !string.IsNullOrEmpty(o.Suffix));
-            options.Controls.AddRange(new Control[] { c1, c2, c3, c4 });
+            var addDong = Check("Thêm chữ \"đồng\"", 270, options.ContentTop + 28, 240, !string.IsNullOrEmpty(o.Suffix));
+            options.Controls.AddRange(new Control[] { thousandAsNgan, zeroTensAsLe, fourAsTu, addDong });
             Body.Controls.Add(options);
 
             var box = new Card("Xem trước", Theme.PrimaryLight) { Left = 0, Top = options.Bottom + 12, Width = W, Height = 86, BorderColor = Color.FromArgb(191, 219, 254) };
@@ -252,15 +252,15 @@ namespace CalsaTro.Addin
             {
                 // Refresh writes the checkbox state back into the passed options object, so the
                 // caller's options change even when the dialog is closed with Đóng.
-                o.ThousandAsNgan = c1.Checked; o.ZeroTensAsLe = c2.Checked; o.FourAsTu = c3.Checked;
-                o.Suffix = c4.Checked ? "đồng" : "";
+                o.ThousandAsNgan = thousandAsNgan.Checked; o.ZeroTensAsLe = zeroTensAsLe.Checked; o.FourAsTu = fourAsTu.Checked;
+                o.Suffix = addDong.Checked ? "đồng" : "";
                 long v;
                 // Words stays null while the input does not parse, and the preview shows the
                 // placeholder.
                 Words = VndReader.TryParse(input.Text, out v) ? VndReader.Read(v, o) : null;
                 text.Text = Words ?? "(nhập số)";
             };
-            foreach (var cb in new[] { c1, c2, c3, c4 }) cb.CheckedChanged += refresh;
+            foreach (var cb in new[] { thousandAsNgan, zeroTensAsLe, fourAsTu, addDong }) cb.CheckedChanged += refresh;
             // The sender and event args are unused by refresh, so null is passed for both.
             input.Box.TextChanged += delegate { refresh(null, null); };
 
