@@ -136,7 +136,7 @@ namespace CalsaTro.Addin
         }
     }
 
-    /// <summary>A panel with a rounded border and an optional title; content starts at Top0.</summary>
+    /// <summary>A panel with a rounded border and an optional title; content starts at ContentTop.</summary>
     internal class Card : Panel
     {
         readonly string title;
@@ -146,12 +146,12 @@ namespace CalsaTro.Addin
             this.title = title;
             BackColor = back ?? Color.White;
             BorderColor = Theme.BorderLight;
-            Top0 = title == null ? 12 : 36;
+            ContentTop = title == null ? 12 : 36;
             SetStyle(ControlStyles.UserPaint | ControlStyles.ResizeRedraw |
                      ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer, true);
         }
 
-        public int Top0 { get; }
+        public int ContentTop { get; }
         public Color BorderColor { get; set; }
 
         protected override void OnPaintBackground(PaintEventArgs e)
@@ -237,13 +237,13 @@ namespace CalsaTro.Addin
 
         /// <summary>
         /// start puts the button in the left group (secondary actions), otherwise it joins the
-        /// right-aligned group; buttons keep the order they were added in. extraOffset is the
+        /// right-aligned group; buttons keep the order they were added in. minWidth is the
         /// least width, for a caption that changes later.
         /// </summary>
-        protected VButton AddButton(string text, ButtonKind kind, EventHandler onClick, bool start = false, int extraOffset = 0)
+        protected VButton AddButton(string text, ButtonKind kind, EventHandler onClick, bool start = false, int minWidth = 0)
         {
             var b = new VButton(text, kind);
-            b.Width = Math.Max(b.Width, extraOffset);
+            b.Width = Math.Max(b.Width, minWidth);
             b.Click += onClick;
             b.VisibleChanged += (o, e) => Arrange(dialogWidth);
             (start ? startButtons : endButtons).Add(b);

@@ -63,9 +63,8 @@ namespace CalsaTro.Addin
             foreach (var (k, label) in Kinds)
             {
                 var chip = new VButton(label, ButtonKind.Secondary) { Left = fx, Top = 0, Height = 30 };
-                var captured = k;
                 // Row indices change under a new filter, so selection restarts at the first row.
-                chip.Click += (_, _) => { filter = captured; Fill(0); };
+                chip.Click += (_, _) => { filter = k; Fill(0); };
                 Body.Controls.Add(chip);
                 filters.Add(chip);
                 fx += chip.Width + 8;
@@ -87,7 +86,7 @@ namespace CalsaTro.Addin
             // Detail card.
             int x = listW + 16, w = Body.Width - x;
             var card = new Card("Chi tiết vấn đề") { Left = x, Top = 42, Width = w, Height = Body.Height - 42 };
-            int cy = card.Top0;
+            int cy = card.ContentTop;
             card.Controls.Add(Lbl("Từ phát hiện:", 14, cy, 100, color: Theme.TextSecondary));
             word = Lbl("", 114, cy - 2, w - 128, Theme.Large, Theme.Danger, 26); card.Controls.Add(word);
             cy += 30;
