@@ -29,19 +29,19 @@ namespace CalsaTro.Addin
                 // show whether numbering changed the page count.
                 int n = (int)((dynamic)doc).ComputeStatistics(2);
 
-                log.AppendLine("Số trang từ đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc());
+                log.AppendLine("Số trang từ đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe());
 
                 o = new PageNumberOptions { Mode = PageNumberMode.FromPage, StartPage = 3, StartNumber = 1, Position = NumberPosition.BottomRight };
-                log.AppendLine("Bỏ qua 2 trang đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc()
+                log.AppendLine("Bỏ qua 2 trang đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe()
                     + string.Format("; số trang {0} → {1}", n, (int)((dynamic)doc).ComputeStatistics(2)));
 
                 o = new PageNumberOptions { Mode = PageNumberMode.TwoSections, FrontEndPage = 2, FrontStyle = PageNumberStyle.RomanLower, BackStyle = PageNumberStyle.Arabic, BackStart = 1, Position = NumberPosition.BottomCenter };
-                string box = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new ao { doc = doc }.uc();
+                string box = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe();
                 log.AppendLine("Hai phần (i, ii | 1, 2...): " + box + string.Format("; số trang {0}", (int)((dynamic)doc).ComputeStatistics(2)));
                 doc.SaveAs2(Path.Combine(folder, "so_trang_hai_phan.docx"));
                 // Format 17 exports as PDF.
                 doc.ExportAsFixedFormat(Path.Combine(folder, "so_trang_hai_phan.pdf"), 17);
-                log.AppendLine("Bỏ đánh số: " + ops.RemovePageNumbers() + " → " + new ao { doc = doc }.uc());
+                log.AppendLine("Bỏ đánh số: " + ops.RemovePageNumbers() + " → " + new SectionNumberingReport { doc = doc }.Describe());
             }
             finally
             {

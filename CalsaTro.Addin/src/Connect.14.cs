@@ -4,11 +4,11 @@ namespace CalsaTro.Addin
 {
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
-        private sealed partial class ao
+        private sealed partial class SectionNumberingReport
         {
             public dynamic doc;
 
-            internal string uc()
+            internal string Describe()
             {
                 // Word's "active end page number" information item.
                 const int activeEndPageNumber = 3;

@@ -8,22 +8,22 @@ namespace CalsaTro.Addin
 {
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
-        private sealed partial class ap
+        private sealed partial class TocSelfTestChecks
         {
             private const int WdFieldTOCEntry = 9;
-            public object d;
-            public object q;
+            public object doc;
+            public object fieldSource;
 
             internal bool IsYearSummaryTitle(int i)
             {
                 // Word's paragraph text ends with the paragraph mark, so Trim is needed for this
                 // exact, case-sensitive match to succeed.
-                return ((string)((dynamic)d).Paragraphs.Item(i).Range.Text).Trim() == "Tổng kết công tác năm 2025";
+                return ((string)((dynamic)doc).Paragraphs.Item(i).Range.Text).Trim() == "Tổng kết công tác năm 2025";
             }
 
             internal bool IsTocEntryField(int i)
             {
-                return (int)((dynamic)q).Fields.Item(i).Type == WdFieldTOCEntry;
+                return (int)((dynamic)fieldSource).Fields.Item(i).Type == WdFieldTOCEntry;
             }
         }
 
@@ -53,7 +53,7 @@ namespace CalsaTro.Addin
             }
         }
 
-        private sealed partial class bz
+        private sealed partial class SelfTestProbe
         {
             public string folder;
             public dynamic doc;

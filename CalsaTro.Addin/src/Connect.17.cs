@@ -9,7 +9,7 @@ namespace CalsaTro.Addin
 {
     public partial class Connect
     {
-        private sealed partial class Bookmark
+        private sealed partial class SectionOrientationReader
         {
             public dynamic doc;
 
@@ -21,13 +21,13 @@ namespace CalsaTro.Addin
             }
         }
 
-        private sealed class Scenario
+        private sealed class DialogSelfTestContext
         {
             public string folder;
             public List<Issue> sample;
-            public Connect owner;
+            public Connect addin;
 
-            public Scenario()
+            public DialogSelfTestContext()
             {
             }
 
@@ -45,42 +45,42 @@ namespace CalsaTro.Addin
 
             internal string CustomUI()
             {
-                return owner.GetCustomUI("Microsoft.Word.Document");
+                return addin.GetCustomUI("Microsoft.Word.Document");
             }
 
             internal string LibraryMenu()
             {
-                return owner.GetLibraryMenu(null);
+                return addin.GetLibraryMenu(null);
             }
 
             internal string MyTemplates()
             {
-                return owner.GetMyTemplates(null);
+                return addin.GetMyTemplates(null);
             }
 
             internal string CreateMenu()
             {
-                return owner.GetCreateMenu(new FakeControl("mnuCreate"));
+                return addin.GetCreateMenu(new FakeControl("mnuCreate"));
             }
 
             internal string HeaderCreateMenu()
             {
-                return owner.GetCreateMenu(new FakeControl("hmnuCreate"));
+                return addin.GetCreateMenu(new FakeControl("hmnuCreate"));
             }
 
             internal string AgenciesMenu()
             {
-                return owner.GetAgenciesMenu(null);
+                return addin.GetAgenciesMenu(null);
             }
 
             internal string SignersMenu()
             {
-                return owner.GetSignersMenu(null);
+                return addin.GetSignersMenu(null);
             }
 
             internal string TitleMenu()
             {
-                return owner.GetTitleMenu(null);
+                return addin.GetTitleMenu(null);
             }
         }
 

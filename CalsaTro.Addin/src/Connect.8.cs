@@ -16,21 +16,21 @@ namespace CalsaTro.Addin
         private void SelfTestNew(string folder, StringBuilder log, Settings s)
         {
             log.AppendLine("===== CALSATRO =====");
-            var z = new bz { folder = folder };
+            var probe = new SelfTestProbe { folder = folder };
 
             // Hộp thông báo
             var m = (Form)typeof(MessageForm)
                 .GetConstructors(BindingFlags.Instance | BindingFlags.NonPublic)[0]
                 .Invoke(new object[] { "Đã chèn tiêu đề cơ quan và khối chữ ký theo Nghị định 30/2020/NĐ-CP.\r\nBấm \"Hoàn tác\" để quay lại.", false, false });
-            z.SnapFormTo(m, "hop_thong_bao.png");
+            probe.SnapFormTo(m, "hop_thong_bao.png");
             log.AppendLine("Logo nhúng: " + Brand.Logo.Width + "px; icon cửa sổ " + Brand.AppIcon.Width + "px");
 
             // Hộp thoại cập nhật (có nút bấm)
             var u = UpdateManifest.Parse("1.0.1\n- Sửa lỗi chèn chữ ký\n- Thêm biểu mẫu tờ trình");
-            z.SnapFormTo(new UpdateReadyForm(u), "hop_cap_nhat.png");
+            probe.SnapFormTo(new UpdateReadyForm(u), "hop_cap_nhat.png");
 
             // Hộp thoại Giới thiệu
-            z.SnapFormTo(new AboutForm(true, null, null), "hop_gioi_thieu.png");
+            probe.SnapFormTo(new AboutForm(true, null, null), "hop_gioi_thieu.png");
 
             SelfTestDialogs(folder, log, s);
             SelfTestPages(folder, log, s);
@@ -46,7 +46,7 @@ namespace CalsaTro.Addin
             int ch;
             try
             {
-                z.doc = doc;
+                probe.doc = doc;
                 doc.Content.Text = "ủy ban nhân dân tỉnh a\rsở nội vụ\rSố: 12/QĐ-SNV\rCộng hòa xã hội chủ nghĩa Việt Nam\rĐộc lập - Tự do - Hạnh phúc\rHà Nội, ngày 05 tháng 3 năm 2026\rquyết định\rVề việc ban hành quy chế làm việc\rCăn cứ Luật Tổ chức chính quyền địa phương ngày 19 tháng 6 năm 2015;\rĐiều 1. Ban hành kèm theo Quyết định này Quy chế làm việc.\rQuyết định này có hiệu lực kể từ ngày ký và được sủa đổi khi cần.\rNơi nhận:\r- Như Điều 3;\r- Lưu: VT.\rKT. GIÁM ĐỐC\rPHÓ GIÁM ĐỐC\rNguyễn Văn An";
                 // A font other than the standard one gives the standardizer something to change.
                 doc.Content.Font.Name = "Arial"; doc.Content.Font.Size = 11;
@@ -54,7 +54,7 @@ namespace CalsaTro.Addin
                 log.AppendLine(string.Format("Chuẩn hóa tự động: {0} đoạn, {1} đoạn thể thức", stats.Paragraphs, ch));
                 // Chuẩn hóa tự động có can thiệp gì không?
                 foreach (int pc in new[] { 1, 2, 4, 5, 7, 8, 9, 10, 12, 15, 16, 17 })
-                    log.AppendLine("  " + z.DescribeParagraph(pc));
+                    log.AppendLine("  " + probe.DescribeParagraph(pc));
 
                 // Độ khẩn (TT 02/2025)
                 int l = (int)doc.Paragraphs[3].Range.End - 1;
