@@ -7,12 +7,12 @@ namespace CalsaTro.Addin
     public partial class Connect : IDTExtensibility2, IRibbonExtensibility
     {
         #region Helpers
-        private static string Item(string id, string label, [Optional, DefaultParameterValue(null)] string image, ref string prefix)
+        private static string MenuButton(string id, string label, string image, string prefix)
         {
             // Control ids become Prefix + "__" + id, so prefix "fmt" and id "Bold" give
             // "fmt__Bold". Every button routes to OnAction. Only the label is escaped, and
             // imageMso is left out when image is null.
-            return "<button id=\"" + prefix + "__" + id + "\" label=\"" + X(label) + "\""
+            return "<button id=\"" + prefix + "__" + id + "\" label=\"" + EscapeXml(label) + "\""
                 + (image == null ? "" : " imageMso=\"" + image + "\"")
                 + " onAction=\"OnAction\" />";
         }

@@ -70,7 +70,7 @@ namespace CalsaTro.Addin
                 // pack's ids the same whichever pack is current.
                 int pi = RulePack.All.ToList().IndexOf(p);
                 string header = p.IsParty ? "⭐ Văn bản của Đảng (" + p.ShortName + ")" : "🏛️ Văn bản hành chính (" + p.ShortName + ")";
-                sb.Append($"<menu id=\"{ns}P{pi}\" label=\"{X(header)}\" imageMso=\"FileNewDefault\">");
+                sb.Append($"<menu id=\"{ns}P{pi}\" label=\"{EscapeXml(header)}\" imageMso=\"FileNewDefault\">");
                 int lastGroup = -1;
                 for (int i = 0; i < p.DocTypes.Count; i++)
                 {
@@ -81,14 +81,14 @@ namespace CalsaTro.Addin
                         sb.Append($"<menuSeparator id=\"{ns}S{pi}_{i}\" />");
                     lastGroup = d.Group;
                     // The tag "packId|typeName" is split on '|' by OnCreateType.
-                    sb.Append($"<button id=\"{ns}{pi}_{i}\" label=\"{X(d.Name)}\" tag=\"{X(p.Id + "|" + d.Name)}\" onAction=\"OnCreateType\" />");
+                    sb.Append($"<button id=\"{ns}{pi}_{i}\" label=\"{EscapeXml(d.Name)}\" tag=\"{EscapeXml(p.Id + "|" + d.Name)}\" onAction=\"OnCreateType\" />");
                 }
                 sb.Append("</menu>");
             }
             sb.Append("<menuSeparator id=\"" + ns + "Sep\" />");
             // This tag carries only a pack id, so OnCreateType passes a null type name. When
             // settings is null, it falls back to "ND30".
-            sb.Append("<button id=\"" + ns + "Open\" label=\"Mở hộp Tạo văn bản (chọn loại, điền thông tin)...\" imageMso=\"FileNewDefault\" tag=\"" + X(settings?.RulePackId ?? "ND30") + "\" onAction=\"OnCreateType\" />");
+            sb.Append("<button id=\"" + ns + "Open\" label=\"Mở hộp Tạo văn bản (chọn loại, điền thông tin)...\" imageMso=\"FileNewDefault\" tag=\"" + EscapeXml(settings?.RulePackId ?? "ND30") + "\" onAction=\"OnCreateType\" />");
             sb.Append("</menu>");
             return sb.ToString();
         }
@@ -116,39 +116,39 @@ namespace CalsaTro.Addin
                 // Word's own items.
                 sb.Append($"<contextMenu idMso=\"{m.id}\"><menuSeparator id=\"{ns}Sep0\" />");
                 sb.Append($"<menu id=\"{ns}Ks\" label=\"CALSATRO\" getImage=\"GetImage\">");
-                sb.Append(Item("btnStdSel", "Chuẩn hóa đoạn đang chọn", "AutoFormat", ref ns));
+                sb.Append(MenuButton("btnStdSel", "Chuẩn hóa đoạn đang chọn", "AutoFormat", ns));
                 // Only the table context menu ("cB") gets the table commands.
                 if (ns == "cB")
                 {
                     sb.Append($"<menuSeparator id=\"{ns}SepT\" />");
-                    sb.Append(Item("btnTableFit", "Căn bảng khít nội dung", "TableAutoFitContents", ref ns));
-                    sb.Append(Item("btnTableWidth", "Co bảng vừa lề trang", "TableProperties", ref ns));
-                    sb.Append(Item("btnTableRepeat", "Lặp lại hàng tiêu đề khi sang trang", null, ref ns));
-                    sb.Append(Item("btnTableJump", "Sửa bảng bị đẩy sang trang sau", null, ref ns));
+                    sb.Append(MenuButton("btnTableFit", "Căn bảng khít nội dung", "TableAutoFitContents", ns));
+                    sb.Append(MenuButton("btnTableWidth", "Co bảng vừa lề trang", "TableProperties", ns));
+                    sb.Append(MenuButton("btnTableRepeat", "Lặp lại hàng tiêu đề khi sang trang", null, ns));
+                    sb.Append(MenuButton("btnTableJump", "Sửa bảng bị đẩy sang trang sau", null, ns));
                 }
                 sb.Append($"<menuSeparator id=\"{ns}Sep1\" />");
-                sb.Append(Item("btnBulletDash", "Thêm gạch đầu dòng ( - )", "BulletsGallery", ref ns));
-                sb.Append(Item("btnBulletPlus", "Thêm dấu cộng ( + ) cho ý cấp 2", null, ref ns));
-                sb.Append(Item("btnBulletOff", "Bỏ gạch đầu dòng", null, ref ns));
+                sb.Append(MenuButton("btnBulletDash", "Thêm gạch đầu dòng ( - )", "BulletsGallery", ns));
+                sb.Append(MenuButton("btnBulletPlus", "Thêm dấu cộng ( + ) cho ý cấp 2", null, ns));
+                sb.Append(MenuButton("btnBulletOff", "Bỏ gạch đầu dòng", null, ns));
                 sb.Append($"<menuSeparator id=\"{ns}Sep2\" />");
                 sb.Append($"<menu id=\"{ns}Quick\" label=\"Định dạng nhanh là...\" imageMso=\"QuickStylesGallery\">");
                 for (int i = 0; i < quick.Length; i++)
-                    sb.Append($"<button id=\"{ns}Role{i}\" label=\"{X(quick[i].Item2)}\" tag=\"{quick[i].Item1}\" onAction=\"OnRole\" />");
+                    sb.Append($"<button id=\"{ns}Role{i}\" label=\"{EscapeXml(quick[i].Item2)}\" tag=\"{quick[i].Item1}\" onAction=\"OnRole\" />");
                 sb.Append("</menu>");
                 sb.Append($"<menu id=\"{ns}Case\" label=\"Kiểu chữ\" imageMso=\"ChangeCaseGallery\">");
-                sb.Append(Item("btnCapStartsSel", "Viết hoa chữ đầu đoạn", null, ref ns));
-                sb.Append(Item("btnCaseUpper", "CHỮ IN HOA", null, ref ns));
-                sb.Append(Item("btnCaseLower", "chữ thường", null, ref ns));
-                sb.Append(Item("btnCaseSentence", "Viết hoa đầu câu", null, ref ns));
-                sb.Append(Item("btnCaseTitle", "Viết Hoa Đầu Mỗi Từ", null, ref ns));
+                sb.Append(MenuButton("btnCapStartsSel", "Viết hoa chữ đầu đoạn", null, ns));
+                sb.Append(MenuButton("btnCaseUpper", "CHỮ IN HOA", null, ns));
+                sb.Append(MenuButton("btnCaseLower", "chữ thường", null, ns));
+                sb.Append(MenuButton("btnCaseSentence", "Viết hoa đầu câu", null, ns));
+                sb.Append(MenuButton("btnCaseTitle", "Viết Hoa Đầu Mỗi Từ", null, ns));
                 sb.Append("</menu>");
-                sb.Append(Item("btnRuleFull", "Kẻ dưới, dài bằng dòng chữ", "BorderBottom", ref ns));
-                sb.Append(Item("btnRuleShort", "Kẻ dưới, dài 1/3 đến 1/2 dòng chữ", "BorderInsideHorizontal", ref ns));
-                sb.Append(Item("btnRuleRemove", "Xóa đường kẻ", "BorderNone", ref ns));
+                sb.Append(MenuButton("btnRuleFull", "Kẻ dưới, dài bằng dòng chữ", "BorderBottom", ns));
+                sb.Append(MenuButton("btnRuleShort", "Kẻ dưới, dài 1/3 đến 1/2 dòng chữ", "BorderInsideHorizontal", ns));
+                sb.Append(MenuButton("btnRuleRemove", "Xóa đường kẻ", "BorderNone", ns));
                 sb.Append($"<menuSeparator id=\"{ns}Sep3\" />");
-                sb.Append(Item("btnPlaceDate", "Chèn địa danh, ngày tháng hôm nay", "DateAndTimeInsert", ref ns));
-                sb.Append(Item("btnFixVniSel", "Chữ VNI lỗi dấu → Unicode", "ReplaceDialog", ref ns));
-                sb.Append(Item("btnFixTcvnSel", "Chữ TCVN3 lỗi dấu → Unicode", null, ref ns));
+                sb.Append(MenuButton("btnPlaceDate", "Chèn địa danh, ngày tháng hôm nay", "DateAndTimeInsert", ns));
+                sb.Append(MenuButton("btnFixVniSel", "Chữ VNI lỗi dấu → Unicode", "ReplaceDialog", ns));
+                sb.Append(MenuButton("btnFixTcvnSel", "Chữ TCVN3 lỗi dấu → Unicode", null, ns));
                 sb.Append("</menu></contextMenu>");
             }
             sb.Append("</contextMenus>");
@@ -179,7 +179,7 @@ namespace CalsaTro.Addin
         }
 
         /// <summary>Escape dynamic menu text before embedding it as Ribbon XML attributes.</summary>
-        private static string X(string v) { return System.Security.SecurityElement.Escape(v ?? ""); }
+        private static string EscapeXml(string v) { return System.Security.SecurityElement.Escape(v ?? ""); }
 
         public string GetLibraryMenu(object control)
         {
@@ -193,9 +193,9 @@ namespace CalsaTro.Addin
                 foreach (var p in RulePack.All)
                 {
                     string header = p.IsParty ? "⭐ Văn bản của Đảng (" + p.ShortName + ")" : "🏛️ Văn bản hành chính (" + p.ShortName + ")";
-                    sb.Append($"<menu id=\"libP{pi}\" label=\"{X(header)}\" imageMso=\"FileSaveAsWordDocx\">");
+                    sb.Append($"<menu id=\"libP{pi}\" label=\"{EscapeXml(header)}\" imageMso=\"FileSaveAsWordDocx\">");
                     for (int i = 0; i < p.DocTypes.Count; i++)
-                        sb.Append($"<button id=\"lib{pi}_{i}\" label=\"{X("Mẫu " + p.DocTypes[i].Name)}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{X(p.Id + "|" + p.DocTypes[i].Name)}\" onAction=\"OnQuickType\" />");
+                        sb.Append($"<button id=\"lib{pi}_{i}\" label=\"{EscapeXml("Mẫu " + p.DocTypes[i].Name)}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{EscapeXml(p.Id + "|" + p.DocTypes[i].Name)}\" onAction=\"OnQuickType\" />");
                     sb.Append("</menu>");
                     pi++;
                 }
@@ -218,7 +218,7 @@ namespace CalsaTro.Addin
             // A disabled placeholder shows the user that the list is empty.
             if (files.Count == 0) sb.Append("<button id=\"myNone\" label=\"(Chưa có mẫu nào)\" enabled=\"false\" />");
             for (int i = 0; i < files.Count; i++)
-                sb.Append($"<button id=\"my{i}\" label=\"{X(Path.GetFileNameWithoutExtension(files[i]))}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{X(files[i])}\" onAction=\"OnMyTemplate\" />");
+                sb.Append($"<button id=\"my{i}\" label=\"{EscapeXml(Path.GetFileNameWithoutExtension(files[i]))}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{EscapeXml(files[i])}\" onAction=\"OnMyTemplate\" />");
             sb.Append("</menu>");
             return sb.ToString();
         }
@@ -229,7 +229,7 @@ namespace CalsaTro.Addin
             // The tag is the list index. OnAgency parses it back and checks it against the current
             // count.
             for (int i = 0; i < settings.Agencies.Count; i++)
-                sb.Append($"<button id=\"ag{i}\" label=\"{X(settings.Agencies[i]?.ToString() + (i == settings.ActiveAgency ? " (mặc định)" : ""))}\" imageMso=\"TableInsert\" tag=\"{i}\" onAction=\"OnAgency\" />");
+                sb.Append($"<button id=\"ag{i}\" label=\"{EscapeXml(settings.Agencies[i]?.ToString() + (i == settings.ActiveAgency ? " (mặc định)" : ""))}\" imageMso=\"TableInsert\" tag=\"{i}\" onAction=\"OnAgency\" />");
             sb.Append("<menuSeparator id=\"agSep\" /><button id=\"agEdit\" label=\"Sửa, thêm cơ quan...\" imageMso=\"AccountSettings\" onAction=\"OnAction\" />");
             sb.Append("</menu>");
             return sb.ToString();
@@ -239,7 +239,7 @@ namespace CalsaTro.Addin
         {
             var sb = new System.Text.StringBuilder(MenuNs);
             for (int i = 0; i < settings.Signers.Count; i++)
-                sb.Append($"<button id=\"sg{i}\" label=\"{X(settings.Signers[i]?.ToString() + (i == settings.ActiveSigner ? " (mặc định)" : ""))}\" imageMso=\"SignatureLineInsert\" tag=\"{i}\" onAction=\"OnSigner\" />");
+                sb.Append($"<button id=\"sg{i}\" label=\"{EscapeXml(settings.Signers[i]?.ToString() + (i == settings.ActiveSigner ? " (mặc định)" : ""))}\" imageMso=\"SignatureLineInsert\" tag=\"{i}\" onAction=\"OnSigner\" />");
             sb.Append("<menuSeparator id=\"sgSep\" /><button id=\"sgEdit\" label=\"Sửa, thêm người ký và nơi nhận...\" imageMso=\"AccountSettings\" onAction=\"OnAction\" />");
             sb.Append("</menu>");
             return sb.ToString();
@@ -256,7 +256,7 @@ namespace CalsaTro.Addin
                 // Types flagged IsCongVan get a trich yeu with "Kính gửi". All other types get
                 // their name upper-cased as the title.
                 string cap = d.IsCongVan ? "Trích yếu " + d.Name + " (Kính gửi...)" : "Tiêu đề " + d.Name.ToUpperInvariant() + " và trích yếu";
-                sb.Append($"<button id=\"tt{i}\" label=\"{X(cap)}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{X(d.Name)}\" onAction=\"OnTitleType\" />");
+                sb.Append($"<button id=\"tt{i}\" label=\"{EscapeXml(cap)}\" imageMso=\"FileSaveAsWordDocx\" tag=\"{EscapeXml(d.Name)}\" onAction=\"OnTitleType\" />");
             }
             sb.Append("<menuSeparator id=\"ttSep\" />");
             sb.Append("<button id=\"btnTitle\" label=\"Tên loại và trích yếu (tự nhập trích yếu)...\" imageMso=\"TextAlignCenter\" onAction=\"OnAction\" />");
