@@ -36,8 +36,8 @@ namespace CalsaTro.Addin
                     + string.Format("; số trang {0} → {1}", n, (int)((dynamic)doc).ComputeStatistics(2)));
 
                 o = new PageNumberOptions { Mode = PageNumberMode.TwoSections, FrontEndPage = 2, FrontStyle = PageNumberStyle.RomanLower, BackStyle = PageNumberStyle.Arabic, BackStart = 1, Position = NumberPosition.BottomCenter };
-                string box = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe();
-                log.AppendLine("Hai phần (i, ii | 1, 2...): " + box + string.Format("; số trang {0}", (int)((dynamic)doc).ComputeStatistics(2)));
+                string twoParts = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe();
+                log.AppendLine("Hai phần (i, ii | 1, 2...): " + twoParts + string.Format("; số trang {0}", (int)((dynamic)doc).ComputeStatistics(2)));
                 doc.SaveAs2(Path.Combine(folder, "so_trang_hai_phan.docx"));
                 // Format 17 exports as PDF.
                 doc.ExportAsFixedFormat(Path.Combine(folder, "so_trang_hai_phan.pdf"), 17);

@@ -73,13 +73,13 @@ namespace CalsaTro.Addin
                 log.AppendLine("Đề mục nhận diện: " + string.Join(" | ", dets.Select(e => e.Level + ":" + e.Text)));
                 // Đặt con trỏ ở đầu văn bản rồi tạo mục lục 3 cấp
                 doc.Range(0, 0).Select();
-                string tpl = ops.BuildToc(dets, new TocOptions { Position = 1, Levels = 3 });
+                string tocMessage = ops.BuildToc(dets, new TocOptions { Position = 1, Levels = 3 });
                 // Word collections are 1-based.
                 dynamic toc = doc.TablesOfContents[1];
                 // Paragraph marks and tabs are replaced so the whole table of contents fits on one log
                 // line.
                 string tocText2 = ((string)toc.Range.Text).Replace("\r", " ⏎ ").Replace("\t", " → ");
-                log.AppendLine("Mục lục: " + tpl.Replace("\r\n", " / "));
+                log.AppendLine("Mục lục: " + tocMessage.Replace("\r\n", " / "));
                 // ComputeStatistics(2) returns the page count.
                 log.AppendLine($"  Số mục lục {(int)doc.TablesOfContents.Count}, dòng {(int)toc.Range.Paragraphs.Count}, liên kết {(int)toc.Range.Hyperlinks.Count}, trang {(int)doc.ComputeStatistics(2)}");
                 log.AppendLine("  Nội dung: " + (tocText2.Length > 900 ? tocText2.Substring(0, 900) + "…" : tocText2));

@@ -157,7 +157,7 @@ namespace CalsaTro.Addin {
                 if (settings.FirstRunShown || !WordVisible()) return;
                 // Thông tin cơ quan đã có nội dung thì đánh dấu rồi thôi.
                 if (!(settings.Agency.AgencyName ?? "").Contains("...")) { settings.FirstRunShown = true; SaveSettings(); return; }
-                Guard(n => FirstRun(n));
+                Guard(owner => FirstRun(owner));
             }
             catch { }
         }

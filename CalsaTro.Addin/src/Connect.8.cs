@@ -43,29 +43,29 @@ namespace CalsaTro.Addin
             // ===== Test 1: quyết định, chuẩn hóa tự động =====
             var ops0 = new WordOps(app, s);
             dynamic doc = app.Documents.Add();
-            int ch;
+            int roleCount;
             try
             {
                 probe.doc = doc;
                 doc.Content.Text = "ủy ban nhân dân tỉnh a\rsở nội vụ\rSố: 12/QĐ-SNV\rCộng hòa xã hội chủ nghĩa Việt Nam\rĐộc lập - Tự do - Hạnh phúc\rHà Nội, ngày 05 tháng 3 năm 2026\rquyết định\rVề việc ban hành quy chế làm việc\rCăn cứ Luật Tổ chức chính quyền địa phương ngày 19 tháng 6 năm 2015;\rĐiều 1. Ban hành kèm theo Quyết định này Quy chế làm việc.\rQuyết định này có hiệu lực kể từ ngày ký và được sủa đổi khi cần.\rNơi nhận:\r- Như Điều 3;\r- Lưu: VT.\rKT. GIÁM ĐỐC\rPHÓ GIÁM ĐỐC\rNguyễn Văn An";
                 // A font other than the standard one gives the standardizer something to change.
                 doc.Content.Font.Name = "Arial"; doc.Content.Font.Size = 11;
-                var stats = ops0.AutoStandardize(out ch);
-                log.AppendLine(string.Format("Chuẩn hóa tự động: {0} đoạn, {1} đoạn thể thức", stats.Paragraphs, ch));
+                var stats = ops0.AutoStandardize(out roleCount);
+                log.AppendLine(string.Format("Chuẩn hóa tự động: {0} đoạn, {1} đoạn thể thức", stats.Paragraphs, roleCount));
                 // Chuẩn hóa tự động có can thiệp gì không?
                 foreach (int pc in new[] { 1, 2, 4, 5, 7, 8, 9, 10, 12, 15, 16, 17 })
                     log.AppendLine("  " + probe.DescribeParagraph(pc));
 
                 // Độ khẩn (TT 02/2025)
-                int l = (int)doc.Paragraphs[3].Range.End - 1;
+                int urgencyAt = (int)doc.Paragraphs[3].Range.End - 1;
                 // Caret goes just before paragraph 3's mark, so the urgency line becomes paragraph 4,
                 // which the next lines read.
-                doc.Range(l, l).Select();
+                doc.Range(urgencyAt, urgencyAt).Select();
                 ops0.InsertUrgency("THƯỢNG KHẨN");
-                var up = doc.Paragraphs[4];
+                var urgencyPara = doc.Paragraphs[4];
                 // Borders index -1 is the top border and -2 the left border in Word's border
                 // constants.
-                log.AppendLine(string.Format("Độ khẩn: '{0}' đậm {1} viền trên {2} viền trái {3}", ((string)up.Range.Text).Trim(), (int)up.Range.Font.Bold, (int)up.Range.Borders[-1].LineStyle, (int)up.Range.Borders[-2].LineStyle));
+                log.AppendLine(string.Format("Độ khẩn: '{0}' đậm {1} viền trên {2} viền trái {3}", ((string)urgencyPara.Range.Text).Trim(), (int)urgencyPara.Range.Font.Bold, (int)urgencyPara.Range.Borders[-1].LineStyle, (int)urgencyPara.Range.Borders[-2].LineStyle));
                 // Two-sided layout is turned on only for this check and turned off again right after,
                 // so later steps lay out one-sided pages.
                 s.TwoSided = true;
@@ -110,12 +110,12 @@ namespace CalsaTro.Addin
             try
             {
                 d2.Content.Text = "ĐẢNG BỘ TỈNH B\rĐẢNG ỦY XÃ C\r*\rSố 15-CV/ĐU\rV/v triển khai nhiệm vụ\rĐẢNG CỘNG SẢN VIỆT NAM\rB, ngày 10 tháng 4 năm 2026\rKính gửi: Các chi bộ trực thuộc\rThực hiện chỉ đạo của cấp trên, Đảng ủy đề nghị các chi bộ triển khai.\rNơi nhận:\r- Như trên;\rT/M ĐẢNG ỦY\rBÍ THƯ\rTrần Thị Bình";
-                ops.AutoStandardize(out ch);
+                ops.AutoStandardize(out roleCount);
                 // Paragraph numbers follow the sample text, so they hold only if standardization keeps
                 // the paragraph count.
                 float hdSize = (float)d2.Paragraphs[6].Range.Font.Size;
                 log.AppendLine(string.Format("HD36 tự động: {0} đoạn thể thức; quốc hiệu cỡ {1}; 'Nơi nhận' gạch chân {2}",
-                    ch, hdSize, (int)d2.Paragraphs[10].Range.Font.Underline));
+                    roleCount, hdSize, (int)d2.Paragraphs[10].Range.Font.Underline));
             }
             finally
             {

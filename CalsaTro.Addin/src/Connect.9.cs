@@ -162,12 +162,12 @@ namespace CalsaTro.Addin
                         // form exactly.
                         if (typesForPdf.Contains(pid + "|" + dt.Name))
                         {
-                            string inner = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
+                            string fileBase = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
                             // Long content is cut to 700 characters plus an ellipsis to keep the log
                             // short.
                             log.AppendLine("  " + (flat.Length > 700 ? flat.Substring(0, 700) + "…" : flat));
-                            doc.SaveAs2(Path.Combine(folder, inner + ".docx"));
-                            doc.ExportAsFixedFormat(Path.Combine(folder, inner + ".pdf"), 17);
+                            doc.SaveAs2(Path.Combine(folder, fileBase + ".docx"));
+                            doc.ExportAsFixedFormat(Path.Combine(folder, fileBase + ".pdf"), 17);
                         }
                     }
                     finally

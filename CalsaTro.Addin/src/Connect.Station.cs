@@ -74,11 +74,11 @@ namespace CalsaTro.Addin
 
         public string SelfTest(string folder)
         {
-            System.Text.StringBuilder o = new System.Text.StringBuilder();
+            System.Text.StringBuilder log = new System.Text.StringBuilder();
             // Failures are written into the report, so the caller always gets text back.
-            try { SelfTestCore(folder, o); }
-            catch (Exception e) { o.AppendLine("LỖI: " + e); }
-            return o.ToString();
+            try { SelfTestCore(folder, log); }
+            catch (Exception e) { log.AppendLine("LỖI: " + e); }
+            return log.ToString();
         }
     }
 }
