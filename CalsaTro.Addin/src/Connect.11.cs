@@ -27,17 +27,17 @@ namespace CalsaTro.Addin
                 doc.Content.Text = string.Join("\u000C", Enumerable.Range(1, 6).Select(i => "Nội dung trang " + i + "."));
                 // Statistic 2 is the page count. It is taken before numbering so later reports can
                 // show whether numbering changed the page count.
-                int n = (int)((dynamic)doc).ComputeStatistics(2);
+                int n = (int)doc.ComputeStatistics(2);
 
                 log.AppendLine("Số trang từ đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe());
 
                 o = new PageNumberOptions { Mode = PageNumberMode.FromPage, StartPage = 3, StartNumber = 1, Position = NumberPosition.BottomRight };
                 log.AppendLine("Bỏ qua 2 trang đầu: " + ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe()
-                    + string.Format("; số trang {0} → {1}", n, (int)((dynamic)doc).ComputeStatistics(2)));
+                    + string.Format("; số trang {0} → {1}", n, (int)doc.ComputeStatistics(2)));
 
                 o = new PageNumberOptions { Mode = PageNumberMode.TwoSections, FrontEndPage = 2, FrontStyle = PageNumberStyle.RomanLower, BackStyle = PageNumberStyle.Arabic, BackStart = 1, Position = NumberPosition.BottomCenter };
                 string twoParts = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o)) + " → " + new SectionNumberingReport { doc = doc }.Describe();
-                log.AppendLine("Hai phần (i, ii | 1, 2...): " + twoParts + string.Format("; số trang {0}", (int)((dynamic)doc).ComputeStatistics(2)));
+                log.AppendLine("Hai phần (i, ii | 1, 2...): " + twoParts + string.Format("; số trang {0}", (int)doc.ComputeStatistics(2)));
                 doc.SaveAs2(Path.Combine(folder, "so_trang_hai_phan.docx"));
                 // Format 17 exports as PDF.
                 doc.ExportAsFixedFormat(Path.Combine(folder, "so_trang_hai_phan.pdf"), 17);
@@ -49,25 +49,25 @@ namespace CalsaTro.Addin
                 doc.Close(0);
             }
 
-            doc = ((dynamic)app).Documents.Add();
+            doc = app.Documents.Add();
             try
             {
                 // Here the text uses plain paragraph marks and no page breaks, so numbering from page
                 // 3 must find its own place to split the document.
                 doc.Content.Text = string.Join("\r", Enumerable.Range(1, 160).Select(i => "Đoạn văn số " + i + " của văn bản thử nghiệm đánh số trang khi bỏ qua trang bìa và mục lục."));
-                int n2 = (int)((dynamic)doc).ComputeStatistics(2);
+                int n2 = (int)doc.ComputeStatistics(2);
                 ops = new WordOps(app, s);
                 o = new PageNumberOptions { Mode = PageNumberMode.FromPage, StartPage = 3, StartNumber = 1 };
                 string basePage = ops.Batch("t", () => ApplyPageNumbersDynamic(ops, doc, o));
                 // Information(3) gives the physical page where this section's first character sits.
                 // The report expects it to be the start page, 3.
-                var last = ((dynamic)doc).Sections[(int)((dynamic)doc).Sections.Count];
+                var last = doc.Sections[(int)doc.Sections.Count];
                 log.AppendLine(string.Format("Không ngắt trang sẵn: {0} Số phần {1}, phần cuối bắt đầu ở trang {2}, số trang {3} → {4}",
                     basePage,
-                    (int)((dynamic)doc).Sections.Count,
+                    (int)doc.Sections.Count,
                     (int)last.Range.Characters.First.Information(3),
                     n2,
-                    (int)((dynamic)doc).ComputeStatistics(2)));
+                    (int)doc.ComputeStatistics(2)));
             }
             finally
             {
@@ -78,8 +78,8 @@ namespace CalsaTro.Addin
             try
             {
                 doc.Content.Text = "ỦY BAN NHÂN DÂN TỈNH A\rSỞ NỘI VỤ\rSố: 12/QĐ-SNV\rCỘNG HÒA XÃ HỘI CHỦ NGHĨA VIỆT NAM\rĐộc lập - Tự do - Hạnh phúc\rHà Nội, ngày 05 tháng 3 năm 2026\rQUYẾT ĐỊNH\rVề việc ban hành quy chế\rNội dung.\rBảng:\r";
-                ((dynamic)doc).Content.Font.Name = "Arial";
-                var t = ((dynamic)doc).Tables.Add(((dynamic)doc).Paragraphs.Last.Range, 3, 3);
+                doc.Content.Font.Name = "Arial";
+                var t = doc.Tables.Add(doc.Paragraphs.Last.Range, 3, 3);
                 // A nonzero first-line indent and borders are set so the report can show whether
                 // FormatTables resets the cell indent.
                 t.Borders.Enable = 1; t.Range.ParagraphFormat.FirstLineIndent = 20;
@@ -105,7 +105,7 @@ namespace CalsaTro.Addin
                     (int)doc.Paragraphs[4].Range.Font.Bold,
                     ops.GuessDocType()));
                 ops.InsertFooterInfo(new AgencyProfile { Address = "Số 1 đường A", Phone = "0123 456 789", Email = "vt@agency.example" });
-                log.AppendLine("Chân trang: " + ((string)((dynamic)doc).Sections[1].Footers[1].Range.Text).Trim());
+                log.AppendLine("Chân trang: " + ((string)doc.Sections[1].Footers[1].Range.Text).Trim());
                 // Moving to the end of the document-number line makes the notice land as paragraph 4,
                 // which is what the check below reads.
                 doc.Paragraphs[3].Range.Select();

@@ -151,7 +151,7 @@ namespace CalsaTro.Addin
                 log.AppendLine("  Mục lục cuối văn bản: " + ((string)toc2.Range.Text).Replace("\r", " ⏎ ").Replace("\t", " → "));
                 // Counts the fields whose code contains "TOC ", so duplicate tables of contents would
                 // show up.
-                log.AppendLine($"  Trường TC: {System.Linq.Enumerable.Count(System.Linq.Enumerable.Range(1, (int)doc2.Fields.Count), i => ((string)((dynamic)doc2.Fields[i]).Code.Text).Contains("TOC "))}; liên kết {(int)toc2.Range.Hyperlinks.Count}; trang {(int)doc2.ComputeStatistics(2)}");
+                log.AppendLine($"  Trường TC: {System.Linq.Enumerable.Count(System.Linq.Enumerable.Range(1, (int)doc2.Fields.Count), i => ((string)doc2.Fields[i].Code.Text).Contains("TOC "))}; liên kết {(int)toc2.Range.Hyperlinks.Count}; trang {(int)doc2.ComputeStatistics(2)}");
                 doc2.SaveAs2(Path.Combine(folder, "muc_luc_quy_che.docx"));
                 doc2.ExportAsFixedFormat(Path.Combine(folder, "muc_luc_quy_che.pdf"), 17);
             }

@@ -16,7 +16,7 @@ namespace CalsaTro.Addin
             string role = Tag(control);
             Guard(owner =>
             {
-                var n = new WordOps((dynamic)app, settings).ApplyRoleToSelection(role);
+                var n = new WordOps(app, settings).ApplyRoleToSelection(role);
                 // A count of zero means no paragraph was formatted, so the user is told where to
                 // place the cursor.
                 if (n == 0)
@@ -158,7 +158,7 @@ namespace CalsaTro.Addin
         public void OnUrgency(object control)
         {
             var level = Tag(control);
-            Guard(owner => new WordOps((dynamic)app, settings).InsertUrgency(level));
+            Guard(owner => new WordOps(app, settings).InsertUrgency(level));
         }
 
         private WordOps OpsFor(string packId)
@@ -166,9 +166,9 @@ namespace CalsaTro.Addin
             // A null or current pack uses the shared settings. Any other pack works on a clone, so
             // one operation can use that pack without changing the saved choice.
             if (packId == null || packId == settings.RulePackId)
-                return new WordOps((dynamic)app, settings);
+                return new WordOps(app, settings);
             var s = settings.Clone(); s.RulePackId = packId;
-            return new WordOps((dynamic)app, s);
+            return new WordOps(app, s);
         }
 
         public void OnQuickType(object control)
@@ -270,7 +270,7 @@ namespace CalsaTro.Addin
             int.TryParse(Tag(control), out int idx);
             // The range check stops a stale index from reaching the list if agencies changed after
             // the menu was built.
-            Guard(owner => { var ops = new WordOps((dynamic)app, settings); if (idx >= 0 && idx < settings.Agencies.Count) InsertHeaderChecked(ops, settings.Agencies[idx], owner); });
+            Guard(owner => { var ops = new WordOps(app, settings); if (idx >= 0 && idx < settings.Agencies.Count) InsertHeaderChecked(ops, settings.Agencies[idx], owner); });
         }
 
         public void OnSigner(object control)
@@ -281,7 +281,7 @@ namespace CalsaTro.Addin
                 // This is the same stale-index guard as for agencies. An out-of-range index does
                 // nothing.
                 if (idx < 0 || idx >= settings.Signers.Count) return;
-                new WordOps((dynamic)app, settings)
+                new WordOps(app, settings)
                        .InsertSignatureAtCursor(settings.Signers[idx]);
             });
         }
@@ -307,7 +307,7 @@ namespace CalsaTro.Addin
             string name = Tag(control);
             Guard(owner =>
             {
-                var ops = new WordOps((dynamic)app, settings);
+                var ops = new WordOps(app, settings);
                 // An unknown name falls back to the first type, so the pack is expected to hold at
                 // least one type.
                 var d = ops.Pack.DocTypes.FirstOrDefault(x => x.Name == name) ?? ops.Pack.DocTypes[0];

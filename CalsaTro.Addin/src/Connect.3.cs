@@ -11,7 +11,7 @@ namespace CalsaTro.Addin
 
         private void InsertHeaderChecked(WordOps ops, AgencyProfile ag, IWin32Window owner)
         {
-            string text = (string)((dynamic)ops.Doc).Content.Text ?? "";
+            string text = (string)ops.Doc.Content.Text ?? "";
             // Only the first 800 characters are searched, so a national heading further down never
             // triggers the prompt.
             string head = text.Length > 800 ? text.Substring(0, 800) : text;
@@ -30,7 +30,7 @@ namespace CalsaTro.Addin
             Guard(owner =>
             {
                 // An empty or missing path does nothing and shows no message.
-                if (File.Exists(path)) ((dynamic)app).Documents.Add(path);
+                if (File.Exists(path)) app.Documents.Add(path);
             });
         }
 
@@ -52,7 +52,7 @@ namespace CalsaTro.Addin
             try
             {
                 // On any failure this returns null, so dialogs open without a parent window.
-                return new Win32Window(new IntPtr((int)((dynamic)app).ActiveWindow.Hwnd));
+                return new Win32Window(new IntPtr((int)app.ActiveWindow.Hwnd));
             }
             catch { return null; }
         }

@@ -440,7 +440,7 @@ namespace CalsaTro.Addin
                 case "btnSettings":
                 case "sgEdit":
                 case "agEdit":
-                    Personalize(owner, id == "sgEdit" ? 1 : (id == "agEdit" ? 0 : 0));
+                    Personalize(owner, id == "sgEdit" ? 1 : 0);
                     break;
                 case "btnFirstRun":
                     FirstRun(owner);

@@ -50,8 +50,7 @@ namespace CalsaTro.Addin
             try
             {
                 AutoUpdate.BaseUrl = baseUrl;
-                var checker = AutoUpdate.FetchManifestAsync(System.Threading.CancellationToken.None).GetAwaiter();
-                var m = checker.GetResult();
+                var m = AutoUpdate.FetchManifestAsync(System.Threading.CancellationToken.None).GetAwaiter().GetResult();
                 if (!m.IsNewerThan(AutoUpdate.Current)) return "Không có bản mới (" + m.VersionText + " <= " + AutoUpdate.Current + ")";
                 var steps = new System.Collections.Generic.List<string>();
                 var folder = AutoUpdate.DownloadAsync(m, new SyncProgress(s => steps.Add(s)),
@@ -68,7 +67,7 @@ namespace CalsaTro.Addin
                        + "; cài xong sau " + timer.Elapsed.TotalSeconds.ToString("0.0") + " giây khi Word vẫn mở; tệp trên đĩa "
                        + AutoUpdate.InstalledOnDisk + "; tệp .old: "
                        + string.Join(", ", Directory.GetFiles(installed, "*.old").Select(Path.GetFileName))
-                       + "; Word vẫn trả lời: " + ((int)((dynamic)app).Documents.Count >= 0).ToString();
+                       + "; Word vẫn trả lời: " + ((int)app.Documents.Count >= 0).ToString();
             }
             catch (Exception e) { return "LỖI: " + e.Message; }
         }

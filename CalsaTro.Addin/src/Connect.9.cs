@@ -47,7 +47,7 @@ namespace CalsaTro.Addin
             bool inTable = false;
             // Information(12) is wdWithInTable. Any failure of this query, including a non-bool
             // result, leaves inTable false.
-            try { inTable = (bool)((dynamic)app).Selection.Information(12); }
+            try { inTable = (bool)app.Selection.Information(12); }
             catch { }
 
             var opts = settings.Toc ?? new TocOptions();
@@ -152,7 +152,7 @@ namespace CalsaTro.Addin
                     dynamic doc = ops.CreateDocument(dt, info);
                     try
                     {
-                        string txt = ((string)((dynamic)app).Selection.Text ?? "").Trim();
+                        string txt = ((string)app.Selection.Text ?? "").Trim();
                         string flat = Flat((string)doc.Content.Text);
                         int tables = (int)doc.Tables.Count;
                         int paragraphs = (int)doc.Paragraphs.Count;

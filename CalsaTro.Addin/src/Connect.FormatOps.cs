@@ -19,7 +19,7 @@ namespace CalsaTro.Addin
             {
                 // Paragraph text ends with its paragraph mark. Trim drops it so the log shows only the
                 // words.
-                Func<int, string> ParaText = i => ((dynamic)doc.Paragraphs[i].Range).Text.Trim();
+                Func<int, string> ParaText = i => doc.Paragraphs[i].Range.Text.Trim();
                 // Word splits paragraphs on "\r", so this makes nine paragraphs. The later steps
                 // select paragraphs by these 1-based positions, so changing this order breaks them.
                 doc.Content.Text =

@@ -30,7 +30,7 @@ namespace CalsaTro.Addin
             if (File.Exists(dest) && !Ui.Confirm(owner, "Đã có mẫu cùng tên. Ghi đè?")) return;
 
             File.Copy(cur, dest, true);
-            Invalidate(new string[] { "mnuMine" });
+            Invalidate("mnuMine");
             Ui.Info(owner, "Đã lưu vào Thư viện của tôi: " + Path.GetFileNameWithoutExtension(dest));
         }
 
@@ -42,7 +42,7 @@ namespace CalsaTro.Addin
             using (SpellForm f = new SpellForm(Checker,
                 delegate { return Busy<List<Issue>>(owner, "Kiểm tra chính tả", delegate { return ops.ScanSpelling(Checker); }); },
                 // Chọn từ và cho Word cuộn tới để xem vị trí trong văn bản
-                delegate(Issue it) { try { dynamic d = doc; d.Range(it.Start, it.Start + it.Length).Select(); } catch { } },
+                delegate(Issue it) { try { doc.Range(it.Start, it.Start + it.Length).Select(); } catch { } },
                 delegate(Issue it, string repl)
                 {
                     // Chỉ tự thay khi đúng là từ gốc vẫn còn ở đó (kiểu an toàn như Word)
@@ -54,7 +54,7 @@ namespace CalsaTro.Addin
                     return true;
                 },
                 // Bôi vàng (7) / xoá bôi (0) đúng vị trí lỗi
-                delegate(Issue it, bool on) { try { dynamic d = doc; d.Range(it.Start, it.Start + it.Length).HighlightColorIndex = (on ? 7 : 0); } catch { } },
+                delegate(Issue it, bool on) { try { doc.Range(it.Start, it.Start + it.Length).HighlightColorIndex = (on ? 7 : 0); } catch { } },
                 // Bỏ qua mãi: thêm vào từ điển của người dùng
                 delegate(string w) { try { store.AppendUserWord(w); } catch (Exception ex) { Ui.Error(owner, "Không lưu được từ \"" + w + "\" vào từ điển riêng: " + ex.Message); } },
                 delegate(Issue it)

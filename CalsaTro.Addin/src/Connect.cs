@@ -294,10 +294,9 @@ namespace CalsaTro.Addin
         {
             try
             {
-                dynamic word = app;
                 // A hidden Word, or any COM failure, counts as not visible; callers use this to
                 // skip dialogs.
-                return (bool)word.Visible;
+                return (bool)app.Visible;
             }
             catch { return false; }
         }
@@ -517,9 +516,8 @@ namespace CalsaTro.Addin
             // If a document is open, apply the page setup to it now.
             Guard(owner =>
             {
-                dynamic word = app;
                 // Page setup is applied only when at least one document is open.
-                if ((int)word.Documents.Count > 0) { new WordOps(word, settings).ApplyPageSetupNow(); }
+                if ((int)app.Documents.Count > 0) { new WordOps(app, settings).ApplyPageSetupNow(); }
             });
         }
 
