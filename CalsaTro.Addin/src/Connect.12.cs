@@ -73,7 +73,7 @@ namespace CalsaTro.Addin
                 log.AppendLine("Đề mục nhận diện: " + string.Join(" | ", dets.Select(e => e.Level + ":" + e.Text)));
                 // Đặt con trỏ ở đầu văn bản rồi tạo mục lục 3 cấp
                 doc.Range(0, 0).Select();
-                string tocMessage = ops.BuildToc(dets, new TocOptions { Position = 1, Levels = 3 });
+                string tocMessage = ops.BuildToc(dets, new TocOptions { Position = TocOptions.AtStart, Levels = 3 });
                 // Word collections are 1-based.
                 dynamic toc = doc.TablesOfContents[1];
                 // Paragraph marks and tabs are replaced so the whole table of contents fits on one log
@@ -94,14 +94,14 @@ namespace CalsaTro.Addin
 
                 // Tạo lại (thay)
                 int parasBefore = (int)doc.Paragraphs.Count;
-                ops.BuildToc(TocDetector.Detect(ops.CollectTocParagraphs()), new TocOptions { Position = 3, Levels = 2 });
+                ops.BuildToc(TocDetector.Detect(ops.CollectTocParagraphs()), new TocOptions { Position = TocOptions.ReplaceExisting, Levels = 2 });
                 log.AppendLine($"Tạo lại (thay mục lục cũ, 2 cấp): số mục lục {(int)doc.TablesOfContents.Count}, số đoạn {parasBefore} → {(int)doc.Paragraphs.Count}, dòng mục lục {(int)doc.TablesOfContents[1].Range.Paragraphs.Count}");
 
                 // 3) Đặt đề mục cấp 1 bằng tay: bôi một đoạn, áp đề mục 1, xem mục lục ngay
                 int para = System.Linq.Enumerable.First(System.Linq.Enumerable.Range(1, (int)doc.Paragraphs.Count), i => ((string)doc.Paragraphs[i].Range.Text).StartsWith("Tổng kết công tác"));
                 // SetHeadingLevel takes no range, so the paragraph is selected first.
                 doc.Paragraphs[para].Range.Select();
-                log.AppendLine($"Đặt đề mục cấp 1 bằng tay: {ops.SetHeadingLevel(1)} đoạn; mục lục có dòng 'Tổng kết': "
+                log.AppendLine($"Đặt đề mục cấp 1 bằng tay: {ops.SetHeadingLevel(WdHeading.Level1)} đoạn; mục lục có dòng 'Tổng kết': "
                     + ((string)doc.TablesOfContents[1].Range.Text).Contains("Tổng kết công tác"));
 
                 // 4) Xóa tất cả mục lục
@@ -146,7 +146,7 @@ namespace CalsaTro.Addin
                 var ops2 = new WordOps(app, s);
                 var dets2 = TocDetector.Detect(ops2.CollectTocParagraphs());
                 log.AppendLine("Quy chế, đề mục: " + string.Join(" | ", dets2.Select(e => e.Level + ":" + e.Text)));
-                ops2.BuildToc(dets2, new TocOptions { Position = 2, Levels = 3 });
+                ops2.BuildToc(dets2, new TocOptions { Position = TocOptions.AtEnd, Levels = 3 });
                 dynamic toc2 = doc2.TablesOfContents[1];
                 log.AppendLine("  Mục lục cuối văn bản: " + ((string)toc2.Range.Text).Replace("\r", " ⏎ ").Replace("\t", " → "));
                 // Counts the fields whose code contains "TOC ", so duplicate tables of contents would

@@ -36,7 +36,7 @@ namespace CalsaTro.Addin
                 // lines without letters also equal their uppercase form and get centred.
                 if (line.StartsWith("Chương") || line == line.ToUpperInvariant() && !line.Contains("."))
                 {
-                    paragraph.Alignment = 1;
+                    paragraph.Alignment = WordOps.AlignCenter;
                 }
             }
         }

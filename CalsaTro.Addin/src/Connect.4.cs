@@ -150,10 +150,10 @@ namespace CalsaTro.Addin
                     }
 
                 // ---- Chữ hoa, chữ thường ----
-                case "btnCaseUpper": ops.ChangeCase(1); break;
-                case "btnCaseLower": ops.ChangeCase(0); break;
-                case "btnCaseSentence": ops.ChangeCase(4); break;
-                case "btnCaseTitle": ops.ChangeCase(2); break;
+                case "btnCaseUpper": ops.ChangeCase(WordOps.CaseUpper); break;
+                case "btnCaseLower": ops.ChangeCase(WordOps.CaseLower); break;
+                case "btnCaseSentence": ops.ChangeCase(WordOps.CaseSentence); break;
+                case "btnCaseTitle": ops.ChangeCase(WordOps.CaseTitleWord); break;
 
                 // ---- Bảng ----
                 case "btnTableFit":

@@ -81,7 +81,7 @@ namespace CalsaTro.Addin
             bool hasToc = ops.TocCount > 0;
             // Level 10 is reported as removing paragraphs from the contents, not as a heading
             // level.
-            Ui.Info(owner, (level == 10 ? $"Đã bỏ {n} đoạn khỏi mục lục." : $"Đã đặt {n} đoạn làm đề mục cấp {level}.")
+            Ui.Info(owner, (level == WdHeading.NotHeading ? $"Đã bỏ {n} đoạn khỏi mục lục." : $"Đã đặt {n} đoạn làm đề mục cấp {level}.")
                 + (hasToc ? " Mục lục đã được cập nhật." : " Bấm Mục lục tự động để tạo mục lục."));
         }
 

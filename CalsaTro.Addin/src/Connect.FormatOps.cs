@@ -34,7 +34,7 @@ namespace CalsaTro.Addin
                     "kết thúc.";
                 doc.Content.Font.Name = "Times New Roman";                   // đưa về chữ gần bình thường
                 doc.Content.Font.Size = 14;
-                doc.Paragraphs[5].Alignment = 1;                             // căn giữa
+                doc.Paragraphs[5].Alignment = WordOps.AlignCenter;           // căn giữa
                 // Paragraph 8 is given this font so that ConvertTcvn3 has a paragraph in that font to
                 // convert.
                 doc.Paragraphs[8].Range.Font.Name = "VNI-Times";
@@ -45,7 +45,7 @@ namespace CalsaTro.Addin
                 log.AppendLine($"Gạch đầu dòng: thêm {bl.Item1}, bỏ qua đề mục {bl.Item2}: " +
                     $"'{ParaText(1)}' | '{ParaText(2)}' | '{ParaText(3)}' | '{ParaText(4)}'; thụt {(float)doc.Paragraphs[1].FirstLineIndent:0.#} pt");
                 doc.Paragraphs[2].Range.Select();
-                ops.Bullets("+");                                              // dấu cộng: đổi ký tự
+                ops.Bullets("+");                                            // dấu cộng: đổi ký tự
                 log.AppendLine("Dấu cộng: '" + ParaText(2) + "'");
 
                 // --- Viết hoa đầu đoạn ---
@@ -93,7 +93,7 @@ namespace CalsaTro.Addin
 
                 // --- Đổi kiểu chữ ---
                 doc.Paragraphs[1].Range.Words[1].Select();
-                ops.ChangeCase(1);                                             //  VIẾT HOA
+                ops.ChangeCase(WordOps.CaseUpper);                           //  VIẾT HOA
                 log.AppendLine("CHỮ IN HOA: '" + ParaText(1) + "'");
 
                 // --- Bảng ---
