@@ -63,7 +63,7 @@ namespace CalsaTro.Addin
                 // 0 closes without saving; SaveAs2 already wrote the file.
                 doc.Close(0);
             }
-            SelfTestNew(folder, log, set);
+            SelfTestSamples(folder, log, set);
         }
     }
 }

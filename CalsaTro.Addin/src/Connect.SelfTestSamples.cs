@@ -13,7 +13,7 @@ namespace CalsaTro.Addin
     public partial class Connect
     {
         /// <summary>Tự kiểm tra: hộp thoại, ribbon và chuẩn hóa văn bản mẫu.</summary>
-        private void SelfTestNew(string folder, StringBuilder log, Settings s)
+        private void SelfTestSamples(string folder, StringBuilder log, Settings s)
         {
             log.AppendLine("===== CALSATRO =====");
             var probe = new SelfTestProbe { folder = folder };

@@ -81,8 +81,6 @@ namespace CalsaTro.Addin
         private Task<Settings> settingsLoad;
         private Settings settingsValue;
 
-        private const ext_ConnectMode ext_cm_AfterStartup = ext_ConnectMode.ext_cm_AfterStartup;
-
         // Hidden control used to marshal work onto the UI thread.
         private Control ui;
         private bool offering;            // the "update ready" prompt is open, so don't pop many prompts
@@ -194,7 +192,7 @@ namespace CalsaTro.Addin
 
             // When loaded after Word has started, Word does not call OnStartupComplete, so it is
             // called here. The started flag keeps it from running twice.
-            if (ConnectMode == ext_cm_AfterStartup)
+            if (ConnectMode == ext_ConnectMode.ext_cm_AfterStartup)
             {
                 Array noOp = null;
                 OnStartupComplete(ref noOp);
