@@ -47,7 +47,7 @@ namespace CalsaTro.Addin
             bool inTable = false;
             // Information(12) is wdWithInTable. Any failure of this query, including a non-bool
             // result, leaves inTable false.
-            try { inTable = (bool)((dynamic)app).Selection.Information(12); }
+            try { inTable = (bool)app.Selection.Information(12); }
             catch { }
 
             var opts = settings.Toc ?? new TocOptions();
@@ -81,7 +81,7 @@ namespace CalsaTro.Addin
             bool hasToc = ops.TocCount > 0;
             // Level 10 is reported as removing paragraphs from the contents, not as a heading
             // level.
-            Ui.Info(owner, (level == 10 ? $"Đã bỏ {n} đoạn khỏi mục lục." : $"Đã đặt {n} đoạn làm đề mục cấp {level}.")
+            Ui.Info(owner, (level == WdHeading.NotHeading ? $"Đã bỏ {n} đoạn khỏi mục lục." : $"Đã đặt {n} đoạn làm đề mục cấp {level}.")
                 + (hasToc ? " Mục lục đã được cập nhật." : " Bấm Mục lục tự động để tạo mục lục."));
         }
 
@@ -152,7 +152,7 @@ namespace CalsaTro.Addin
                     dynamic doc = ops.CreateDocument(dt, info);
                     try
                     {
-                        string txt = ((string)((dynamic)app).Selection.Text ?? "").Trim();
+                        string txt = ((string)app.Selection.Text ?? "").Trim();
                         string flat = Flat((string)doc.Content.Text);
                         int tables = (int)doc.Tables.Count;
                         int paragraphs = (int)doc.Paragraphs.Count;
@@ -162,12 +162,12 @@ namespace CalsaTro.Addin
                         // form exactly.
                         if (typesForPdf.Contains(pid + "|" + dt.Name))
                         {
-                            string inner = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
+                            string fileBase = "tao_" + pid + "_" + Viet.Unsign(dt.Name).Replace(' ', '_');
                             // Long content is cut to 700 characters plus an ellipsis to keep the log
                             // short.
                             log.AppendLine("  " + (flat.Length > 700 ? flat.Substring(0, 700) + "…" : flat));
-                            doc.SaveAs2(Path.Combine(folder, inner + ".docx"));
-                            doc.ExportAsFixedFormat(Path.Combine(folder, inner + ".pdf"), 17);
+                            doc.SaveAs2(Path.Combine(folder, fileBase + ".docx"));
+                            doc.ExportAsFixedFormat(Path.Combine(folder, fileBase + ".pdf"), 17);
                         }
                     }
                     finally
