@@ -15,13 +15,6 @@ namespace CalsaTro.Addin
         public string PageNumbers;
     }
 
-    /// <summary>A paragraph (p) and its range (r), as pj formats them.</summary>
-    internal struct hk
-    {
-        public dynamic r;
-        public dynamic p;
-    }
-
     /// <summary>Outline levels for SetHeadingLevel; NotHeading is Word's body-text level.</summary>
     internal static class WdHeading
     {
