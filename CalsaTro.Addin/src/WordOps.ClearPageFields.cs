@@ -18,7 +18,7 @@ namespace CalsaTro.Addin
                 {
                     // A linked footer shares an earlier section's content, which is already
                     // cleared.
-                    if ((int)s > 1 && (bool)footer.LinkToPrevious) continue;
+                    if (s > 1 && (bool)footer.LinkToPrevious) continue;
                     dynamic range = footer.Range;
                     // Walk backwards so deleting a field never shifts the index of one not yet
                     // visited.

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Management;
-using Microsoft.Office.Interop.Word;
 
 namespace CalsaTro.Addin
 {
@@ -35,7 +34,7 @@ namespace CalsaTro.Addin
             {
                 // Only the primary header or footer is read; first-page and even-page links do not
                 // affect the result.
-                dynamic hf = position != 0 ? ((dynamic)sec).Footers.Item((int)WdHeaderFooterIndex.wdHeaderFooterPrimary) : ((dynamic)sec).Headers.Item((int)WdHeaderFooterIndex.wdHeaderFooterPrimary);
+                dynamic hf = position != 0 ? ((dynamic)sec).Footers.Item(HfPrimary) : ((dynamic)sec).Headers.Item(HfPrimary);
                 return (bool)hf.LinkToPrevious;
             }
             catch
@@ -49,9 +48,9 @@ namespace CalsaTro.Addin
             // Tắt liên kết cả 3 vùng (chính/trang đầu/trang chẵn) của tiêu đề
             // và chân trang; vùng nào gán bị lỗi thì bỏ qua.
             foreach (int hft in new[] {
-                (int)WdHeaderFooterIndex.wdHeaderFooterPrimary,
-                (int)WdHeaderFooterIndex.wdHeaderFooterFirstPage,
-                (int)WdHeaderFooterIndex.wdHeaderFooterEvenPages })
+                HfPrimary,
+                HfFirst,
+                HfEven })
             {
                 // Header and footer sit in separate try blocks so a failed header assignment still
                 // unlinks the footer.
@@ -69,9 +68,9 @@ namespace CalsaTro.Addin
         private static IEnumerable<object> HeadersFooters(object sec)
         {
             foreach (int hft in new[] {
-                (int)WdHeaderFooterIndex.wdHeaderFooterPrimary,
-                (int)WdHeaderFooterIndex.wdHeaderFooterFirstPage,
-                (int)WdHeaderFooterIndex.wdHeaderFooterEvenPages })
+                HfPrimary,
+                HfFirst,
+                HfEven })
             {
                 yield return ((dynamic)sec).Headers.Item(hft);
                 yield return ((dynamic)sec).Footers.Item(hft);

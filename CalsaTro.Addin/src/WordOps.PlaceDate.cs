@@ -17,17 +17,17 @@ namespace CalsaTro.Addin
                 r.Font.Name = pack.FontName;
                 r.Font.Size = (float)pack.DatePt;
                 // Collapsing to the end and selecting leaves the cursor after the inserted line.
-                r.Font.Italic = 1; r.Font.Bold = 0; r.Collapse(0); r.Select();
+                r.Font.Italic = 1; r.Font.Bold = 0; r.Collapse(CollapseEnd); r.Select();
                 return 0;
             });
         }
 
-        public string ApplyPageNumbers(object doc) { return ApplyPageNumbers((dynamic)doc, s.PageNumbering ?? new PageNumberOptions()); }
+        public string ApplyPageNumbers(object doc) { return ApplyPageNumbers(doc, s.PageNumbering ?? new PageNumberOptions()); }
 
         private static int WordNumberStyle(int style)
         {
             // Option 1 maps to lowercase Roman, 2 to uppercase; anything else gets Arabic.
-            switch (style) { case 1: return 2; case 2: return 1; default: return 0; } // ArabicNumerals=0, UppercaseRoman=1, LowercaseRoman=2
+            switch (style) { case PageNumberOptions.LowerRoman: return 2; case PageNumberOptions.UpperRoman: return 1; default: return 0; } // ArabicNumerals=0, UppercaseRoman=1, LowercaseRoman=2
         }
     }
 }

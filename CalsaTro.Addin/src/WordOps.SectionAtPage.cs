@@ -9,7 +9,7 @@ namespace CalsaTro.Addin
 
         int EnsureSectionAtPage(dynamic doc, int page)
         {
-            dynamic rng = doc.GoTo(1, 1, page); // 1=wdGoToPage, 1=wdGoToAbsolute
+            dynamic rng = doc.GoTo(GoToPage, GoToAbsolute, page);
             int start = (int)rng.Start;
             int idx = SectionStartingAt(doc, start);
             if (idx > 0) return idx;
@@ -20,15 +20,15 @@ namespace CalsaTro.Addin
                 doc.Range(start - 1, start).Delete();
                 // The section break takes the deleted page break's place, so no extra page
                 // appears.
-                doc.Range(start - 1, start - 1).InsertBreak(2); // wdSectionBreakNextPage=2
+                doc.Range(start - 1, start - 1).InsertBreak(SectionBreakNextPage);
             }
             else if (prev == "\r" && !InTable(doc.Range(start - 1, start - 1)))
             {
-                doc.Range(start - 1, start - 1).InsertBreak(2);
-                dynamic p2 = doc.Range(start, start + 1);
+                doc.Range(start - 1, start - 1).InsertBreak(SectionBreakNextPage);
+                dynamic mark = doc.Range(start, start + 1);
                 // The inserted break pushes the old paragraph mark to start; deleting it avoids
                 // leaving an empty paragraph.
-                if ((string)p2.Text == "\r") p2.Delete();
+                if ((string)mark.Text == "\r") mark.Delete();
             }
             else
             {
@@ -36,7 +36,7 @@ namespace CalsaTro.Addin
                 if (InTable(first.Range))
                     throw new UserMessage(string.Format("Trang {0} bắt đầu giữa một bảng nên không chia phần được. Hãy chèn ngắt trang trước trang {1} rồi thử lại.", page, page));
                 int firstStart = (int)first.Range.Start;
-                doc.Range(firstStart, firstStart).InsertBreak(2);
+                doc.Range(firstStart, firstStart).InsertBreak(SectionBreakNextPage);
                 // The break adds one character, so the paragraph now begins one position later.
                 start = firstStart + 1;
             }
@@ -44,7 +44,7 @@ namespace CalsaTro.Addin
             if (idx == 0)
             {
                 // Inserting a break can move page starts, so find the page again.
-                rng = doc.GoTo(1, 1, page);
+                rng = doc.GoTo(GoToPage, GoToAbsolute, page);
                 idx = SectionStartingAt(doc, (int)rng.Start);
             }
             if (idx == 0)
