@@ -18,8 +18,8 @@ namespace CalsaTro.Addin
             if (start == end)
                 throw new UserMessage("Hãy bôi đen đoạn chữ đang hiện sai dấu (ví dụ " + (vni ? "\"Coäng hoøa xaõ hoäi\"" : "\"Céng hoµ x· héi\"") + ") rồi bấm lại.");
 
-            dynamic master = doc.Range(start, end);
-            string text = (string)master.Text ?? "";
+            dynamic selected = doc.Range(start, end);
+            string text = (string)selected.Text ?? "";
             // Only pairs whose key occurs in the text are kept, so earlier keys are always
             // replaced before later ones.
             var pairs = (vni ? Vni.Replacements : Tcvn3.Pairs.Select(kv => new System.Collections.Generic.KeyValuePair<string, string>(kv.Key.ToString(), kv.Value.ToString())))
@@ -31,11 +31,11 @@ namespace CalsaTro.Addin
                 // Hai bước qua vùng đệm giữ chỗ, để không giẫm chồng lên nhau
                 // (ví dụ "Ão" biến thành "Ảo").
                 for (int i = 0; i < pairs.Count; i++)
-                    FindReplace(master, pairs[i].Key, ((char)(0xE000 + i)).ToString(), matchCase: true);
+                    FindReplace(selected, pairs[i].Key, ((char)(0xE000 + i)).ToString(), matchCase: true);
                 // Each placeholder is a private-use character, U+E000 plus the pair index (pair 2
                 // becomes U+E002), so no replacement key can match a placeholder or a value.
                 for (int i = 0; i < pairs.Count; i++)
-                    FindReplace(master, ((char)(0xE000 + i)).ToString(), pairs[i].Value, matchCase: true);
+                    FindReplace(selected, ((char)(0xE000 + i)).ToString(), pairs[i].Value, matchCase: true);
                 return pairs.Count;
             });
         }
@@ -48,8 +48,8 @@ namespace CalsaTro.Addin
                 dynamic probe = app.Selection.Range.Duplicate;
                 // Collapsing to the start of a duplicate reports the page where the selection
                 // begins and leaves the selection itself unchanged.
-                probe.Collapse(1);
-                return (int)probe.Information(3); // wdActiveEndPageNumber
+                probe.Collapse(CollapseStart);
+                return (int)probe.Information(ActiveEndPageNumber);
             }
         }
 
@@ -58,7 +58,7 @@ namespace CalsaTro.Addin
         {
             dynamic doc = Doc;
             int page = CursorPage;
-            var s = this.s.PageNumbering ?? new PageNumberOptions();
+            var saved = s.PageNumbering ?? new PageNumberOptions();
             // On page 1 the whole document is numbered. Otherwise numbering starts at the cursor
             // page; with keepRealNumber, page 4 shows 4, not 1.
             var opts = page > 1
@@ -67,15 +67,15 @@ namespace CalsaTro.Addin
                     Mode = PageNumberMode.From,
                     StartPage = page,
                     StartNumber = keepRealNumber ? page : 1,
-                    Position = s.Position,
-                    Style = s.Style,
+                    Position = saved.Position,
+                    Style = saved.Style,
                 }
                 : new PageNumberOptions
                 {
                     Mode = PageNumberMode.All,
                     ShowFirstPage = true,
-                    Position = s.Position,
-                    Style = s.Style,
+                    Position = saved.Position,
+                    Style = saved.Style,
                 };
             return Batch("Đánh số trang", () => ApplyPageNumbers(doc, opts));
         }

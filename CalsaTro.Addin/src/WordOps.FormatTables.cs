@@ -15,7 +15,7 @@ namespace CalsaTro.Addin {
                     if (!HasGrid(t)) continue;          // bỏ qua bảng không có khung
                     n++;
                     // 1) bảng vừa chiều rộng trang (wdAutoFitWindow)
-                    try { t.AutoFitBehavior(2); } catch { }
+                    try { t.AutoFitBehavior(AutoFitWindow); } catch { }
                     // 2) căn giữa bảng (wdAlignRowCenter)
                     try { t.Rows.Alignment = 1; } catch { }
                     // 3) không cho hàng tách sang trang khác
@@ -30,7 +30,7 @@ namespace CalsaTro.Addin {
                     pf.LeftIndent = 0;
                     pf.RightIndent = 0;
                     pf.SpaceBefore = 2; pf.SpaceAfter = 2;
-                    pf.LineSpacingRule = 0;          // wdLineSpaceSingle
+                    pf.LineSpacingRule = LineSpaceSingle;
                     t.Range.Font.Name = pack.FontName;
                     // 6) ô căn giữa theo chiều dọc (wdCellAlignVerticalCenter)
                     try { t.Range.Cells.VerticalAlignment = 1; } catch { }
@@ -41,7 +41,7 @@ namespace CalsaTro.Addin {
                         var head = t.Rows.Item(1);
                         head.HeadingFormat = -1;     // True
                         head.Range.Font.Bold = 1;
-                        head.Range.ParagraphFormat.Alignment = 1;   // wdAlignParagraphCenter
+                        head.Range.ParagraphFormat.Alignment = AlignCenter;
                     } catch { }
                 }
                 // Counts every bordered table, even where some steps failed silently.

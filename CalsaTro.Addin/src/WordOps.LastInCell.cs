@@ -2,7 +2,7 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        // 范围是否位于表格单元格末尾（范围终点不早于首个单元格的终点）
+        // Whether the range sits at the end of a table cell (its end is not before the first cell's end)
         private static bool LastInCell(dynamic r)
         {
             // Short-circuit reads Cells only when InTable holds; Word's Item indexes from 1.

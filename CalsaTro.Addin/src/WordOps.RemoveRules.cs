@@ -11,21 +11,21 @@ namespace CalsaTro.Addin
         {
             dynamic doc = Doc;
             dynamic whole = app.Selection;
-            int a = (int)whole.Paragraphs.Item(1).Range.Start;
-            int b = (int)whole.Paragraphs.Last.Range.End;
+            int start = (int)whole.Paragraphs.Item(1).Range.Start;
+            int end = (int)whole.Paragraphs.Last.Range.End;
             // Extend the range through the paragraph after the selection, so a rule just below it
             // is also caught.
             dynamic next = whole.Paragraphs.Last.Next();
             if (next != null)
             {
-                b = (int)next.Range.End;
+                end = (int)next.Range.End;
             }
             return Batch("Xóa đường kẻ", delegate
             {
-                int num = 0;
+                int removed = 0;
                 // The range follows the deletions below, so its end still marks the selection's
                 // end when shapes are checked.
-                dynamic span = doc.Range(a, b);
+                dynamic span = doc.Range(start, end);
                 IEnumerable<object> paragraphs = Paragraphs(span);
                 List<object> items = Enumerable.ToList(paragraphs);
                 // Walk backwards so deleting a paragraph never shifts the ones still to be
@@ -47,7 +47,7 @@ namespace CalsaTro.Addin
                             para.Range.Font.Size = 1;
                             para.SpaceBefore = 0;
                             para.SpaceAfter = 0;
-                            para.LineSpacingRule = 4;
+                            para.LineSpacingRule = LineSpaceExactly;
                             para.LineSpacing = 1f;
                         }
                         else
@@ -61,40 +61,40 @@ namespace CalsaTro.Addin
                             previous.SpaceAfter = spaceAfter;
                             previous.KeepWithNext = 0;
                         }
-                        num++;
+                        removed++;
                         continue;
                     }
                     // -3 is the bottom border; each one cleared counts as one removal.
-                    if ((int)para.Borders.Item(-3).LineStyle != 0)
+                    if ((int)para.Borders.Item(BorderBottom).LineStyle != 0)
                     {
-                        para.Borders.Item(-3).LineStyle = 0;
-                        num++;
+                        para.Borders.Item(BorderBottom).LineStyle = 0;
+                        removed++;
                     }
                 }
                 // Shapes are 1-based; counting down keeps indices valid after deletes.
-                for (int num2 = (int)doc.Shapes.Count; num2 >= 1; num2--)
+                for (int si = (int)doc.Shapes.Count; si >= 1; si--)
                 {
-                    dynamic shape = doc.Shapes.Item(num2);
+                    dynamic shape = doc.Shapes.Item(si);
                     try
                     {
                         // Type 9 is a line shape.
-                        if ((int)shape.Type != 9)
+                        if ((int)shape.Type != ShapeLine)
                         {
                             continue;
                         }
                         // A shape whose properties throw is skipped without aborting the rest.
-                        int num4 = (int)shape.Anchor.Start;
-                        if (num4 >= a && num4 <= (int)span.End)
+                        int anchor = (int)shape.Anchor.Start;
+                        if (anchor >= start && anchor <= (int)span.End)
                         {
                             shape.Delete();
-                            num++;
+                            removed++;
                         }
                     }
                     catch
                     {
                     }
                 }
-                return num;
+                return removed;
             });
         }
     }

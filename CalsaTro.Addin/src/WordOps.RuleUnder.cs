@@ -24,27 +24,27 @@ namespace CalsaTro.Addin
                     dynamic next = p.Next();
                     // Replaces a rule left by an earlier run instead of stacking another; one
                     // ending a table cell is kept.
-                    if (next != null && IsRuleParagraph(next) && !(bool)LastInCell(next.Range)) { p.SpaceAfter = next.SpaceAfter; next.Range.Delete(); }
+                    if (next != null && IsRuleParagraph(next) && !LastInCell(next.Range)) { p.SpaceAfter = next.SpaceAfter; next.Range.Delete(); }
                     float fontPt = (float)p.Range.Font.Size;
                     if (fontPt <= 0 || fontPt > 200) fontPt = (float)pack.BodyFontPt;
                     double widthUnit = Measure(t, fontPt, (int)p.Range.Font.Bold == -1);
                     float boxWidth = InTable(range) ? (float)range.Cells.Item(1).Width : ContentWidth(doc);
                     float indentLeft = (float)p.LeftIndent;
                     float indentRight = (float)p.RightIndent;
-                    float available = (float)Math.Max(10f, boxWidth - indentLeft - indentRight);
+                    float available = Math.Max(10f, boxWidth - indentLeft - indentRight);
                     float measured = (float)Math.Min(widthUnit, available);
                     // A ratio below 1 shrinks the rule, never under 36 pt: measured 120 at 0.5
                     // gives 60.
-                    float lineWidth = (float)Math.Min(available, ratio < 1 ? Math.Max(36f, measured * (float)ratio) : measured);
+                    float lineWidth = Math.Min(available, ratio < 1 ? Math.Max(36f, measured * (float)ratio) : measured);
                     int alignment = (int)p.Alignment;
                     float ruleLeft;
-                    if (alignment == 2)
+                    if (alignment == AlignRight)
                         ruleLeft = indentLeft + available - measured + (measured - lineWidth) / 2f;
-                    else if (alignment != 1)
+                    else if (alignment != AlignCenter)
                         ruleLeft = indentLeft + Math.Max(0f, (float)p.FirstLineIndent) + (measured - lineWidth) / 2f;
                     else
                         ruleLeft = indentLeft + (available - lineWidth) / 2f;
-                    ruleLeft = (float)Math.Max(0f, ruleLeft);
+                    ruleLeft = Math.Max(0f, ruleLeft);
                     float spaceAfter = (float)p.SpaceAfter;
                     int start = (int)p.Range.Start;
                     int length = (int)CleanText(range).Length;
@@ -61,7 +61,7 @@ namespace CalsaTro.Addin
                     rule.Reset();
                     rule.Range.Font.Reset();
                     rule.Range.Font.Size = 2;
-                    rule.Alignment = 0;
+                    rule.Alignment = AlignLeft;
                     rule.FirstLineIndent = 0;
                     rule.LeftIndent = ruleLeft;
                     // The right indent takes the rest of the box so the border spans lineWidth:
@@ -69,13 +69,13 @@ namespace CalsaTro.Addin
                     rule.RightIndent = Math.Max(0f, boxWidth - ruleLeft - lineWidth);
                     rule.SpaceBefore = 3f;
                     rule.SpaceAfter = spaceAfter;
-                    rule.LineSpacingRule = 4;
+                    rule.LineSpacingRule = LineSpaceExactly;
                     rule.LineSpacing = 2f;
                     rule.KeepWithNext = 0;
                     rule.Borders.Enable = 0;
-                    dynamic bottom = rule.Borders.Item(-3);
-                    bottom.LineStyle = 1;
-                    bottom.LineWidth = 4;
+                    dynamic bottom = rule.Borders.Item(BorderBottom);
+                    bottom.LineStyle = LineStyleSingle;
+                    bottom.LineWidth = LineWidth050;
                     n++;
                 }
                 return n;

@@ -22,11 +22,10 @@ namespace CalsaTro.Addin
                     try { t.Rows.WrapAroundText = 0; } catch { }
                     try { t.Rows.AllowBreakAcrossPages = -1; } catch { }
 
-                    dynamic r;
-                    r = t.Range.ParagraphFormat;
-                    r.KeepWithNext = 0;
-                    r.KeepTogether = 0;
-                    r.PageBreakBefore = 0;
+                    dynamic format = t.Range.ParagraphFormat;
+                    format.KeepWithNext = 0;
+                    format.KeepTogether = 0;
+                    format.PageBreakBefore = 0;
 
                     int st = (int)t.Range.Start;
                     // A table at the start of the document has no paragraph before it.
@@ -39,9 +38,9 @@ namespace CalsaTro.Addin
                             // Word shows both manual page breaks and section breaks as char 12.
                             // Only the first one in that paragraph is checked, and it is deleted
                             // only if it is not a section break.
-                            int lp = ((string)pr.Range.Text ?? "").IndexOf((char)12);
-                            if (lp >= 0 && !IsSectionBreak(doc, (int)pr.Range.Start + lp))
-                            { doc.Range((int)pr.Range.Start + lp, (int)pr.Range.Start + lp + 1).Delete(); }
+                            int breakAt = ((string)pr.Range.Text ?? "").IndexOf((char)12);
+                            if (breakAt >= 0 && !IsSectionBreak(doc, (int)pr.Range.Start + breakAt))
+                            { doc.Range((int)pr.Range.Start + breakAt, (int)pr.Range.Start + breakAt + 1).Delete(); }
                         }
                     }
                 }

@@ -11,9 +11,9 @@ namespace CalsaTro.Addin
                 {
                     dynamic cells = tab.Range.Cells;
                     int cellCount = (int)cells.Count;
-                    for (int r = 1; r <= cellCount; r++)
+                    for (int c = 1; c <= cellCount; c++)
                     {
-                        dynamic cell = cells.Item(r);
+                        dynamic cell = cells.Item(c);
                         int guard = 0;
                         // At most 20 deletions per cell, so a delete that leaves the paragraph
                         // count unchanged cannot loop forever.
@@ -41,16 +41,16 @@ namespace CalsaTro.Addin
                             p.FirstLineIndent = 0;
                             p.LeftIndent = 0;
                             p.RightIndent = 0;
-                            p.LineSpacingRule = 0;
+                            p.LineSpacingRule = LineSpaceSingle;
                         }
                     }
                     // Each setting has its own try, so one that the table rejects does not skip
                     // the rest.
-                    try { tab.Rows.HeightRule = 0; } catch { }
+                    try { tab.Rows.HeightRule = RowHeightAuto; } catch { }
                     try { tab.TopPadding = 1; tab.BottomPadding = 1; tab.LeftPadding = 4; tab.RightPadding = 4; } catch { }
                     try { tab.Range.Cells.VerticalAlignment = 1; } catch { }
                     try { tab.Rows.WrapAroundText = 0; tab.Rows.LeftIndent = 0; } catch { }
-                    try { tab.AllowAutoFit = true; tab.AutoFitBehavior(1); tab.AutoFitBehavior(2); } catch { }
+                    try { tab.AllowAutoFit = true; tab.AutoFitBehavior(AutoFitContent); tab.AutoFitBehavior(AutoFitWindow); } catch { }
                     try { tab.Rows.Alignment = 1; } catch { }
                 }
                 return tables.Count;

@@ -24,7 +24,7 @@ namespace CalsaTro.Addin
                 }
                 catch { }
                 // 2 fits the table to the window; it runs after the percent width is set.
-                try { t.AutoFitBehavior(2); } catch { }
+                try { t.AutoFitBehavior(AutoFitWindow); } catch { }
                 try
                 {
                     t.Rows.Alignment = 1;
@@ -43,7 +43,7 @@ namespace CalsaTro.Addin
             int last   = Math.Max(1, (int)app.Selection.Information(EndOfRangeRowNumber));
             return Batch("Lặp hàng tiêu đề", () =>
             {
-                int fixed_ = 0;
+                int marked = 0;
                 for (int r = 1; r <= last; r++)
                 {
                     try
@@ -53,11 +53,11 @@ namespace CalsaTro.Addin
                         row.HeadingFormat = -1;
                         row.AllowBreakAcrossPages = 0;
                         // Only counts rows where both settings were applied.
-                        fixed_++;
+                        marked++;
                     }
                     catch { }
                 }
-                return fixed_;
+                return marked;
             });
         }
     }

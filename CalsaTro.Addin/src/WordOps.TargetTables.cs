@@ -4,13 +4,13 @@ using System.Collections.Generic;
 namespace CalsaTro.Addin
 {
     /// <summary>
-    /// 表の取得ヘルパ（Word 側の「Tables.Item(i)」を使用）
+    /// Helpers that fetch tables (through Word's Tables.Item(i))
     /// </summary>
     internal sealed partial class WordOps
     {
-        #region 表
+        #region Tables
         /// <summary>
-        /// 対象の表を返す。all なら文書中の罫線付きの表すべて、そうでなければ選択位置の表
+        /// Returns the target tables: with all, every bordered table in the document, otherwise the table at the selection
         /// </summary>
         public List<object> TargetTables(bool all)
         {
@@ -32,17 +32,17 @@ namespace CalsaTro.Addin
             // Word collections are 1-based, so the loop runs from 1 through Count inclusive.
             for (int i = 1; i <= count; i++)
             {
-                dynamic tableUse = doc.Tables.Item(i);
-                if (HasGrid(tableUse))
+                dynamic table = doc.Tables.Item(i);
+                if (HasGrid(table))
                 {
-                    tables.Add(tableUse);
+                    tables.Add(table);
                 }
             }
             return tables;
         }
 
         /// <summary>
-        /// 選択位置が表の中にあるか
+        /// Whether the selection is inside a table
         /// </summary>
         public bool CursorInTable
         {
@@ -53,7 +53,7 @@ namespace CalsaTro.Addin
         }
 
         /// <summary>
-        /// 罫線付きの表を数える
+        /// Counts the bordered tables
         /// </summary>
         public int GridTableCount
         {
