@@ -5,7 +5,7 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        private static bool Exists(dynamic doc, string bookmark)
+        private static bool BookmarkExists(dynamic doc, string bookmark)
         {
             // Any exception from the call, not just a missing name, reports the bookmark as
             // absent.

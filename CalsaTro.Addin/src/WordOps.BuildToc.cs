@@ -65,21 +65,21 @@ namespace CalsaTro.Addin
                 Progress("chèn mục lục");
                 int replaced = RemoveTocs(doc);
                 dynamic anchor = TocPlace(doc, o, replaced);
-                // Start is taken before inserting, so after marks the title paragraph.
-                var after = (int)anchor.Start;
+                // Start is taken before inserting, so blockStart marks the title paragraph.
+                var blockStart = (int)anchor.Start;
                 var title = string.IsNullOrWhiteSpace(o.Title) ? "MỤC LỤC" : o.Title.Trim();
                 anchor.InsertAfter(title + "\r" + (o.PageHeader ? "Trang\r" : "") + "\r");
-                dynamic tocR = doc.Range(after, after).Paragraphs.First;
+                dynamic line = doc.Range(blockStart, blockStart).Paragraphs.First;
                 // The page-break flag is false when the block starts at position 0.
-                TocLine(tocR, pack.TitlePt, true, 1, WithInTable, o.OwnPage && after > 0);
-                tocR = tocR.Next();
+                TocLine(line, pack.TitlePt, true, AlignCenter, 12, o.OwnPage && blockStart > 0);
+                line = line.Next();
                 if (o.PageHeader)
                 {
-                    TocLine(tocR, Math.Min(pack.BodyFontPt, 14), true, 2, 4, false);
-                    tocR = tocR.Next();
+                    TocLine(line, Math.Min(pack.BodyFontPt, 14), true, AlignRight, 4, false);
+                    line = line.Next();
                 }
-                TocLine(tocR, Math.Min(pack.BodyFontPt, 14), false, 0, 0, false);
-                var tocStart = (int)tocR.Range.Start;
+                TocLine(line, Math.Min(pack.BodyFontPt, 14), false, AlignLeft, 0, false);
+                var tocStart = (int)line.Range.Start;
 
                 StyleTocLevels(doc, o.DotLeader);
 
@@ -89,7 +89,7 @@ namespace CalsaTro.Addin
                     doc.Range(tocStart, tocStart),
                     true, 1, levels, addedFields, "K", true, true, "", o.Links, true, true);
                 // 1 means a dot leader and 0 means none.
-                toc.TabLeader = o.DotLeader ? 1 : 0;
+                toc.TabLeader = o.DotLeader ? LeaderDots : LeaderNone;
 
                 // Dọn đoạn trống ngay sau mục lục; nếu mục lục nằm trang riêng thì ngắt trang.
                 dynamic lastLine = toc.Range.Paragraphs.Last;
@@ -109,7 +109,7 @@ namespace CalsaTro.Addin
                         if (o.OwnPage && following != null)
                         {
                             var pos = (int)para.Range.Start;
-                            doc.Range(pos, pos).InsertBreak(7); // ngắt trang
+                            doc.Range(pos, pos).InsertBreak(PageBreak);
                             // The break shifts the text, so the paragraph at pos is fetched again.
                             para = doc.Range(pos, pos).Paragraphs.First;
                             dynamic rest = para.Next();
@@ -126,7 +126,7 @@ namespace CalsaTro.Addin
                         end = (int)para.Range.End;
                     }
                 }
-                doc.Bookmarks.Add(TocBlock, doc.Range(after, end));
+                doc.Bookmarks.Add(TocBlock, doc.Range(blockStart, end));
 
                 Progress("cập nhật số trang");
                 Refresh(toc);

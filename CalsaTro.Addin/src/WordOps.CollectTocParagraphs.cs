@@ -23,7 +23,7 @@ public List<TocParagraph> CollectTocParagraphs()
             }
 
             // ...and of the bookmarked plain-text TOC
-            if (Exists(doc, TocBlock))
+            if (BookmarkExists(doc, TocBlock))
             {
                 dynamic range = doc.Bookmarks.Item(TocBlock).Range;
                 tocSpans.Add(Tuple.Create((int)range.Start, (int)range.End));
@@ -36,14 +36,14 @@ public List<TocParagraph> CollectTocParagraphs()
             {
                 // Index counts skipped paragraphs too, so it is the document position, not the
                 // list position.
-                int cIdx = index++;
+                int paraIndex = index++;
                 dynamic range = p.Range;
                 string text = CleanText(range).Trim();
                 if (text.Length == 0)
                     continue;                       // empty
-                int ws = (int)range.Start;
+                int start = (int)range.Start;
                 // Only the start is tested, against the half-open span [Start, End).
-                if (tocSpans.Any(s => ws >= s.Item1 && ws < s.Item2))
+                if (tocSpans.Any(s => start >= s.Item1 && start < s.Item2))
                     continue;                       // belongs to a TOC block
 
                 int level = OutlineBody;
@@ -65,7 +65,7 @@ public List<TocParagraph> CollectTocParagraphs()
                     || TocDetector.Classify(fullText, out _, out _) != null;   // cheap text regex
 
                 var entry = new TocParagraph {
-                    Index = cIdx,
+                    Index = paraIndex,
                     Text = fullText,
                     OutlineLevel = level,
                 };
@@ -73,15 +73,15 @@ public List<TocParagraph> CollectTocParagraphs()
                 if (candidate | prevCandidate)
                 {
                     entry.InTable = InTable(range);
-                    entry.Centered = ((int)p.Alignment) == 1;   // wdAlignParagraphCenter
-                    int b = (int)range.Font.Bold;
+                    entry.Centered = ((int)p.Alignment) == AlignCenter;
+                    int bold = (int)range.Font.Bold;
                     int end = (int)range.End;
                     // Bold reads -1 when all bold, 0 when none, other values when mixed. Mixed
                     // counts as bold only if the last text character before the paragraph mark is
                     // bold: for a range 100..120 that is character 118..119.
-                    entry.Bold = b == -1
-                        || (b != 0
-                            && end - 2 > ws
+                    entry.Bold = bold == -1
+                        || (bold != 0
+                            && end - 2 > start
                             && (int)doc.Range(end - 2, end - 1).Font.Bold == -1);
                     try
                     {
@@ -94,7 +94,7 @@ public List<TocParagraph> CollectTocParagraphs()
                 paras.Add(entry);
 
                 // Reports at indexes 0, 40, 80…; a skipped index gives no report.
-                if (cIdx % 40 == 0) Progress("đã đọc " + cIdx + " đoạn");
+                if (paraIndex % 40 == 0) Progress("đã đọc " + paraIndex + " đoạn");
             }
             return paras;
         }

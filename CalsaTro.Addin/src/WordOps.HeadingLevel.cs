@@ -21,7 +21,7 @@ namespace CalsaTro.Addin
             return Batch(level == OutlineBody ? "Bỏ khỏi mục lục" : "Đặt đề mục cấp " + level, () =>
             {
                 int count = 0;
-                foreach (dynamic p in (System.Collections.IEnumerable)Paragraphs(sel))
+                foreach (dynamic p in Paragraphs(sel))
                 {
                     // Bỏ qua đoạn trống và đoạn nằm trong bảng.
                     if (CleanText(p.Range).Trim().Length == 0 || InTable(p.Range)) continue;
@@ -31,10 +31,10 @@ namespace CalsaTro.Addin
                 }
                 // Cập nhật tất cả mục lục để số trang phản ánh các đề mục hiện tại.
                 {
-                    int num = (int)doc.TablesOfContents.Count;
+                    int tocCount = (int)doc.TablesOfContents.Count;
                     // Word collections are 1-based, so the loop runs from 1 through Count
                     // inclusive.
-                    for (int i = 1; i <= num; i++)
+                    for (int i = 1; i <= tocCount; i++)
                         Refresh(doc.TablesOfContents.Item(i));
                 }
                 return count;

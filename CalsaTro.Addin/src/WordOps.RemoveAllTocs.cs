@@ -12,7 +12,7 @@ namespace CalsaTro.Addin
             return Batch<dynamic>("Xóa mục lục", () =>
             {
                 // Checked before removal, because the removal empties these counts.
-                bool hadToc = (int)doc.TablesOfContents.Count > 0 || Exists(doc, TocBlock);
+                bool hadToc = (int)doc.TablesOfContents.Count > 0 || BookmarkExists(doc, TocBlock);
                 int pos = RemoveTocs(doc);
                 if (pos >= 0)
                 {

@@ -8,39 +8,39 @@ namespace CalsaTro.Addin
     {
         private int RemoveTocs(dynamic doc)
         {
-            int tocRangeEnd = -1;
-            if (Exists(doc, TocBlock))
+            int removedAt = -1;
+            if (BookmarkExists(doc, TocBlock))
             {
                 dynamic blockRange = doc.Bookmarks.Item(TocBlock).Range;
-                tocRangeEnd = (int)blockRange.Start;
+                removedAt = (int)blockRange.Start;
                 blockRange.Delete();
             }
             // Counts down so each deletion leaves lower, unvisited indexes unchanged.
-            for (int ti = (int)doc.TablesOfContents.Count; ti >= 1; ti--)
+            for (int i = (int)doc.TablesOfContents.Count; i >= 1; i--)
             {
-                dynamic toc = doc.TablesOfContents.Item(ti);
-                int ts = (int)toc.Range.Start;
-                int te = ts;
+                dynamic toc = doc.TablesOfContents.Item(i);
+                int tocStart = (int)toc.Range.Start;
+                int blockStart = tocStart;
 
-                object p = doc.Range(ts, ts).Paragraphs.First.Previous();
+                object p = doc.Range(tocStart, tocStart).Paragraphs.First.Previous();
                 // Checks at most two paragraphs above, stopping at the first that is neither a
                 // contents title nor "Trang".
-                for (int i = 0; i < 2 && p != null; i++)
+                for (int k = 0; k < 2 && p != null; k++)
                 {
                     dynamic para = p;
                     string t = CleanText(para.Range).Trim();
                     if (!TocDetector.IsTocTitle(t) && !t.Equals("Trang", StringComparison.OrdinalIgnoreCase)) break;
-                    te = (int)para.Range.Start;
+                    blockStart = (int)para.Range.Start;
                     p = para.Previous();
                 }
 
                 toc.Delete();
-                if (te < ts) doc.Range(te, ts).Delete();
+                if (blockStart < tocStart) doc.Range(blockStart, tocStart).Delete();
 
                 // Keeps the earliest start; -1 means nothing was removed.
-                tocRangeEnd = tocRangeEnd < 0 ? te : Math.Min(tocRangeEnd, te);
+                removedAt = removedAt < 0 ? blockStart : Math.Min(removedAt, blockStart);
             }
-            return tocRangeEnd;
+            return removedAt;
         }
     }
 }

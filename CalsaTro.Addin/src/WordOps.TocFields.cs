@@ -1,11 +1,11 @@
 using System;
 
-// Word (COM, late-bound) qayta tuzish operatsiyalari.
+// Word (COM, late-bound) rebuild operations.
 namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        // Mundarijani yangilaydi (F9), so'ng uning shriftini andozaviy holatga qaytaradi.
+        // Updates the table of contents (F9), then resets its font to the default.
         private static void Refresh(dynamic toc)
         {
             toc.Update();
@@ -28,18 +28,18 @@ namespace CalsaTro.Addin
             catch { return false; }
         }
 
-        // Paragraf boshiga "\f K" jadvali uchun berilgan darajadagi TC maydonini qo'shadi.
+        // Adds a TC field of the given level for the "\f K" table at the start of the paragraph.
         private void AddTcField(dynamic doc, dynamic p, string text, int level)
         {
             // Backslashes are escaped before quotes; in the other order, the backslash added for a
             // quote would be doubled. For example, a"b becomes a\"b.
             string code = "TC \"" + text.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\" \\f K \\l " + level;
             int at = (int)p.Range.Start;
-            doc.Fields.Add(doc.Range(at, at), -1, code, false);
+            doc.Fields.Add(doc.Range(at, at), FieldEmpty, code, false);
         }
 
-        // Faqat "\f K" bilan belgilangan TC maydonlarini o'chiradi va ularning sonini qaytaradi.
-        // TC maydonlari type = wdFieldTOCEntry (9)
+        // Deletes only the TC fields marked with "\f K" and returns how many.
+        // TC fields have type wdFieldTOCEntry (9)
         private static int RemoveTcFields(dynamic doc)
         {
             int n = 0;
@@ -51,7 +51,7 @@ namespace CalsaTro.Addin
                 dynamic f = doc.Fields.Item(i);
                 string code = "";
                 try { code = ((string)f.Code.Text ?? "").Trim(); } catch { }
-                if ((int)f.Type == 9 || code.StartsWith("TC ", StringComparison.OrdinalIgnoreCase))
+                if ((int)f.Type == FieldTocEntry || code.StartsWith("TC ", StringComparison.OrdinalIgnoreCase))
                 {
                     // Only entries carrying the \f K switch are deleted, so other TC fields stay.
                     if (code.IndexOf("\\f K", StringComparison.Ordinal) >= 0) { f.Delete(); n++; }

@@ -4,8 +4,8 @@ using CalsaTro.Core;
 namespace CalsaTro.Addin
 {
     /// <summary>
-    /// Word COM 操作封装
-    /// 使用 dynamic 避免编译期依赖具体 Word Interop 版本
+    /// Word COM operations.
+    /// Uses dynamic to avoid a compile-time dependency on a particular Word Interop version.
     /// </summary>
     internal sealed partial class WordOps
     {
@@ -13,10 +13,10 @@ namespace CalsaTro.Addin
         {
             // Position 3 uses replaceAt only when it is non-negative; otherwise placement falls
             // through to the switch.
-            if (replaceAt >= 0 && o.Position == 3)
+            if (replaceAt >= 0 && o.Position == TocOptions.ReplaceExisting)
             {
                 dynamic para = doc.Range(replaceAt, replaceAt).Paragraphs.First;
-                dynamic hasText = CleanText(para.Range).Trim().Length > 0;
+                bool hasText = CleanText(para.Range).Trim().Length > 0;
                 // Text, or replaceAt inside the paragraph, gets a fresh paragraph so the contents
                 // never merge into existing text.
                 if (hasText || (int)para.Range.Start != replaceAt)
@@ -32,11 +32,11 @@ namespace CalsaTro.Addin
 
             switch (o.Position)
             {
-                case 1:
+                case TocOptions.AtStart:
                     return EmptyParagraphAtStart(doc);
-                case 2:
+                case TocOptions.AtEnd:
                     dynamic last = doc.Paragraphs.Last;
-                    dynamic lastHasText = CleanText(last.Range).Trim().Length > 0;
+                    bool lastHasText = CleanText(last.Range).Trim().Length > 0;
                     // Also adds a paragraph when InTable flags the last one.
                     if (lastHasText || InTable(last.Range))
                     {
