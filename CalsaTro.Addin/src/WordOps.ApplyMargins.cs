@@ -4,7 +4,7 @@ namespace CalsaTro.Addin
 {
     internal sealed partial class WordOps
     {
-        /// <summary>依 MarginOptions 套用頁面設定。選「目前節」時只改游標所在節，其它節佈局不動。</summary>
+        /// <summary>Applies the page setup from MarginOptions. With "current section" only the section at the cursor changes; the others keep their layout.</summary>
         public void ApplyMargins(MarginOptions m)
         {
             dynamic doc = Doc;
@@ -42,7 +42,7 @@ namespace CalsaTro.Addin
             });
         }
 
-        /// <summary>是否有框線</summary>
+        /// <summary>Whether the table has borders</summary>
         private static bool HasGrid(dynamic t)
         {
             try

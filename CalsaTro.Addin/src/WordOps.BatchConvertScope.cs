@@ -31,9 +31,9 @@ namespace CalsaTro.Addin
                         find.Font.Name = font;
                         find.Replacement.Font.Name = owner.pack.FontName;
                         // Format is true, so only text in the legacy font is matched; the last
-                        // argument 2 replaces every match, and the replacement gets the target
+                        // argument ReplaceAll replaces every match, and the replacement gets the target
                         // font.
-                        find.Execute(p.Key, true, false, false, false, false, true, 0, true, p.Value, 2);
+                        find.Execute(p.Key, true, false, false, false, false, true, FindStop, true, p.Value, ReplaceAll);
                     }
                     // This runs after the character swaps because both passes find text by the
                     // legacy font name, and that is lost once the font is changed.
@@ -44,16 +44,16 @@ namespace CalsaTro.Addin
                     fullFind.Text = "";
                     fullFind.Format = true;
                     fullFind.Forward = true;
-                    fullFind.Wrap = 0;
+                    fullFind.Wrap = FindStop;
                     var guard = 0;
                     while (guard < 100000 && (bool)fullFind.Execute())
                     {
                         if (upper)
-                            range.Case = 1;
+                            range.Case = UpperCase;
                         range.Font.Name = owner.pack.FontName;
                         // Collapsing to the end makes the next Execute search past this match; the
                         // guard caps the loop at 100000 matches.
-                        range.Collapse(0);
+                        range.Collapse(CollapseEnd);
                         guard++;
                     }
                 }

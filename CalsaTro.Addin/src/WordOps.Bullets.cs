@@ -74,7 +74,7 @@ internal sealed partial class WordOps
                 int align = (int)p.Alignment;
                 bool inTable = InTable(p.Range);
                 // Indents are reset only outside tables and for these two alignments.
-                if (!inTable && (align == 0 || align == 3))
+                if (!inTable && (align == AlignLeft || align == AlignJustify))
                 {
                     p.LeftIndent = 0;
                     p.FirstLineIndent = Cm(pack.FirstLineIndentCm);

@@ -44,19 +44,19 @@ namespace CalsaTro.Addin
                     int alignment = (int)para.Alignment;
                     // Word alignment 0 is left and 3 is justify, so centred and right-aligned
                     // paragraphs, and any paragraph in a table, are skipped.
-                    if (InTable(pr) || (alignment != 0 && alignment != 3))
+                    if (InTable(pr) || (alignment != AlignLeft && alignment != AlignJustify))
                         continue;
 
                     string text = CleanText(pr);
-                    int fl = TextTools.FirstLetterIndex(text);
+                    int firstLetter = TextTools.FirstLetterIndex(text);
                     // Paragraphs with no letter, or already capitalised, are not counted.
-                    if (fl < 0 || !char.IsLower(text[fl]))
+                    if (firstLetter < 0 || !char.IsLower(text[firstLetter]))
                         continue;
 
                     // The letter's offset in the cleaned text is added to the paragraph start. For
                     // example, a start of 120 with the first letter at 2 uppercases only character
                     // 122.
-                    int docIndex = (int)pr.Start + fl;
+                    int docIndex = (int)pr.Start + firstLetter;
                     doc.Range(docIndex, docIndex + 1).Case = wdUpperCase;
                     fixedCount++;
                 }

@@ -23,16 +23,16 @@ namespace CalsaTro.Addin
             dynamic ps = app.Selection.Sections[1].PageSetup;
             // Converts points to millimetres at one decimal, so 72 pt gives 25.4 mm. The unboxing
             // cast needs the value to be a float.
-            double Mm_(object pt) => Math.Round((float)pt * 25.4 / 72.0, 1);
+            double ToMm(object pt) => Math.Round((float)pt * 25.4 / 72.0, 1);
             // Word reports a true MirrorMargins as -1, and Orientation 1 means landscape.
             return new MarginOptions
             {
-                Top = Mm_(ps.TopMargin),
-                Bottom = Mm_(ps.BottomMargin),
-                Left = Mm_(ps.LeftMargin),
-                Right = Mm_(ps.RightMargin),
-                Header = Mm_(ps.HeaderDistance),
-                Footer = Mm_(ps.FooterDistance),
+                Top = ToMm(ps.TopMargin),
+                Bottom = ToMm(ps.BottomMargin),
+                Left = ToMm(ps.LeftMargin),
+                Right = ToMm(ps.RightMargin),
+                Header = ToMm(ps.HeaderDistance),
+                Footer = ToMm(ps.FooterDistance),
                 Mirror = (int)ps.MirrorMargins == -1,
                 Landscape = (int)ps.Orientation == 1
             };

@@ -38,18 +38,17 @@ namespace CalsaTro.Addin
                 var pg = footer.Range.Paragraphs.Last;
                 var font = pg.Range.Font;
                 font.Name = pack.FontName;
-                font.Size = OutlineBody;
-                font = pg.Range.Font;
+                font.Size = 10;
                 font.Bold = 0;
-                pg.Range.Font.Italic = 0;
-                pg.Alignment = 1; // wdAlignParagraphCenter
+                font.Italic = 0;
+                pg.Alignment = AlignCenter;
                 pg.FirstLineIndent = 0;
                 pg.SpaceBefore = 0;
                 pg.SpaceAfter = 0;
 
-                dynamic borders = pg.Borders.Item(-1); // wdBorderTop
-                borders.LineStyle = 1; // wdLineStyleSingle
-                borders.LineWidth = 4; // wdLineWidth050pt
+                dynamic border = pg.Borders.Item(BorderTop);
+                border.LineStyle = LineStyleSingle;
+                border.LineWidth = LineWidth050;
                 return 0;
             });
         }

@@ -32,17 +32,17 @@ namespace CalsaTro.Addin
 
         public void InsertPortraitSection()
         {
-            dynamic obj = Doc;
+            dynamic doc = Doc;
             Batch<int>("Chèn trang dọc", () =>
             {
-                // The break goes at the start of the selection; the empty range num..num keeps any
+                // The break goes at the start of the selection; the empty range start..start keeps any
                 // selected text from being replaced.
-                int num = (int)((dynamic)app).Selection.Start;
+                int start = (int)app.Selection.Start;
                 // 2 = ngắt section sang trang mới
-                obj.Range(num, num).InsertBreak(2);
-                // The break character sits at num, so num + 1 is the first position of the new
+                doc.Range(start, start).InsertBreak(SectionBreakNextPage);
+                // The break character sits at start, so start + 1 is the first position of the new
                 // section, and Item(1) there is that new section, not the one before the break.
-                dynamic setup = obj.Range(num + 1, num + 1).Sections.Item(1).PageSetup;
+                dynamic setup = doc.Range(start + 1, start + 1).Sections.Item(1).PageSetup;
                 // 0 = trang dọc
                 setup.Orientation = 0;
                 // Size and orientation are set explicitly so the new section does not keep the
@@ -54,7 +54,7 @@ namespace CalsaTro.Addin
                 setup.LeftMargin = Mm(pack.MarginLeftMm);
                 setup.RightMargin = Mm(pack.MarginRightMm);
                 // This leaves the cursor inside the new portrait section.
-                obj.Range(num + 1, num + 1).Select();
+                doc.Range(start + 1, start + 1).Select();
                 return 0;
             });
         }
@@ -62,10 +62,10 @@ namespace CalsaTro.Addin
         // Áp lề theo quy cách, gộp trong một khối lệnh.
         public void ApplyPageSetupNow()
         {
-            dynamic obj = Doc;
+            dynamic doc = Doc;
             Batch<int>("Căn lề A4", delegate
             {
-                ApplyPageSetup(obj);
+                ApplyPageSetup(doc);
                 return 0;
             });
         }

@@ -13,11 +13,11 @@ namespace CalsaTro.Addin
             // throws here.
             bool boxed = !label.StartsWith("~");
             label = label.TrimStart('~');
-            dynamic d = Doc;
+            dynamic doc = Doc;
             Batch("Chèn " + label, delegate
             {
                 // Trong bảng: thêm đoạn mới ở cuối ô đầu tiên của vùng chọn, đo theo bề rộng ô.
-                dynamic r;
+                dynamic at;
                 float width;
                 if (InTable(app.Selection.Range))
                 {
@@ -27,28 +27,28 @@ namespace CalsaTro.Addin
                     // Reads the cell again after the insert, so that Last is the new empty
                     // paragraph and the range collapses at its start.
                     dynamic last = app.Selection.Cells.Item(1).Range.Paragraphs.Last;
-                    r = d.Range((int)last.Range.Start, (int)last.Range.Start);
+                    at = doc.Range((int)last.Range.Start, (int)last.Range.Start);
                 }
                 else
                 {
-                    r = EmptyParagraphAtSelection(d);
-                    width = ContentWidth(d);
+                    at = EmptyParagraphAtSelection(doc);
+                    width = ContentWidth(doc);
                 }
-                var L = Line.T(label, pack.NumberPt, true, false, 1, 6);
-                dynamic p = InsertLines(d, r,
-                    new List<Line> { L },
+                var line = Line.T(label, pack.NumberPt, true, false, AlignCenter, 6);
+                dynamic p = InsertLines(doc, at,
+                    new List<Line> { line },
                     width);
                 if (!boxed) { return 0; }
-                float tw = Measure(label, L.Size, true) + 16;
-                // Centres the box by indenting both sides. For example, width 400 and tw 100 give
+                float boxWidth = Measure(label, line.Size, true) + 16;
+                // Centres the box by indenting both sides. For example, width 400 and boxWidth 100 give
                 // 150 each. It clamps to 0 when the text is wider.
-                float white = Math.Max(0, (width - tw) / 2);
-                p.LeftIndent = white; p.RightIndent = white;
+                float indent = Math.Max(0, (width - boxWidth) / 2);
+                p.LeftIndent = indent; p.RightIndent = indent;
                 // Sets all four paragraph sides: top, left, bottom and right.
-                foreach (int side in new[] { -1, -2, -3, -4 })
+                foreach (int side in new[] { BorderTop, BorderLeft, BorderBottom, BorderRight })
                 {
                     dynamic border = p.Borders.Item(side);
-                    border.LineStyle = 1; border.LineWidth = 4;
+                    border.LineStyle = LineStyleSingle; border.LineWidth = LineWidth050;
                 }
                 return 0;
             });
