@@ -22,7 +22,7 @@ namespace CalsaTro.Addin
         public bool RuleOfBold;
 
         /// <summary>A text line; align is Word's paragraph alignment (0 left, 1 centre, 2 right, 3 justify).</summary>
-        public static Line T(string text, double pt, bool bold = false, bool italic = false, int align = 1, double spaceBefore = 0)
+        public static Line TextLine(string text, double pt, bool bold = false, bool italic = false, int align = 1, double spaceBefore = 0)
         {
             return new Line { Text = text ?? "", Size = pt, Bold = bold, Italic = italic, Align = align, SpaceBefore = spaceBefore };
         }

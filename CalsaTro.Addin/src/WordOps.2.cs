@@ -19,13 +19,13 @@ namespace CalsaTro.Addin
             var lines = new List<Line>();
             if (d.Title != null)
             {
-                lines.Add(Line.T(d.Title, pack.TitlePt, true, false, 1, 18d));
+                lines.Add(Line.TextLine(d.Title, pack.TitlePt, true, false, 1, 18d));
                 // A summary without a title is dropped, along with its separator.
                 if (d.Summary != null)
                 {
-                    lines.Add(Line.T(d.Summary, pack.SummaryPt, true, false, 1, 0d));
+                    lines.Add(Line.TextLine(d.Summary, pack.SummaryPt, true, false, 1, 0d));
                     if (pack.IsParty)
-                        lines.Add(Line.T("-----", pack.SummaryPt, false, false, 1, 0d));
+                        lines.Add(Line.TextLine("-----", pack.SummaryPt, false, false, 1, 0d));
                     else
                         lines.Add(Line.Rule(d.Summary, pack.SummaryPt, true, 0.4));
                 }

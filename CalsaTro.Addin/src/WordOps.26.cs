@@ -18,26 +18,26 @@ namespace CalsaTro.Addin
             if (b.Trim().Length == 0) b = "...";
             if (pack.IsParty)
             {
-                if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
-                left.Add(Line.T("*", pack.AgencyPt));
-                left.Add(Line.T(numberLine, pack.NumberPt));
-                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, true));
-                right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
+                if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.TextLine(Upper(parentAgency), pack.AgencyPt));
+                left.Add(Line.TextLine(b, pack.AgencyPt, true, false, 1, 0));
+                left.Add(Line.TextLine("*", pack.AgencyPt));
+                left.Add(Line.TextLine(numberLine, pack.NumberPt));
+                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.TextLine(congVanSummary, pack.CongVanSummaryPt, false, true));
+                right.Add(Line.TextLine(pack.NationalText, pack.NationalPt, true));
                 right.Add(Line.Rule(pack.NationalText, pack.NationalPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.TextLine(dateLine, pack.DatePt, false, true, 1, 6));
             }
             else
             {
-                if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.T(Upper(parentAgency), pack.AgencyPt));
-                left.Add(Line.T(b, pack.AgencyPt, true, false, 1, 0));
+                if (!string.IsNullOrWhiteSpace(parentAgency)) left.Add(Line.TextLine(Upper(parentAgency), pack.AgencyPt));
+                left.Add(Line.TextLine(b, pack.AgencyPt, true, false, 1, 0));
                 left.Add(Line.Rule(b, pack.AgencyPt, true, 0.40));
-                left.Add(Line.T(numberLine, pack.NumberPt, false, false, 1, 6));
-                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.T(congVanSummary, pack.CongVanSummaryPt, false, false, 1, 3));
-                right.Add(Line.T(pack.NationalText, pack.NationalPt, true));
-                right.Add(Line.T(pack.MottoText, pack.MottoPt, true));
+                left.Add(Line.TextLine(numberLine, pack.NumberPt, false, false, 1, 6));
+                if (!string.IsNullOrWhiteSpace(congVanSummary)) left.Add(Line.TextLine(congVanSummary, pack.CongVanSummaryPt, false, false, 1, 3));
+                right.Add(Line.TextLine(pack.NationalText, pack.NationalPt, true));
+                right.Add(Line.TextLine(pack.MottoText, pack.MottoPt, true));
                 right.Add(Line.Rule(pack.MottoText, pack.MottoPt, true, 1.0));
-                right.Add(Line.T(dateLine, pack.DatePt, false, true, 1, 6));
+                right.Add(Line.TextLine(dateLine, pack.DatePt, false, true, 1, 6));
             }
 
             // The right column is as wide as the wider of the national heading and the date line,
@@ -56,14 +56,14 @@ namespace CalsaTro.Addin
             var items = new List<Line>();
             // A công văn shows an addressee line in place of the type name and summary.
             if (type.IsCongVan)
-                items.Add(Line.T("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, 1, 12));
+                items.Add(Line.TextLine("Kính gửi: " + (string.IsNullOrWhiteSpace(recipient) ? "..." : recipient.Trim()), pack.BodyFontPt, false, false, 1, 12));
             else
             {
                 string s = string.IsNullOrWhiteSpace(summary) ? "..." : summary.Trim();
-                items.Add(Line.T(Upper(type.Name), pack.TitlePt, true, false, 1, 18));
-                items.Add(Line.T(s, pack.SummaryPt, true, false, 1, 0));
+                items.Add(Line.TextLine(Upper(type.Name), pack.TitlePt, true, false, 1, 18));
+                items.Add(Line.TextLine(s, pack.SummaryPt, true, false, 1, 0));
                 if (pack.IsParty)
-                    items.Add(Line.T("-----", pack.SummaryPt));
+                    items.Add(Line.TextLine("-----", pack.SummaryPt));
                 else
                     items.Add(Line.Rule(s, pack.SummaryPt, true, 0.40));
             }
@@ -93,13 +93,13 @@ namespace CalsaTro.Addin
 
             var left = RecipientLines(actual);
             var right = new List<Line>();
-            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.T(Upper(signer.Authority), pack.SignerPt, true, false, 1, 6));
+            if (!string.IsNullOrWhiteSpace(signer.Authority)) right.Add(Line.TextLine(Upper(signer.Authority), pack.SignerPt, true, false, 1, 6));
             // The 6-point gap above goes on the first line of the column, which is the position
             // only when no authority line precedes it.
-            right.Add(Line.T(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, 1, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
+            right.Add(Line.TextLine(Upper(signer.Position), pack.SignerPt, !pack.IsParty, false, 1, string.IsNullOrWhiteSpace(signer.Authority) ? 6 : 0));
             // Four blank lines separate the position from the signer's full name.
-            for (int i = 0; i < 4; i++) right.Add(Line.T("", pack.SignerPt));
-            right.Add(Line.T(signer.FullName, pack.SignerPt, true));
+            for (int i = 0; i < 4; i++) right.Add(Line.TextLine("", pack.SignerPt));
+            right.Add(Line.TextLine(signer.FullName, pack.SignerPt, true));
             // The signature table splits the content width 45% for recipients and 55% for the
             // signer.
             dynamic t = LayoutTable(doc, at, width * 0.45f, width * 0.55f);
@@ -109,10 +109,10 @@ namespace CalsaTro.Addin
 
         private List<Line> RecipientLines(IEnumerable<string> items)
         {
-            var result = new List<Line> { Line.T("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, 6) };
+            var result = new List<Line> { Line.TextLine("Nơi nhận:", pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, 6) };
             // Party documents underline the label; the others make it bold italic.
             result[0].Underline = pack.IsParty;
-            foreach (string item in items) result.Add(Line.T(item, pack.RecipientItemPt, false, false, 0, 0));
+            foreach (string item in items) result.Add(Line.TextLine(item, pack.RecipientItemPt, false, false, 0, 0));
             return result;
         }
     }

@@ -15,14 +15,14 @@ namespace CalsaTro.Addin
             {
                 var t1 = d.Addressees[0].EndsWith("...", StringComparison.Ordinal) ? d.Addressees[0] : d.Addressees[0].TrimEnd(';', ',', '.');
                 if (!t1.EndsWith("...", StringComparison.Ordinal)) t1 += ".";
-                var r = InsertLines(doc, at, new List<Line> { Line.T(label + " " + t1, pack.BodyFontPt, false, false, 1, 12d) }, cw);
+                var r = InsertLines(doc, at, new List<Line> { Line.TextLine(label + " " + t1, pack.BodyFontPt, false, false, 1, 12d) }, cw);
                 // The text begins at start, so this range covers only the label.
                 if (pack.IsParty) doc.Range(start, start + label.Length).Font.Italic = 1;
                 return r;
             }
             // two or more addressees → label on the first line, the rest hang under it
             var lines = DocTemplates.FormatList(d.Addressees);
-            var entries = lines.Select((t, i) => Line.T(i == 0 ? label + " " + t : t, pack.BodyFontPt, false, false, 0, i == 0 ? WithInTable : 0))
+            var entries = lines.Select((t, i) => Line.TextLine(i == 0 ? label + " " + t : t, pack.BodyFontPt, false, false, 0, i == 0 ? WithInTable : 0))
                                .ToList();
             dynamic res = InsertLines(doc, at, entries, cw);
             float lg = Measure(label + " ", pack.BodyFontPt, false);

@@ -27,8 +27,8 @@ namespace CalsaTro.Addin
                 // A blank or missing prefix falls back to "...", so copy kind 0 prints "Số:
                 // /SY-...".
                 string prefix = string.IsNullOrWhiteSpace(ag.CodePrefix) ? "..." : ag.CodePrefix.Trim();
-                var left = new List<Line> { Line.T(agencyName, pack.AgencyPt, true, false, 1, 0), Line.Rule(agencyName, pack.AgencyPt, true, 0.4), Line.T("Số:      /" + abbr + "-" + prefix, pack.NumberPt, false, false, 1, 6) };
-                var right = new List<Line> { Line.T(title, pack.TitlePt, true, false, 1, 0), Line.T(DateLine(ag), pack.DatePt, false, true, 1, 6) };
+                var left = new List<Line> { Line.TextLine(agencyName, pack.AgencyPt, true, false, 1, 0), Line.Rule(agencyName, pack.AgencyPt, true, 0.4), Line.TextLine("Số:      /" + abbr + "-" + prefix, pack.NumberPt, false, false, 1, 6) };
+                var right = new List<Line> { Line.TextLine(title, pack.TitlePt, true, false, 1, 0), Line.TextLine(DateLine(ag), pack.DatePt, false, true, 1, 6) };
                 // The columns split the content width 45 to 55, so a width of 450 points gives
                 // 202.5 and 247.5.
                 dynamic ct = LayoutTable(d, at, w * 0.45f, w * 0.55f);

@@ -27,9 +27,9 @@ namespace CalsaTro.Addin
                 string dvt = string.IsNullOrWhiteSpace(ag.AgencyName) ? "..." : ag.AgencyName.Trim();
                 var lines = new List<Line>
                 {
-                    Line.T("Phụ lục " + (string.IsNullOrWhiteSpace(number) ? "I" : number.Trim()), pt: pack.TitlePt, bold: true),
-                    Line.T(pays, pt: pack.TitlePt, bold: true),
-                    Line.T("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year.ToString() + " của " + dvt + ")", pt: pack.BodyFontPt, italic: true),
+                    Line.TextLine("Phụ lục " + (string.IsNullOrWhiteSpace(number) ? "I" : number.Trim()), pt: pack.TitlePt, bold: true),
+                    Line.TextLine(pays, pt: pack.TitlePt, bold: true),
+                    Line.TextLine("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year.ToString() + " của " + dvt + ")", pt: pack.BodyFontPt, italic: true),
                     Line.Rule(pays, pack.TitlePt, true, 0.4)
                 };
                 InsertLines(d, a, lines, ContentWidth(d));

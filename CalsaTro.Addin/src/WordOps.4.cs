@@ -14,7 +14,7 @@ namespace CalsaTro.Addin
             // metin stili formattan silinmiy olsa bile) narkčn tam márk biźŤm
             // elle atanżyyor: font + yazý büyüklüßü + satżr aral§ę.
             int mark = (int)at.Start;
-            List<Line> lines = body.Select(b => Line.T(
+            List<Line> lines = body.Select(b => Line.TextLine(
                 b.Text, pack.BodyFontPt,
                 b.Kind == BodyKind.SignName || b.Kind == BodyKind.Name,
                 b.Kind == BodyKind.ClauseTitle || (b.Kind == BodyKind.Body && !pack.IsParty),

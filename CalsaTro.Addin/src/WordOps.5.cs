@@ -13,30 +13,30 @@ namespace CalsaTro.Addin
         {
             var a = new List<Line>
             {
-                Line.T(d.LeftHead, pack.SignerPt, true, false, 1, 6),
+                Line.TextLine(d.LeftHead, pack.SignerPt, true, false, 1, 6),
             };
             for (int i = 0; i < 4; i++)
             {
-                a.Add(Line.T("", pack.SignerPt, false, false, 1));
+                a.Add(Line.TextLine("", pack.SignerPt, false, false, 1));
             }
-            a.Add(Line.T(d.LeftName, pack.SignerPt, true, false, 1));
+            a.Add(Line.TextLine(d.LeftName, pack.SignerPt, true, false, 1));
 
             var b = new List<Line>
             {
-                Line.T(d.RightHead, pack.SignerPt, true, false, 1, 6),
+                Line.TextLine(d.RightHead, pack.SignerPt, true, false, 1, 6),
             };
             // The position row is added only for the WithPosition layout with a non-empty
             // position, so the right column can run one row longer than the left.
             if (d.Signature == SignatureLayout.WithPosition && d.Position.Length > 0)
             {
                 // The position is bold only when pack.IsParty is false.
-                b.Add(Line.T(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, 1));
+                b.Add(Line.TextLine(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, 1));
             }
             for (int i = 0; i < 4; i++)
             {
-                b.Add(Line.T("", pack.SignerPt, false, false, 1));
+                b.Add(Line.TextLine("", pack.SignerPt, false, false, 1));
             }
-            b.Add(Line.T(d.FullName, pack.SignerPt, true, false, 1));
+            b.Add(Line.TextLine(d.FullName, pack.SignerPt, true, false, 1));
 
             // Each column gets half of cw, so both parties have equal width.
             var t = LayoutTable(doc, at, cw * 0.5f, cw * 0.5f);

@@ -58,8 +58,8 @@ public List<TocParagraph> CollectTocParagraphs()
                 }
                 catch { }
 
-                bool hasBullet = prefix.Length > 0 && !IsBulletText(prefix);
-                string fullText = hasBullet ? prefix + " " + text : text;
+                bool hasNumber = prefix.Length > 0 && !IsBulletText(prefix);
+                string fullText = hasNumber ? prefix + " " + text : text;
 
                 bool candidate = level < OutlineBody
                     || TocDetector.Classify(fullText, out _, out _) != null;   // cheap text regex

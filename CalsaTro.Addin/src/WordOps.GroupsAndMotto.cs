@@ -63,10 +63,10 @@ namespace CalsaTro.Addin
             {
                 var rows = new List<Line>
                 {
-                    Line.T(RulePack.ND30.NationalText, pack.NationalPt, true, false, 1, 0d),
-                    Line.T(RulePack.ND30.MottoText, pack.MottoPt, true, false, 1, 0d),
+                    Line.TextLine(RulePack.ND30.NationalText, pack.NationalPt, true, false, 1, 0d),
+                    Line.TextLine(RulePack.ND30.MottoText, pack.MottoPt, true, false, 1, 0d),
                     Line.Rule(RulePack.ND30.MottoText, pack.MottoPt, true, 1d),
-                    Line.T("..., ngày      tháng      năm " + DateTime.Now.Year,
+                    Line.TextLine("..., ngày      tháng      năm " + DateTime.Now.Year,
                            pack.DatePt, false, true, 2, 6d),
                 };
                 InsertLines(doc, EmptyParagraphAtStart(doc), rows, ContentWidth(doc));

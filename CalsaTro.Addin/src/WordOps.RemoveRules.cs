@@ -10,12 +10,12 @@ namespace CalsaTro.Addin
         public int RemoveRules()
         {
             dynamic doc = Doc;
-            dynamic whole = app.Selection;
-            int start = (int)whole.Paragraphs.Item(1).Range.Start;
-            int end = (int)whole.Paragraphs.Last.Range.End;
+            dynamic sel = app.Selection;
+            int start = (int)sel.Paragraphs.Item(1).Range.Start;
+            int end = (int)sel.Paragraphs.Last.Range.End;
             // Extend the range through the paragraph after the selection, so a rule just below it
             // is also caught.
-            dynamic next = whole.Paragraphs.Last.Next();
+            dynamic next = sel.Paragraphs.Last.Next();
             if (next != null)
             {
                 end = (int)next.Range.End;

@@ -34,7 +34,7 @@ namespace CalsaTro.Addin
                     at = EmptyParagraphAtSelection(doc);
                     width = ContentWidth(doc);
                 }
-                var line = Line.T(label, pack.NumberPt, true, false, AlignCenter, 6);
+                var line = Line.TextLine(label, pack.NumberPt, true, false, AlignCenter, 6);
                 dynamic p = InsertLines(doc, at,
                     new List<Line> { line },
                     width);
