@@ -24,7 +24,6 @@ namespace CalsaTro.Addin
         /// </summary>
         public int CapitalizeParagraphStarts(bool selectionOnly)
         {
-            const int wdUpperCase = 1;
             var doc = Doc;
             List<dynamic> paras;
             if (selectionOnly)
@@ -57,7 +56,7 @@ namespace CalsaTro.Addin
                     // example, a start of 120 with the first letter at 2 uppercases only character
                     // 122.
                     int docIndex = (int)pr.Start + firstLetter;
-                    doc.Range(docIndex, docIndex + 1).Case = wdUpperCase;
+                    doc.Range(docIndex, docIndex + 1).Case = UpperCase;
                     fixedCount++;
                 }
                 return fixedCount;

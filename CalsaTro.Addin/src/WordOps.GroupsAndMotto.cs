@@ -63,11 +63,11 @@ namespace CalsaTro.Addin
             {
                 var rows = new List<Line>
                 {
-                    Line.TextLine(RulePack.ND30.NationalText, pack.NationalPt, true, false, 1, 0d),
-                    Line.TextLine(RulePack.ND30.MottoText, pack.MottoPt, true, false, 1, 0d),
+                    Line.TextLine(RulePack.ND30.NationalText, pack.NationalPt, true, false, AlignCenter, 0d),
+                    Line.TextLine(RulePack.ND30.MottoText, pack.MottoPt, true, false, AlignCenter, 0d),
                     Line.Rule(RulePack.ND30.MottoText, pack.MottoPt, true, 1d),
                     Line.TextLine("..., ngày      tháng      năm " + DateTime.Now.Year,
-                           pack.DatePt, false, true, 2, 6d),
+                           pack.DatePt, false, true, AlignRight, 6d),
                 };
                 InsertLines(doc, EmptyParagraphAtStart(doc), rows, ContentWidth(doc));
                 return 0;
