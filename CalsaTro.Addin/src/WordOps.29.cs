@@ -23,47 +23,47 @@ namespace CalsaTro.Addin
             switch (role)
             {
                 case "co_quan_chu_quan":
-                    this.FormatParagraph(pack.AgencyPt, false, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.AgencyPt, false, false, cs, true, false, p);
                     break;
                 case "co_quan_ban_hanh":
-                    this.FormatParagraph(pack.AgencyPt, true, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.AgencyPt, true, false, cs, true, false, p);
                     break;
                 case "quoc_hieu":
-                    this.FormatParagraph(pack.NationalPt, true, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.NationalPt, true, false, cs, true, false, p);
                     break;
                 case "tieu_ngu":
-                    this.FormatParagraph(pack.MottoPt, true, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.MottoPt, true, false, cs, false, false, p);
                     break;
                 case "so_ky_hieu":
-                    this.FormatParagraph(pack.NumberPt, false, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.NumberPt, false, false, cs, false, false, p);
                     break;
                 case "dia_danh_ngay":
                     // The date gets the alignment value only inside a table; kinh_gui below does
                     // the opposite.
-                    this.FormatParagraph(pack.DatePt, false, true, inTable ? cs : (int?)null, false, false, ref p);
+                    this.FormatParagraph(pack.DatePt, false, true, inTable ? cs : (int?)null, false, false, p);
                     break;
                 case "ten_loai":
-                    this.FormatParagraph(pack.TitlePt, true, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.TitlePt, true, false, cs, true, false, p);
                     break;
                 case "trich_yeu":
-                    this.FormatParagraph(pack.SummaryPt, true, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.SummaryPt, true, false, cs, false, false, p);
                     break;
                 case "trich_yeu_cong_van":
-                    this.FormatParagraph(pack.CongVanSummaryPt, false, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.CongVanSummaryPt, false, false, cs, false, false, p);
                     break;
                 case "kinh_gui":
-                    this.FormatParagraph(pack.BodyFontPt, false, false, inTable ? (int?)null : cs, false, false, ref p);
+                    this.FormatParagraph(pack.BodyFontPt, false, false, inTable ? (int?)null : cs, false, false, p);
                     break;
                 case "can_cu":
-                    this.FormatParagraph(pack.BodyFontPt, false, !pack.IsParty, 3, false, true, ref p);
+                    this.FormatParagraph(pack.BodyFontPt, false, !pack.IsParty, 3, false, true, p);
                     // Table cells keep their existing indent.
                     if (!inTable) ((dynamic)p).FirstLineIndent = Cm(pack.FirstLineIndentCm);
                     break;
                 case "chuong_muc":
-                    this.FormatParagraph(pack.BodyFontPt, true, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.BodyFontPt, true, false, cs, false, false, p);
                     break;
                 case "dieu":
-                    this.FormatParagraph(pack.BodyFontPt, false, false, 3, false, true, ref p);
+                    this.FormatParagraph(pack.BodyFontPt, false, false, 3, false, true, p);
                     if (!inTable) ((dynamic)p).FirstLineIndent = Cm(pack.FirstLineIndentCm);
                     var m = System.Text.RegularExpressions.Regex.Match(
                         text, @"^\s*Điều\s+\d+[a-z]?\s*\.?[^\r]*",
@@ -84,28 +84,28 @@ namespace CalsaTro.Addin
                     if (inTable) return false;
                     // Word reports Bold as -1 only when the whole range is bold, so mixed bold
                     // counts as not bold.
-                    this.FormatParagraph(pack.BodyFontPt, (int)r.Font.Bold == -1, false, 3, false, true, ref p);
+                    this.FormatParagraph(pack.BodyFontPt, (int)r.Font.Bold == -1, false, 3, false, true, p);
                     // ListType 0 means no list numbering, so numbered items keep their list
                     // indent.
                     if ((int)r.ListFormat.ListType == 0) ((dynamic)p).FirstLineIndent = Cm(pack.FirstLineIndentCm);
                     break;
                 case "noi_nhan_tieu_de":
-                    this.FormatParagraph(pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, false, false, ref p);
+                    this.FormatParagraph(pack.RecipientLabelPt, !pack.IsParty, !pack.IsParty, 0, false, false, p);
                     // The underline is turned off for non-party documents.
                     r.Font.Underline = pack.IsParty ? 1 : 0;
                     break;
                 case "noi_nhan_muc":
-                    this.FormatParagraph(pack.RecipientItemPt, false, false, 0, false, false, ref p);
+                    this.FormatParagraph(pack.RecipientItemPt, false, false, 0, false, false, p);
                     ((dynamic)p).SpaceBefore = 0;
                     break;
                 case "quyen_han_ky":
-                    this.FormatParagraph(pack.SignerPt, true, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.SignerPt, true, false, cs, true, false, p);
                     break;
                 case "chuc_vu_ky":
-                    this.FormatParagraph(pack.SignerPt, !pack.IsParty, false, cs, true, false, ref p);
+                    this.FormatParagraph(pack.SignerPt, !pack.IsParty, false, cs, true, false, p);
                     break;
                 case "ho_ten_ky":
-                    this.FormatParagraph(pack.SignerPt, true, false, cs, false, false, ref p);
+                    this.FormatParagraph(pack.SignerPt, true, false, cs, false, false, p);
                     break;
                 default:
                     return false;

@@ -11,7 +11,7 @@ namespace CalsaTro.Addin
     internal sealed partial class WordOps
     {
         /// <summary>Paragraph-format helper: applies font, case, alignment and indent settings.</summary>
-        private void FormatParagraph(double size, bool bold, bool italic, [Optional] int? align, [Optional, DefaultParameterValue(false)] bool upper, [Optional, DefaultParameterValue(false)] bool keepIndent, ref object p)
+        private void FormatParagraph(double size, bool bold, bool italic, [Optional] int? align, [Optional, DefaultParameterValue(false)] bool upper, [Optional, DefaultParameterValue(false)] bool keepIndent, object p)
         {
             dynamic para = p, r = para.Range;
             if (!IsLegacy(FontsOf(r))) r.Font.Name = pack.FontName;
