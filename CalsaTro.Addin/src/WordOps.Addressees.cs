@@ -15,14 +15,14 @@ namespace CalsaTro.Addin
             {
                 var addressee = d.Addressees[0].EndsWith("...", StringComparison.Ordinal) ? d.Addressees[0] : d.Addressees[0].TrimEnd(';', ',', '.');
                 if (!addressee.EndsWith("...", StringComparison.Ordinal)) addressee += ".";
-                var r = InsertLines(doc, at, new List<Line> { Line.T(label + " " + addressee, pack.BodyFontPt, false, false, AlignCenter, 12d) }, cw);
+                var r = InsertLines(doc, at, new List<Line> { Line.TextLine(label + " " + addressee, pack.BodyFontPt, false, false, AlignCenter, 12d) }, cw);
                 // The text begins at start, so this range covers only the label.
                 if (pack.IsParty) doc.Range(start, start + label.Length).Font.Italic = 1;
                 return r;
             }
             // two or more addressees → label on the first line, the rest hang under it
             var lines = DocTemplates.FormatList(d.Addressees);
-            var entries = lines.Select((t, i) => Line.T(i == 0 ? label + " " + t : t, pack.BodyFontPt, false, false, AlignLeft, i == 0 ? 12 : 0))
+            var entries = lines.Select((t, i) => Line.TextLine(i == 0 ? label + " " + t : t, pack.BodyFontPt, false, false, AlignLeft, i == 0 ? 12 : 0))
                                .ToList();
             dynamic last = InsertLines(doc, at, entries, cw);
             float labelWidth = Measure(label + " ", pack.BodyFontPt, false);

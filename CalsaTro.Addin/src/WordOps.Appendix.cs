@@ -27,9 +27,9 @@ namespace CalsaTro.Addin
                 string agency = string.IsNullOrWhiteSpace(ag.AgencyName) ? "..." : ag.AgencyName.Trim();
                 var lines = new List<Line>
                 {
-                    Line.T("Phụ lục " + (string.IsNullOrWhiteSpace(number) ? "I" : number.Trim()), pt: pack.TitlePt, bold: true),
-                    Line.T(heading, pt: pack.TitlePt, bold: true),
-                    Line.T("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year + " của " + agency + ")", pt: pack.BodyFontPt, italic: true),
+                    Line.TextLine("Phụ lục " + (string.IsNullOrWhiteSpace(number) ? "I" : number.Trim()), pt: pack.TitlePt, bold: true),
+                    Line.TextLine(heading, pt: pack.TitlePt, bold: true),
+                    Line.TextLine("(Kèm theo Văn bản số      /      ngày      tháng      năm " + DateTime.Now.Year + " của " + agency + ")", pt: pack.BodyFontPt, italic: true),
                     Line.Rule(heading, pack.TitlePt, true, 0.4)
                 };
                 InsertLines(d, at, lines, ContentWidth(d));

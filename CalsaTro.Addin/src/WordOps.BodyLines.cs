@@ -14,7 +14,7 @@ namespace CalsaTro.Addin
             // text style has been cleared), so each paragraph is set by hand below:
             // font + font size + line spacing.
             int mark = (int)at.Start;
-            List<Line> lines = body.Select(b => Line.T(
+            List<Line> lines = body.Select(b => Line.TextLine(
                 b.Text, pack.BodyFontPt,
                 b.Kind == BodyKind.SignName || b.Kind == BodyKind.Name,
                 b.Kind == BodyKind.ClauseTitle || (b.Kind == BodyKind.Body && !pack.IsParty),

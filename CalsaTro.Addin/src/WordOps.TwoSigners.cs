@@ -13,30 +13,30 @@ namespace CalsaTro.Addin
         {
             var left = new List<Line>
             {
-                Line.T(d.LeftHead, pack.SignerPt, true, false, AlignCenter, 6),
+                Line.TextLine(d.LeftHead, pack.SignerPt, true, false, AlignCenter, 6),
             };
             for (int i = 0; i < 4; i++)
             {
-                left.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
+                left.Add(Line.TextLine("", pack.SignerPt, false, false, AlignCenter));
             }
-            left.Add(Line.T(d.LeftName, pack.SignerPt, true, false, AlignCenter));
+            left.Add(Line.TextLine(d.LeftName, pack.SignerPt, true, false, AlignCenter));
 
             var right = new List<Line>
             {
-                Line.T(d.RightHead, pack.SignerPt, true, false, AlignCenter, 6),
+                Line.TextLine(d.RightHead, pack.SignerPt, true, false, AlignCenter, 6),
             };
             // The position row is added only for the WithPosition layout with a non-empty
             // position, so the right column can run one row longer than the left.
             if (d.Signature == SignatureLayout.WithPosition && d.Position.Length > 0)
             {
                 // The position is bold only when pack.IsParty is false.
-                right.Add(Line.T(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter));
+                right.Add(Line.TextLine(Upper(d.Position), pack.SignerPt, !pack.IsParty, false, AlignCenter));
             }
             for (int i = 0; i < 4; i++)
             {
-                right.Add(Line.T("", pack.SignerPt, false, false, AlignCenter));
+                right.Add(Line.TextLine("", pack.SignerPt, false, false, AlignCenter));
             }
-            right.Add(Line.T(d.FullName, pack.SignerPt, true, false, AlignCenter));
+            right.Add(Line.TextLine(d.FullName, pack.SignerPt, true, false, AlignCenter));
 
             // Each column gets half of cw, so both parties have equal width.
             var table = LayoutTable(doc, at, cw * 0.5f, cw * 0.5f);
