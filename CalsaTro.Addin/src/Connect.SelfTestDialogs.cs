@@ -97,8 +97,8 @@ namespace CalsaTro.Addin
             // Counts every hop_*.png in the folder, including any files already there before this
             // call.
             log.AppendLine("Chụp hộp thoại: " + Directory.GetFiles(folder, "hop_*.png").Length + " ảnh; mẫu chính tả: " + sample.Count + " lỗi");
-            var context = new DialogSelfTestContext { addin = this };
-            log.AppendLine(string.Join("; ", new[] { Xml("Ribbon", context.CustomUI), Xml("Thư viện", context.LibraryMenu), Xml("Của tôi", context.MyTemplates), Xml("Tạo văn bản", context.CreateMenu), Xml("Tạo văn bản (Home)", context.HeaderCreateMenu), Xml("Cơ quan", context.AgenciesMenu), Xml("Người ký", context.SignersMenu), Xml("Tên loại", context.TitleMenu) }));
+            var scenario = new Scenario { addin = this };
+            log.AppendLine(string.Join("; ", new[] { Xml("Ribbon", scenario.CustomUI), Xml("Thư viện", scenario.LibraryMenu), Xml("Của tôi", scenario.MyTemplates), Xml("Tạo văn bản", scenario.CreateMenu), Xml("Tạo văn bản (Home)", scenario.HeaderCreateMenu), Xml("Cơ quan", scenario.AgenciesMenu), Xml("Người ký", scenario.SignersMenu), Xml("Tên loại", scenario.TitleMenu) }));
 
             // Not wrapped like the checks above, so malformed markup here throws to the caller.
             var docRibbon = XDocument.Parse(GetCustomUI("Microsoft.Word.Document"));

@@ -21,13 +21,13 @@ namespace CalsaTro.Addin
             }
         }
 
-        private sealed class DialogSelfTestContext
+        private sealed class Scenario
         {
             public string folder;
             public List<Issue> sample;
             public Connect addin;
 
-            public DialogSelfTestContext()
+            public Scenario()
             {
             }
 

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Management;
+using Microsoft.Office.Interop.Word;
 
 namespace CalsaTro.Addin
 {
@@ -34,7 +35,7 @@ namespace CalsaTro.Addin
             {
                 // Only the primary header or footer is read; first-page and even-page links do not
                 // affect the result.
-                dynamic hf = position != 0 ? ((dynamic)sec).Footers.Item(HfPrimary) : ((dynamic)sec).Headers.Item(HfPrimary);
+                dynamic hf = position != 0 ? ((dynamic)sec).Footers.Item((int)WdHeaderFooterIndex.wdHeaderFooterPrimary) : ((dynamic)sec).Headers.Item((int)WdHeaderFooterIndex.wdHeaderFooterPrimary);
                 return (bool)hf.LinkToPrevious;
             }
             catch
@@ -48,9 +49,9 @@ namespace CalsaTro.Addin
             // Tắt liên kết cả 3 vùng (chính/trang đầu/trang chẵn) của tiêu đề
             // và chân trang; vùng nào gán bị lỗi thì bỏ qua.
             foreach (int hft in new[] {
-                HfPrimary,
-                HfFirst,
-                HfEven })
+                (int)WdHeaderFooterIndex.wdHeaderFooterPrimary,
+                (int)WdHeaderFooterIndex.wdHeaderFooterFirstPage,
+                (int)WdHeaderFooterIndex.wdHeaderFooterEvenPages })
             {
                 // Header and footer sit in separate try blocks so a failed header assignment still
                 // unlinks the footer.
@@ -68,9 +69,9 @@ namespace CalsaTro.Addin
         private static IEnumerable<object> HeadersFooters(object sec)
         {
             foreach (int hft in new[] {
-                HfPrimary,
-                HfFirst,
-                HfEven })
+                (int)WdHeaderFooterIndex.wdHeaderFooterPrimary,
+                (int)WdHeaderFooterIndex.wdHeaderFooterFirstPage,
+                (int)WdHeaderFooterIndex.wdHeaderFooterEvenPages })
             {
                 yield return ((dynamic)sec).Headers.Item(hft);
                 yield return ((dynamic)sec).Footers.Item(hft);
