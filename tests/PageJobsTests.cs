@@ -268,22 +268,27 @@ namespace CalsaTro.Tests
             }
         }
 
-        // J40, mode 3: two parts
-        [Fact]
-        public void PageNumberFormTwoParts()
+        // J40, mode 3: two parts; a header that holds text keeps it, with one number a page
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void PageNumberFormTwoParts(bool draftHeader)
         {
             using (var w = new Word(Report))
             {
+                if (draftHeader) w.Doc.Sections.Item(1).Headers.Item(1).Range.Text = "DỰ THẢO";
                 w.Answer("PageNumberForm", f =>
                 {
                     Radio(f, "Chia hai phần (đề án, luận văn, sách)");
                     Nums(f)[2].Value = 2;
-                    Radio(f, "Cuối trang, ở giữa");
+                    Radio(f, draftHeader ? "Trên đầu trang, ở giữa" : "Cuối trang, ở giữa");
                     Word.PressIn(f, "Đánh số trang");
                 });
                 w.Click("btnPageNum");
-                Assert.Equal("MessageForm: Đã đánh số trang ở giữa phía dưới: phần đầu (trang 1 đến 2) kiểu i, ii, iii, phần sau từ trang 3 kiểu 1, 2, 3 bắt đầu bằng 1.", w.LastShown);
-                Assert.Equal(new[] { "i", "ii", "1", "2", "3" }, Print(w).Select(Foot).ToArray());
+                Assert.Equal("MessageForm: Đã đánh số trang ở giữa phía " + (draftHeader ? "trên" : "dưới") + ": phần đầu (trang 1 đến 2) kiểu i, ii, iii, phần sau từ trang 3 kiểu 1, 2, 3 bắt đầu bằng 1.", w.LastShown);
+                var pages = Print(w);
+                Assert.Equal(new[] { "i", "ii", "1", "2", "3" }, pages.Select(p => draftHeader ? Head(p) : Foot(p)).ToArray());
+                if (draftHeader) Assert.All(pages, p => Assert.Equal("DỰ THẢO", p[1]));
             }
         }
 

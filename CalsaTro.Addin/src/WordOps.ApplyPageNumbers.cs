@@ -65,6 +65,8 @@ using System; using CalsaTro.Core; namespace CalsaTro.Addin { internal sealed pa
             // the body starts at page 5.
             int front = Math.Max(2, Math.Min(o.FrontEndPage + 1, pageCount));
             int backSection = EnsureSectionAtPage(doc, front);
+            // Unlinking copies the previous section's header and footer, so it comes before any number.
+            Unlink(doc.Sections.Item(backSection));
             sectionCount = (int)doc.Sections.Count;
             for (int i = 1; i <= sectionCount; i++)
             {
@@ -80,7 +82,6 @@ using System; using CalsaTro.Core; namespace CalsaTro.Addin { internal sealed pa
                 if (i == backSection) numbers.StartingNumber = Math.Max(1, o.BackStart);
                 if (i == backSection)
                 {
-                    Unlink(sec);
                     PlaceNumber(doc, sec, o.Position);
                 }
                 else if (i == 1 || !Linked(sec, o.Position))
