@@ -80,11 +80,7 @@ using System; using CalsaTro.Core; namespace CalsaTro.Addin { internal sealed pa
                 if (i == 1) numbers.StartingNumber = 1;
                 // Math.Max turns a zero or negative BackStart into 1.
                 if (i == backSection) numbers.StartingNumber = Math.Max(1, o.BackStart);
-                if (i == backSection)
-                {
-                    PlaceNumber(doc, sec, o.Position);
-                }
-                else if (i == 1 || !Linked(sec, o.Position))
+                if (i == 1 || i == backSection || !Linked(sec, o.Position))
                     PlaceNumber(doc, sec, o.Position);
             }
             return string.Format("Đã đánh số trang ở {0}: phần đầu (trang 1 đến {1}) kiểu {2}, phần sau từ trang {3} kiểu {4} bắt đầu bằng {5}.",
